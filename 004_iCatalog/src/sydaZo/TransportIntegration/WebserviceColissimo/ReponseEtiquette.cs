@@ -1,0 +1,9 @@
+namespace sydaZo.TransportIntegration.WebserviceColissimo
+{
+    public class ReponseEtiquette
+    {
+        public string NoColis;
+        public byte[] PDF;
+        public byte[] CN23;
+    }
+}
