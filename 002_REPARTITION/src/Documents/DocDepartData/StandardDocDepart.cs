@@ -716,7 +716,7 @@ namespace RepCommon
             char Cle = '\0';
             try
             {
-                string wean = System.Convert.ToDecimal(Ean).ToString("g12");
+                string wean = System.Convert.ToDecimal(Ean).ToString("000000000000");
 
                 int Cle2 = 0;
                 for (int i = 0; i < wean.Length; i += 2)
@@ -826,9 +826,9 @@ namespace RepCommon
 
             try
             {
-                string Barcode = System.Convert.ToInt64(Ean).ToString("g13");
+                byte[] Barcode = Array.ConvertAll(System.Convert.ToInt64(Ean).ToString("0000000000000").ToCharArray(), c => (byte)(c - '0'));
                 char[] Car = new char[16];
-                int Valint = Convert.ToInt32(Barcode[1]);
+                int Valint = Barcode[0];
                 Car[0] = (char)ParG[Valint, 0];
                 Car[1] = '!';
                 Car[2] = (char)(ParG[Valint, 1] + Barcode[1]);

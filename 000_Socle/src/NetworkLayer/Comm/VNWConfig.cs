@@ -1,0 +1,15 @@
+using TemplateObjet;
+
+namespace NetworkLayer.Comm
+{
+	/// <summary>
+	/// Réglages du service, lus depuis le fichier XML donné au démarrage.
+	/// </summary>
+	public class VNWConfig : SerializableXml<VNWConfig>
+	{
+		/// <summary>Chaîne de connexion Npgsql à la base Polaris.</summary>
+		public string ConnectionString = "";
+		/// <summary>Dossier de travail du service (journaux, fichiers échangés).</summary>
+		public string ZonePath = "";
+	}
+}

@@ -1,0 +1,9 @@
+namespace RepCommon
+{
+	/// <summary>
+	/// Tables du schéma que calcule un ISchemaHandler.
+	/// </summary>
+	public class InfoTables
+	{
+	}
+}

@@ -1,0 +1,10 @@
+namespace TemplateObjet
+{
+	/// <summary>
+	/// Alignement du contenu d'une cellule de browse.
+	/// </summary>
+	public enum PContentAlignment
+	{
+		MiddleLeft
+	}
+}

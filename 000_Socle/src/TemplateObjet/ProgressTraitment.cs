@@ -1,0 +1,9 @@
+namespace TemplateObjet
+{
+	/// <summary>
+	/// Suivi d'un traitement long (progression, annulation).
+	/// </summary>
+	public class ProgressTraitment
+	{
+	}
+}

@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+
+namespace logger
+{
+	/// <summary>
+	/// Journal d'une opération : chaque ligne va à la console et au fichier du journal.
+	/// </summary>
+	public class ULog
+	{
+		private static readonly object _Verrou = new object();
+		public readonly string Operation;
+		public readonly string FilePath;
+
+		public ULog(string operation, string filePath)
+		{
+			Operation = operation;
+			FilePath = filePath;
+		}
+
+		private void Write(string niveau, string message)
+		{
+			string ligne = string.Format("{0:yyyy-MM-dd HH:mm:ss} [{1}] {2}: {3}", DateTime.Now, Operation, niveau, message);
+			lock (_Verrou)
+			{
+				Console.WriteLine(ligne);
+				File.AppendAllText(FilePath, ligne + Environment.NewLine);
+			}
+		}
+
+		public void Info(string message)
+		{
+			Write("INFO", message);
+		}
+
+		public void Error(Exception e)
+		{
+			Write("ERREUR", e.ToString());
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace sydaZo.TransportIntegration.WebserviceColissimo
+{
+	/// <summary>
+	/// Commande envoyée au web service Colissimo.
+	/// </summary>
+	public interface IColissimoCmd
+	{
+	}
+}
