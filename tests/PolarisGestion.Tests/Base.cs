@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using NetworkLayer.Comm;
+using RepGestionBase;
+using RepGestionBase.Replication;
+using TemplateObjet;
 
 namespace PolarisGestion.Tests
 {
@@ -16,6 +19,28 @@ namespace PolarisGestion.Tests
 				throw new InvalidOperationException("POLARIS_CONNECTION n'est pas défini : lancer les tests par bash tests/run");
 			string zone = Path.Combine(Path.GetTempPath(), "polaris-zone-" + Guid.NewGuid().ToString("N"));
 			return new VNWConfig { ConnectionString = connexion, ZonePath = zone };
+		}
+
+		private static ReplicationDaemon _Daemon;
+
+		/// <summary>
+		/// Le service de réplication des tests, sur la base de test.
+		/// </summary>
+		public static ReplicationDaemon Daemon
+		{
+			get
+			{
+				lock (typeof(Base))
+					return _Daemon ?? (_Daemon = new ReplicationDaemon(Config()));
+			}
+		}
+
+		/// <summary>
+		/// Un contexte de traitement du service, comme le service les crée.
+		/// </summary>
+		public static ContexteReplicateur Contexte()
+		{
+			return Daemon.CreateContext(new ProgressTraitment());
 		}
 	}
 }

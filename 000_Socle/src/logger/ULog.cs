@@ -33,6 +33,15 @@ namespace logger
 			Write("INFO", message);
 		}
 
+		/// <summary>
+		/// Ouvre une étape du journal : son libellé est écrit tout de suite.
+		/// </summary>
+		public LogProcess Do(string format, params object[] args)
+		{
+			Write("ETAPE", string.Format(format, args));
+			return new LogProcess();
+		}
+
 		public void Error(Exception e)
 		{
 			Write("ERREUR", e.ToString());

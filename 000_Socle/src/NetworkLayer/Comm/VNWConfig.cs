@@ -11,5 +11,10 @@ namespace NetworkLayer.Comm
 		public string ConnectionString = "";
 		/// <summary>Dossier de travail du service (journaux, fichiers échangés).</summary>
 		public string ZonePath = "";
+		/// <summary>Numéro de ce nœud de réplication.</summary>
+		public long NoReplicateur = 1;
+		/// <summary>Nom public du service et son port HTTPS, pour les adresses données aux applications.</summary>
+		public string Domain = "localhost";
+		public int SecuredPort = 443;
 	}
 }

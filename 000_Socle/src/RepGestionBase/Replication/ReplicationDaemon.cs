@@ -14,11 +14,20 @@ namespace RepGestionBase.Replication
 	public class ReplicationDaemon : VNWDaemon
 	{
 		public readonly Pool SqlPool;
+		public readonly UCacheStore CacheStore = new UCacheStore();
 
 		public ReplicationDaemon(VNWConfig config)
 			: base(config, "SERVREP")
 		{
 			SqlPool = new Pool(config.ConnectionString);
+		}
+
+		/// <summary>
+		/// Contexte d'un traitement du service, sur une connexion du pool rendue à sa libération.
+		/// </summary>
+		public ContexteReplicateur CreateContext(ProgressTraitment traitment)
+		{
+			return new ContexteReplicateur(this, SqlPool.GetConnection(traitment), Log, traitment);
 		}
 
 		public override void Start()

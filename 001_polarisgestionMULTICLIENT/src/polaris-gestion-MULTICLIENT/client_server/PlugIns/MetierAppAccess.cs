@@ -7,15 +7,12 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
-using RepClient.Metier;
-using RepMetier.Msg;
 using TemplateObjet;
 using TemplateObjet.API;
 using IOLicence;
 using IOLicence.V2;
 using System.Linq;
 using System.Text;
-using TemplateObjet.Collections;
 
 namespace norroZo.Core
 {
@@ -89,7 +86,7 @@ namespace norroZo.Core
         public MetierAppAccess()
         {
             TransactionClient = false;
-            RepPriorities = RepPriorities.Haute;
+            RepPriorities = RepPriorities.High;
         }
 
         protected override TClassTable[] NewClass(TClassTable Parent, ContexteCMetier ContexteCMetier)

@@ -6,8 +6,6 @@ using RepMetier;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using RepClient.Metier;
-using RepMetier.Msg;
 using TemplateObjet;
 using TemplateObjet.API;
 
@@ -40,7 +38,7 @@ namespace norroZo.Core
         public MetierAppExterne()
         {
             TransactionClient = false;
-            RepPriorities = RepPriorities.Haute;
+            RepPriorities = RepPriorities.High;
         }
 
         protected override TClassTable[] NewClass(TClassTable Parent, ContexteCMetier ContexteCMetier)

@@ -1,0 +1,26 @@
+using System.Data;
+using logger;
+using RepGestionBase.Replication;
+using TemplateObjet;
+
+namespace RepGestionBase
+{
+	/// <summary>
+	/// Contexte métier d'un traitement du service de réplication.
+	/// </summary>
+	public class ContexteReplicateur : ContexteMetier
+	{
+		public readonly ReplicationDaemon Daemon;
+
+		public ContexteReplicateur(ReplicationDaemon daemon, IDbConnection sqlConnection, ULog logs, ProgressTraitment progressTraitment)
+			: base(sqlConnection, logs, daemon.CacheStore, daemon.Config.NoReplicateur, progressTraitment)
+		{
+			Daemon = daemon;
+		}
+
+		public override void Dispose()
+		{
+			Daemon.SqlPool.Delock(SqlConnection);
+		}
+	}
+}
