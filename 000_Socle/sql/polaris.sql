@@ -71,3 +71,61 @@ CREATE TABLE app_externe (
 	t_lastmodif timestamp
 );
 CREATE TRIGGER app_externe_lastmodif BEFORE INSERT OR UPDATE ON app_externe FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+
+-- Messagerie interne (MetierMsg) : le message, une ligne par destinataire, ses pièces jointes
+CREATE TABLE msg (
+	no_msg bigserial PRIMARY KEY,
+	expediteur text,
+	sujet text,
+	corps text,
+	dossier text,
+	priorite integer NOT NULL DEFAULT 0,
+	date_envoi timestamp,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE TRIGGER msg_lastmodif BEFORE INSERT OR UPDATE ON msg FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+
+CREATE TABLE msg_destinataire (
+	no_msg_destinataire bigserial PRIMARY KEY,
+	no_msg bigint NOT NULL REFERENCES msg,
+	destinataire text NOT NULL,
+	lu integer NOT NULL DEFAULT 0,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE INDEX msg_destinataire_destinataire ON msg_destinataire (destinataire);
+CREATE TRIGGER msg_destinataire_lastmodif BEFORE INSERT OR UPDATE ON msg_destinataire FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+
+CREATE TABLE msg_attachement (
+	no_msg_attachement bigserial PRIMARY KEY,
+	no_msg bigint NOT NULL REFERENCES msg,
+	nom text,
+	donnees bytea,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE TRIGGER msg_attachement_lastmodif BEFORE INSERT OR UPDATE ON msg_attachement FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+
+-- File des messages à distribuer par le serveur (UMessage.Send, UMessageHandler) ; etat 1 = rejeté
+CREATE TABLE umessage (
+	no_umessage bigserial PRIMARY KEY,
+	expediteur text,
+	sender_name text,
+	system_name text,
+	sender text,
+	sujet text,
+	corps text,
+	dossier text,
+	priorite integer NOT NULL DEFAULT 0,
+	destinataires text NOT NULL,
+	etat integer NOT NULL DEFAULT 0,
+	rejets text
+);
+
+CREATE TABLE umessage_attachement (
+	no_umessage_attachement bigserial PRIMARY KEY,
+	no_umessage bigint NOT NULL REFERENCES umessage,
+	nom text,
+	donnees bytea
+);

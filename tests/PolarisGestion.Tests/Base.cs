@@ -18,7 +18,7 @@ namespace PolarisGestion.Tests
 			if (string.IsNullOrEmpty(connexion))
 				throw new InvalidOperationException("POLARIS_CONNECTION n'est pas défini : lancer les tests par bash tests/run");
 			string zone = Path.Combine(Path.GetTempPath(), "polaris-zone-" + Guid.NewGuid().ToString("N"));
-			return new VNWConfig { ConnectionString = connexion, ZonePath = zone };
+			return new VNWConfig { ConnectionString = connexion, ZonePath = zone, SmtpPort = int.Parse(Environment.GetEnvironmentVariable("POLARIS_SMTP_PORT") ?? "25") };
 		}
 
 		private static ReplicationDaemon _Daemon;
@@ -33,6 +33,31 @@ namespace PolarisGestion.Tests
 				lock (typeof(Base))
 					return _Daemon ?? (_Daemon = new ReplicationDaemon(Config()));
 			}
+		}
+
+		private static bool _Demarre;
+
+		/// <summary>
+		/// Démarre une fois le service des tests (ses services, dont la distribution des messages).
+		/// </summary>
+		public static void DemarreServeur()
+		{
+			lock (typeof(Base))
+			{
+				if (!_Demarre)
+					Daemon.Start();
+				_Demarre = true;
+			}
+		}
+
+		/// <summary>
+		/// Attend que la condition soit vraie, au plus dix secondes.
+		/// </summary>
+		public static bool Attend(Func<bool> condition)
+		{
+			for (int i = 0; i < 100 && !condition(); i++)
+				System.Threading.Thread.Sleep(100);
+			return condition();
 		}
 
 		/// <summary>

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace PolarisGestion.Tests
 {
+	[Collection("Serveur")]
 	public class ReplicationDaemonTests
 	{
 		[Fact]

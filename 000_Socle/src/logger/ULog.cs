@@ -39,7 +39,22 @@ namespace logger
 		public LogProcess Do(string format, params object[] args)
 		{
 			Write("ETAPE", string.Format(format, args));
-			return new LogProcess();
+			return new LogProcess(null);
+		}
+
+		/// <summary>
+		/// Ouvre une étape dont la fin est aussi écrite, avec sa durée.
+		/// </summary>
+		public LogProcess DoAndLog(string format, params object[] args)
+		{
+			string libelle = string.Format(format, args);
+			Write("ETAPE", libelle);
+			return new LogProcess(duree => Write("FIN", libelle + " (" + duree + ")"));
+		}
+
+		public void Warning(string format, params object[] args)
+		{
+			Write("ATTENTION", string.Format(format, args));
 		}
 
 		public void Error(Exception e)

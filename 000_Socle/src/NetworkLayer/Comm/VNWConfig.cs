@@ -16,5 +16,9 @@ namespace NetworkLayer.Comm
 		/// <summary>Nom public du service et son port HTTPS, pour les adresses données aux applications.</summary>
 		public string Domain = "localhost";
 		public int SecuredPort = 443;
+		/// <summary>Serveur SMTP des e-mails envoyés par le service, et l'adresse d'expédition par défaut.</summary>
+		public string SmtpServer = "127.0.0.1";
+		public int SmtpPort = 25;
+		public string SmtpFrom = "polaris@localhost";
 	}
 }

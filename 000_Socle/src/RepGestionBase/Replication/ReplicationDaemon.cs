@@ -3,6 +3,7 @@ using System.Data;
 using LoadResources;
 using NetworkLayer.Comm;
 using Npgsql;
+using RepGestionBase.Utilitaire.IMessage;
 using RepGestionSQL;
 using TemplateObjet;
 
@@ -15,11 +16,13 @@ namespace RepGestionBase.Replication
 	{
 		public readonly Pool SqlPool;
 		public readonly UCacheStore CacheStore = new UCacheStore();
+		public readonly UMessageHandler MessageHandler;
 
 		public ReplicationDaemon(VNWConfig config)
 			: base(config, "SERVREP")
 		{
 			SqlPool = new Pool(config.ConnectionString);
+			MessageHandler = new UMessageHandler(this);
 		}
 
 		/// <summary>
@@ -46,10 +49,12 @@ namespace RepGestionBase.Replication
 			{
 				SqlPool.Delock(connection);
 			}
+			MessageHandler.Start();
 		}
 
 		public override void Stop()
 		{
+			MessageHandler.Stop();
 			NpgsqlConnection.ClearAllPools();
 			Log.Info(LoadPack.Translate("Service de réplication arrêté"));
 		}
