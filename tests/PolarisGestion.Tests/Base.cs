@@ -51,11 +51,11 @@ namespace PolarisGestion.Tests
 		}
 
 		/// <summary>
-		/// Attend que la condition soit vraie, au plus dix secondes.
+		/// Attend que la condition soit vraie, au plus secondes secondes.
 		/// </summary>
-		public static bool Attend(Func<bool> condition)
+		public static bool Attend(Func<bool> condition, int secondes = 10)
 		{
-			for (int i = 0; i < 100 && !condition(); i++)
+			for (int i = 0; i < secondes * 10 && !condition(); i++)
 				System.Threading.Thread.Sleep(100);
 			return condition();
 		}

@@ -1,3 +1,5 @@
+using System;
+
 namespace LoadResources
 {
 	/// <summary>
@@ -9,6 +11,43 @@ namespace LoadResources
 		public static string Translate(string text)
 		{
 			return text;
+		}
+
+		/// <summary>
+		/// Marque un texte à traduire plus tard (à l'affichage) et le rend tel quel.
+		/// </summary>
+		public static string PseudoTranslate(string text)
+		{
+			return text;
+		}
+
+		public static string StringFormat(string format, params object[] args)
+		{
+			return string.Format(Translate(format), args);
+		}
+
+		/// <summary>
+		/// Taille lisible (octets, Ko, Mo, Go).
+		/// </summary>
+		public static string FormatSize(bool abrege, long octets)
+		{
+			string[] unites = abrege ? new[] { "o", "Ko", "Mo", "Go" } : new[] { "octets", "kilo-octets", "méga-octets", "giga-octets" };
+			double taille = octets;
+			int unite = 0;
+			while (taille >= 1024 && unite < unites.Length - 1)
+			{
+				taille /= 1024;
+				unite++;
+			}
+			return string.Format("{0:0.#} {1}", taille, unites[unite]);
+		}
+
+		/// <summary>
+		/// Version du produit (celle de la bibliothèque Polaris).
+		/// </summary>
+		public static Version ProductVersion
+		{
+			get { return typeof(LoadPack).Assembly.GetName().Version; }
 		}
 	}
 }

@@ -1,10 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using logger;
 using RepCommon;
+using RepCommon.Constantes;
+using RepGestionBase.Replication;
 using RepGestionSQL;
 using TemplateObjet;
+using TemplateObjet.API;
 
 namespace RepGestionBase
 {
@@ -13,14 +17,18 @@ namespace RepGestionBase
 	/// </summary>
 	public class ContexteMetier : IDisposable
 	{
+		public readonly Pool Pool;
 		public readonly IDbConnection SqlConnection;
 		public readonly ULog Logs;
 		public readonly UCacheStore CacheStore;
 		public readonly long NoReplicateur;
 		public readonly ProgressTraitment ProgressTraitment;
+		/// <summary>Profil au nom duquel le traitement est fait.</summary>
+		public string NoProfil;
 
-		public ContexteMetier(IDbConnection sqlConnection, ULog logs, UCacheStore cacheStore, long noReplicateur, ProgressTraitment progressTraitment)
+		public ContexteMetier(Pool pool, IDbConnection sqlConnection, ULog logs, UCacheStore cacheStore, long noReplicateur, ProgressTraitment progressTraitment)
 		{
+			Pool = pool;
 			SqlConnection = sqlConnection;
 			Logs = logs;
 			CacheStore = cacheStore;
@@ -58,6 +66,61 @@ namespace RepGestionBase
 						parLigne(result);
 				}
 			}
+		}
+
+		/// <summary>
+		/// Transmet le travail au réplicateur ; sur ce nœud il est appliqué à la base, et rend les numéros donnés.
+		/// </summary>
+		public NoReturns SendToReplicateur(RepJob job)
+		{
+			return new Operation(job).TraitementOperation(ProgressTraitment, new RepEnvironment(CacheStore), SqlConnection);
+		}
+
+		public NoReturns SendToReplicateur(Instructions instructions, RepPriorities priorite, JobTypes type, object etat, bool attendre)
+		{
+			RepJob job = new RepJob();
+			job.Instructions.AddRange(instructions);
+			return SendToReplicateur(job);
+		}
+
+		public NoReturns SendToReplicateur(Instruction instruction, RepPriorities priorite, JobTypes type, object etat, bool attendre)
+		{
+			return SendToReplicateur(new RepJob(instruction));
+		}
+
+		private ParamsUtilisateur _UserParams;
+
+		/// <summary>
+		/// Les paramètres que lit le traitement fait dans ce contexte.
+		/// </summary>
+		public ParamsUtilisateur UserParams
+		{
+			get
+			{
+				if (_UserParams == null)
+					_UserParams = new ParamsUtilisateur(this);
+				return _UserParams;
+			}
+		}
+
+		private static readonly Dictionary<string, int> _LongueursColonnes = new Dictionary<string, int>();
+
+		/// <summary>
+		/// Le texte coupé à la longueur de la colonne (character_maximum_length, lue une fois dans la base), son dernier
+		/// caractère remplacé par fin quand il est coupé ; rendu tel quel quand la colonne n'a pas de longueur (text).
+		/// </summary>
+		public string TruncField(string valeur, string table, string colonne, char fin)
+		{
+			string cle = table + "." + colonne;
+			int longueur;
+			lock (_LongueursColonnes)
+				if (!_LongueursColonnes.TryGetValue(cle, out longueur))
+				{
+					longueur = SqlQueryScalar(string.Format("SELECT character_maximum_length FROM information_schema.columns WHERE table_schema = current_schema() AND table_name = '{0}' AND column_name = '{1}'",
+						StringSQL.AddSlash(table), StringSQL.AddSlash(colonne)), 0);
+					_LongueursColonnes.Add(cle, longueur);
+				}
+			return longueur > 0 ? FormatString.Trunc(valeur, longueur, fin) : valeur;
 		}
 
 		public virtual void Dispose()

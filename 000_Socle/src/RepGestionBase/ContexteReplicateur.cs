@@ -13,7 +13,7 @@ namespace RepGestionBase
 		public readonly ReplicationDaemon Daemon;
 
 		public ContexteReplicateur(ReplicationDaemon daemon, IDbConnection sqlConnection, ULog logs, ProgressTraitment progressTraitment)
-			: base(sqlConnection, logs, daemon.CacheStore, daemon.Config.NoReplicateur, progressTraitment)
+			: base(daemon.SqlPool, sqlConnection, logs, daemon.CacheStore, daemon.Config.NoReplicateur, progressTraitment)
 		{
 			Daemon = daemon;
 		}

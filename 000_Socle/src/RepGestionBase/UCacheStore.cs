@@ -11,6 +11,9 @@ namespace RepGestionBase
 		private readonly Dictionary<string, object> _Caches = new Dictionary<string, object>();
 		private readonly List<Action<string>> _TableChanged = new List<Action<string>>();
 
+		/// <summary>Une table a changé (les services qui en dépendent s'y abonnent).</summary>
+		public event Action<string> Changed;
+
 		/// <summary>
 		/// Le cache du nom que donne la fabrique, créé au premier appel.
 		/// </summary>
@@ -36,6 +39,8 @@ namespace RepGestionBase
 			lock (_Caches)
 				foreach (Action<string> tableChanged in _TableChanged)
 					tableChanged(table);
+			if (Changed != null)
+				Changed(table);
 		}
 	}
 }

@@ -55,9 +55,16 @@ namespace RepMetier
 		/// </summary>
 		public void Sauvegarde(ContexteMetier ctx)
 		{
-			List<int> erreurs = ListCheckData(ctx);
-			if (erreurs.Count > 0)
-				throw new LException("Enregistrement impossible de {0} : erreur(s) {1}", GetType().Name, string.Join(", ", erreurs));
+			Sauvegarde(ctx, true);
+		}
+
+		/// <summary>
+		/// Insère ou met à jour les lignes de l'objet ; avec controle, après l'avoir contrôlé (ListCheckData) : une erreur
+		/// empêche alors l'enregistrement. Sans controle, les données enregistrées telles quelles (mise à jour partielle).
+		/// </summary>
+		public virtual void Sauvegarde(ContexteMetier ctx, bool controle)
+		{
+			Controle(ctx, controle);
 
 			IDbTransaction transaction = TransactionClient ? ctx.SqlConnection.BeginTransaction() : null;
 			try
@@ -75,6 +82,18 @@ namespace RepMetier
 			}
 			foreach (TClassTable table in _Tables)
 				ctx.CacheStore.TableChanged(table.RefTable.Table);
+		}
+
+		/// <summary>
+		/// Avec controle, lève une exception si l'objet a des erreurs (ListCheckData).
+		/// </summary>
+		protected void Controle(ContexteMetier ctx, bool controle)
+		{
+			if (!controle)
+				return;
+			List<int> erreurs = ListCheckData(ctx);
+			if (erreurs.Count > 0)
+				throw new LException("Enregistrement impossible de {0} : erreur(s) {1}", GetType().Name, string.Join(", ", erreurs));
 		}
 	}
 }

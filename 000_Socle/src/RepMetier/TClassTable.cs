@@ -71,6 +71,7 @@ namespace RepMetier
 				return;
 			Dictionary<string, Type> types = RefTable.Colonnes(connection);
 			List<string> colonnes = _Modifiees.ToList();
+			bool cleImposee = Creation && _Modifiees.Contains(RefTable.Cle);
 			using (IDbCommand command = connection.CreateCommand())
 			{
 				command.Transaction = transaction;
@@ -99,12 +100,28 @@ namespace RepMetier
 					if (reader.Read())
 						Remplir(reader);
 			}
+			if (cleImposee)
+				AvanceSequence(connection, transaction);
+		}
+
+		/// <summary>
+		/// Après l'insertion d'une ligne à numéro imposé, la séquence de la clé repart au-delà du plus grand numéro
+		/// (les lignes créées ensuite ne le reprennent pas).
+		/// </summary>
+		private void AvanceSequence(IDbConnection connection, IDbTransaction transaction)
+		{
+			using (IDbCommand command = connection.CreateCommand())
+			{
+				command.Transaction = transaction;
+				command.CommandText = string.Format("SELECT setval(pg_get_serial_sequence('{0}', '{1}'), (SELECT MAX({1}) FROM {0}))", RefTable.Table, RefTable.Cle);
+				command.ExecuteScalar();
+			}
 		}
 
 		/// <summary>
 		/// La valeur convertie au type de sa colonne (un "1" pour une colonne entière, une énumération en nombre).
 		/// </summary>
-		private static object ValeurSQL(object valeur, Type type)
+		internal static object ValeurSQL(object valeur, Type type)
 		{
 			if (valeur == null)
 				return DBNull.Value;

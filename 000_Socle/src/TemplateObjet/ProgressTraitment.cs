@@ -1,9 +1,47 @@
+using System.IO;
+using System.Threading;
+
 namespace TemplateObjet
 {
 	/// <summary>
-	/// Suivi d'un traitement long (progression, annulation).
+	/// Suivi d'un traitement long : son annulation, que le traitement vérifie à chaque étape.
 	/// </summary>
 	public class ProgressTraitment
 	{
+		private readonly ManualResetEvent _Annule = new ManualResetEvent(false);
+
+		public void Cancel()
+		{
+			_Annule.Set();
+		}
+
+		/// <summary>
+		/// Lève CancelException si le traitement a été annulé.
+		/// </summary>
+		public void CancelCheck()
+		{
+			if (_Annule.WaitOne(0))
+				throw new CancelException();
+		}
+
+		/// <summary>
+		/// Attend, l'annulation interrompant l'attente.
+		/// </summary>
+		public void CancelableSleep(int millisecondes)
+		{
+			_Annule.WaitOne(millisecondes);
+			CancelCheck();
+		}
+
+		public void Copy(Stream source, Stream destination)
+		{
+			byte[] tampon = new byte[81920];
+			int lus;
+			while ((lus = source.Read(tampon, 0, tampon.Length)) > 0)
+			{
+				CancelCheck();
+				destination.Write(tampon, 0, lus);
+			}
+		}
 	}
 }

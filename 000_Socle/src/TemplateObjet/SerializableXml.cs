@@ -25,6 +25,21 @@ namespace TemplateObjet
 		}
 
 		/// <summary>
+		/// Relit l'objet depuis un lecteur de document XML ; null si le document ne se décode pas.
+		/// </summary>
+		public static T LoadFromXML(TextReader reader)
+		{
+			try
+			{
+				return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+			}
+			catch (Exception)
+			{
+				return null;
+			}
+		}
+
+		/// <summary>
 		/// Relit l'objet depuis son document XML ; lève une exception si le document ne se décode pas.
 		/// </summary>
 		public static T LoadFromXMLWithError(string xml)

@@ -52,9 +52,40 @@ namespace logger
 			return new LogProcess(duree => Write("FIN", libelle + " (" + duree + ")"));
 		}
 
+		public void Debug(string format, params object[] args)
+		{
+			Write("DEBUG", string.Format(format, args));
+		}
+
+		/// <summary>
+		/// Étape en cours dans une étape ouverte.
+		/// </summary>
+		public void DoStep(string format, params object[] args)
+		{
+			Write("ETAPE", string.Format(format, args));
+		}
+
+		/// <summary>
+		/// Modification faite par le traitement.
+		/// </summary>
+		public void DoChange(string format, params object[] args)
+		{
+			Write("MODIF", string.Format(format, args));
+		}
+
 		public void Warning(string format, params object[] args)
 		{
 			Write("ATTENTION", string.Format(format, args));
+		}
+
+		public void Warning(Exception e)
+		{
+			Write("ATTENTION", e.Message);
+		}
+
+		public void Error(string format, params object[] args)
+		{
+			Write("ERREUR", string.Format(format, args));
 		}
 
 		public void Error(Exception e)

@@ -268,7 +268,7 @@ namespace sydaZo.IPSIO
 									{
 										current.NoMagasinsStockDiff = current.NoMagasinsStockDiff + ", " + SqlDataResult.DataReader.GetString(0);
 									}
-									if (SqlDataResult.DataReader.GetInt64(1) >= 0L)
+									if (SqlDataResult.DataReader.GetInt64(1) > 0L)
 									{
 										current.NoMagasinsPV = current.NoMagasinsPV + ", " + SqlDataResult.DataReader.GetString(0);
 									}

@@ -13,6 +13,8 @@ namespace NetworkLayer.Comm
 		public string ZonePath = "";
 		/// <summary>Numéro de ce nœud de réplication.</summary>
 		public long NoReplicateur = 1;
+		/// <summary>Numéro de licence de cette installation.</summary>
+		public string LicenceID = "";
 		/// <summary>Nom public du service et son port HTTPS, pour les adresses données aux applications.</summary>
 		public string Domain = "localhost";
 		public int SecuredPort = 443;

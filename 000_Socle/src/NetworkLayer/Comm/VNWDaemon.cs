@@ -18,14 +18,6 @@ namespace NetworkLayer.Comm
 			Log = Logs.CreateLogOperation(name);
 		}
 
-		/// <summary>
-		/// L'environnement public du service (nom et port) : celui de ses réglages.
-		/// </summary>
-		public VNWConfig Env
-		{
-			get { return Config; }
-		}
-
 		public abstract void Start();
 
 		public abstract void Stop();

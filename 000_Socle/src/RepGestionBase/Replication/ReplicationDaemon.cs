@@ -3,26 +3,40 @@ using System.Data;
 using LoadResources;
 using NetworkLayer.Comm;
 using Npgsql;
+using RepCommon.Utilitaires;
 using RepGestionBase.Utilitaire.IMessage;
 using RepGestionSQL;
+using sydaZo.IPSIO;
 using TemplateObjet;
 
 namespace RepGestionBase.Replication
 {
 	/// <summary>
-	/// Le service de réplication (SERVREP) : sa base Polaris et les services qui s'y accrochent.
+	/// Le service de réplication (SERVREP) : sa base Polaris et les services qui s'y accrochent
+	/// (distribution des messages, réplication des sites GARVAREN).
 	/// </summary>
 	public class ReplicationDaemon : VNWDaemon
 	{
 		public readonly Pool SqlPool;
 		public readonly UCacheStore CacheStore = new UCacheStore();
 		public readonly UMessageHandler MessageHandler;
+		private ProgressTraitment _GeneralTraitment = new ProgressTraitment();
+		/// <summary>La réplication vers les sites GARVAREN, démarrée avec le service.</summary>
+		public garvarenPushToServer Garvaren { get; private set; }
 
 		public ReplicationDaemon(VNWConfig config)
 			: base(config, "SERVREP")
 		{
 			SqlPool = new Pool(config.ConnectionString);
 			MessageHandler = new UMessageHandler(this);
+		}
+
+		/// <summary>
+		/// L'environnement du service (nom public, port, licence) : celui de ses réglages.
+		/// </summary>
+		public VNWConfig Environment
+		{
+			get { return Config; }
 		}
 
 		/// <summary>
@@ -33,10 +47,48 @@ namespace RepGestionBase.Replication
 			return new ContexteReplicateur(this, SqlPool.GetConnection(traitment), Log, traitment);
 		}
 
+		/// <summary>
+		/// Contexte d'un traitement fait au nom d'un profil.
+		/// </summary>
+		public ContexteReplicateur CreateContext(ProgressTraitment traitment, string noProfil)
+		{
+			ContexteReplicateur ctx = CreateContext(traitment);
+			ctx.NoProfil = noProfil;
+			return ctx;
+		}
+
+		public RepEnvironment CreateEnvironment()
+		{
+			return new RepEnvironment(CacheStore);
+		}
+
+		/// <summary>
+		/// Le traitement général du service, annulé à son arrêt.
+		/// </summary>
+		public ProgressTraitment GetGeneralTraitment()
+		{
+			return _GeneralTraitment;
+		}
+
+		/// <summary>
+		/// Avis aux sessions connectées au service sur le canal ; aucune session ne se connecte à ce service,
+		/// l'avis est écrit au journal.
+		/// </summary>
+		public void Notify(ProgressTraitment traitment, string canal, string message, SessionType sessions)
+		{
+			Log.Info(string.Format("[{0}] {1}", canal, message));
+		}
+
+		public void Notify(ProgressTraitment traitment, string canal, string message)
+		{
+			Notify(traitment, canal, message, SessionType.All);
+		}
+
 		public override void Start()
 		{
 			Log.Info(LoadPack.Translate("Démarrage du service de réplication"));
-			IDbConnection connection = SqlPool.GetConnection(new ProgressTraitment());
+			_GeneralTraitment = new ProgressTraitment();
+			IDbConnection connection = SqlPool.GetConnection(_GeneralTraitment);
 			try
 			{
 				using (IDbCommand command = connection.CreateCommand())
@@ -50,10 +102,16 @@ namespace RepGestionBase.Replication
 				SqlPool.Delock(connection);
 			}
 			MessageHandler.Start();
+			Garvaren = new garvarenPushToServer(this, _GeneralTraitment);
+			CacheStore.Changed += Garvaren.Invalidate;
+			Garvaren.Start();
 		}
 
 		public override void Stop()
 		{
+			_GeneralTraitment.Cancel();
+			CacheStore.Changed -= Garvaren.Invalidate;
+			Garvaren.Stop();
 			MessageHandler.Stop();
 			NpgsqlConnection.ClearAllPools();
 			Log.Info(LoadPack.Translate("Service de réplication arrêté"));

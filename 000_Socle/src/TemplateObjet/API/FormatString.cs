@@ -1,3 +1,8 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using RepGestionBase;
+
 namespace TemplateObjet.API
 {
 	public static class FormatString
@@ -17,6 +22,32 @@ namespace TemplateObjet.API
 		{
 			if (texte == null || texte.Length <= longueur) return texte;
 			return texte.Substring(0, longueur - 1) + fin;
+		}
+
+		/// <summary>
+		/// Le texte est un numéro de téléphone (un + d'indicatif possible, puis 6 à 15 chiffres ; espaces, points, tirets
+		/// et parenthèses ignorés) ; avec mobile, un numéro de portable du pays : il suit un des formats de portable du pays
+		/// (pays.format_tel_mobile, séparés par ; | ou , ; # y tient lieu d'un chiffre, ex. « 06########;07######## »).
+		/// </summary>
+		public static bool IsPhone(string telephone, ParamsUtilisateur userParams, long noPays, bool mobile)
+		{
+			string numero = SansSeparateurs(telephone);
+			if (!Regex.IsMatch(numero, @"^\+?[0-9]{6,15}$"))
+				return false;
+			if (!mobile)
+				return true;
+			foreach (string format in userParams.GetFormatTelMobile(noPays).Split(new[] { ';', '|', ',' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				string masque = SansSeparateurs(format);
+				if (masque.Length == numero.Length && masque.Zip(numero, (m, c) => m == '#' ? char.IsDigit(c) : m == c).All(ok => ok))
+					return true;
+			}
+			return false;
+		}
+
+		private static string SansSeparateurs(string texte)
+		{
+			return new string((texte ?? "").Where(c => !char.IsWhiteSpace(c) && c != '.' && c != '-' && c != '(' && c != ')').ToArray());
 		}
 	}
 }

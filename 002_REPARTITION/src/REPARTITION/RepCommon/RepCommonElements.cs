@@ -16,6 +16,7 @@ namespace RepCommon.Utilitaires
         RepService = 0x02,
         FrontEnd = 0x04,
         SOAP = 0x08,
+        SessionSQLNotification = 0x10,
         All = NoSessionYet | RepService | FrontEnd | SOAP
     }
 }

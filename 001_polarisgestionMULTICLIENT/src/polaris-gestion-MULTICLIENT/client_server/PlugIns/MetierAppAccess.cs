@@ -267,9 +267,9 @@ namespace norroZo.Core
             var appInfo = GetAppInfo();
             StringBuilder url = new StringBuilder();
             url.Append("https://");
-            url.Append(ctx.Daemon.Env.Domain);
+            url.Append(ctx.Daemon.Environment.Domain);
             url.Append(":");
-            url.Append(ctx.Daemon.Env.SecuredPort);
+            url.Append(ctx.Daemon.Environment.SecuredPort);
             if (appInfo.Path != null)
                 url.Append(appInfo.Path);
             else

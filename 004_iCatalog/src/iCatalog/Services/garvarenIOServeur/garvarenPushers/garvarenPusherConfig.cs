@@ -2,19 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using IOLicence;
-using Parametre;
 using RepCommon;
 using RepGestionBase;
-using RepGestionBase.Enums;
 using RepGestionSQL;
-using RepMetier.ParamGene;
 using TemplateObjet;
 using sydaZo;
 using sydaZo.GestionCdes;
 using sydaZo.GestionCdes.Enums;
 using sydaZo.Parametrage;
 using sydaZo.Parametrage.PaymentsConfig;
-using sydaZo_Server.IPSIO;
 
 namespace sydaZo.IPSIO.garvarenPushers
 {

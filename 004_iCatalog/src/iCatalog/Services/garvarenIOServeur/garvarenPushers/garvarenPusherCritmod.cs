@@ -1,14 +1,11 @@
 using System;
 using System.Text;
 using IOLicence;
-using Parametre;
 using RepCommon;
 using RepGestionBase;
 using RepGestionSQL;
-using RepMetier.ParamGene;
 using TemplateObjet;
 using sydaZo;
-using sydaZo_Server.IPSIO;
 
 namespace sydaZo.IPSIO.garvarenPushers
 {

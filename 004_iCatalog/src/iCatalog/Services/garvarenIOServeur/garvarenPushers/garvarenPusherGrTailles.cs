@@ -1,12 +1,9 @@
 using System;
 using IOLicence;
-using Parametre;
 using RepCommon;
 using RepGestionBase;
-using RepMetier.ParamGene;
 using TemplateObjet;
 using sydaZo;
-using sydaZo_Server.IPSIO;
 
 namespace sydaZo.IPSIO.garvarenPushers
 {

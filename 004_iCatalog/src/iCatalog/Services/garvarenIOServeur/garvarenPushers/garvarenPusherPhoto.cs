@@ -1,14 +1,11 @@
 using System;
 using System.Data.SqlClient;
 using IOLicence;
-using Parametre;
 using RepCommon;
 using RepGestionBase;
 using RepGestionSQL;
 using TemplateObjet;
-using RepMetier.ParamGene;
 using sydaZo;
-using sydaZo_Server.IPSIO;
 
 namespace sydaZo.IPSIO.garvarenPushers
 {

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Globalization;
 using RepGestionBase;
-using RepGestionBase.Tools;
-using RepGestionBase.Bases;
 using System.Web;
 using TemplateObjet;
 using LoadResources;
@@ -29,7 +27,7 @@ namespace sydaZo.IPSIO.garvarenPushers
     {
       PerformKeepOnly = false;
       this._Maps = new garvarenPusherMap[] {
-        garvarenPusherMap.Create("no_promosdetail", "t.no_prix_solde"),
+        garvarenPusherMap.Create("no_promosdetail", "t.no_soldeprix"),
         garvarenPusherMap.Create("no_promos", "t.no_entsol"),
         garvarenPusherMap.Create("a.no_critmod"),
         garvarenPusherMap.Create("a.no_libtaille"),           
@@ -67,7 +65,7 @@ namespace sydaZo.IPSIO.garvarenPushers
           for (int i = 1; i < 7; i++)
           {
             Str.Append(" OR ");
-            Str.Append(garvarenPusher.GARVARENMergeKey);
+            Str.Append(GARVARENMergeKey);
             Str.Append("*10+" + i + " IN ({0})");
           }
           Str.Append(")");

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using RepGestionBase;
-using RepGestionBase.Tools;
-using RepGestionBase.Bases;
 using System.Web;
 using TemplateObjet;
 using LoadResources;
@@ -47,7 +45,7 @@ namespace sydaZo.IPSIO.garvarenPushers
           for(int i=1;i<7;i++)
           {
             Str.Append(" OR ");
-            Str.Append(garvarenPusher.GARVARENMergeKey);
+            Str.Append(GARVARENMergeKey);
             Str.Append("*10+" + i + " IN ({0})");
           }                    
           Str.Append(")");

@@ -15,7 +15,6 @@ using System.Collections.Generic;
 
 using RepGestionBase;
 using RepGestionSQL;
-using RepGestionSQL.ORMs;
 using logger;
 
 using LoadResources;

@@ -9,13 +9,11 @@ namespace sydaZo.Importation.Requests
 	using ralrifen_Clients;
 	using sydaZo;
 	using sydaZo.GestionCdes;
-	using ralrifen_GestionStock;
 	using ralrifen_Ventes;
 	using norroZo;
 
 	using RepCommon;
 	using RepCommon.Constantes;
-	using RepCommon.Atomisation;
 
 	using InfosReaders;
 
@@ -23,7 +21,6 @@ namespace sydaZo.Importation.Requests
 	using TemplateObjet.API;
 
 	using RepMetier;
-	using RepMetier.Exceptions;
 
 	using LoadResources;
 
@@ -33,7 +30,6 @@ namespace sydaZo.Importation.Requests
 
 	using RepGestionBase;
 	using RepGestionBase.Replication;
-	using RepGestionBase.Utilitaire.TacheCron;
 
 	[XmlInclude(typeof(SOAPRequestMembre))]
 	[XmlInclude(typeof(SOAPRequestVisit))]
@@ -107,7 +103,7 @@ namespace sydaZo.Importation.Requests
 			if (Instructions.Count == 0)
 				return null;
 
-			return Context.SendToReplicateur(Instructions, RepPriorities.Haute, JobTypes.fullReplication, null, false);
+			return Context.SendToReplicateur(Instructions, RepPriorities.High, JobTypes.Standard, null, false);
 		}
 	}
 
@@ -319,7 +315,7 @@ namespace sydaZo.Importation.Requests
 			else
 			{
 				if (monadresse != null && NoAdresse != Adresses_no_adresse_famille)
-					Context.SendToReplicateur(new InstructionQuarantaine("adresses", NoAdresse, TypeQuarantaine.LocalQuarantaine), RepPriorities.Haute, JobTypes.fullReplication, null, false);
+					Context.SendToReplicateur(new InstructionQuarantaine("adresses", NoAdresse, TypeQuarantaine.Enable), RepPriorities.High, JobTypes.Standard, null, false);
 			}
 
 			return NoAdresse;

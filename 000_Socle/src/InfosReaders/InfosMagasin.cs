@@ -1,0 +1,18 @@
+namespace InfosReaders
+{
+	/// <summary>
+	/// Un magasin tel qu'il est lu (magasin), en lecture seule.
+	/// </summary>
+	public class InfosMagasin
+	{
+		public readonly string NoMagasin;
+		/// <summary>Pays du magasin ; null s'il n'en a pas.</summary>
+		public readonly string NoPays;
+
+		internal InfosMagasin(string noMagasin, string noPays)
+		{
+			NoMagasin = noMagasin;
+			NoPays = noPays;
+		}
+	}
+}
