@@ -509,6 +509,22 @@ CREATE TABLE si_theme (
 );
 CREATE TRIGGER si_theme_lastmodif BEFORE INSERT OR UPDATE ON si_theme FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
 
+-- Classifications publiées par site (lues par garvarenSite.CopySite)
+CREATE TABLE si_classification (
+	no_si_classification bigserial PRIMARY KEY,
+	no_classification bigint,
+	no_si_site bigint,
+	no_sequencephoto bigint,
+	libelle text,
+	description text,
+	smart_url text,
+	summary text,
+	ordre integer,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE TRIGGER si_classification_lastmodif BEFORE INSERT OR UPDATE ON si_classification FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+
 CREATE TABLE thememodele (
 	no_thememodele bigserial PRIMARY KEY,
 	no_modele bigint,

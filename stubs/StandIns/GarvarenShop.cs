@@ -515,7 +515,10 @@ namespace StandIns
 				{
 					if (_FilePop.Count == 0)
 						return "OK\n0\n";
+					// servi, il passe en fin de file : un message qui échoue chez le client ne bloque pas les suivants
 					MessagePop message = _FilePop[0];
+					_FilePop.RemoveAt(0);
+					_FilePop.Add(message);
 					journal = string.Format("{0} demande(s), tag {1}", message.Nombre, message.Tag);
 					return string.Format("OK\n{0}\n{1}\n{2}", message.Nombre, message.Tag, message.Xml);
 				}

@@ -1,8 +1,10 @@
 // Remplaçants (stand-ins) des serveurs extérieurs au produit, lancés à la main :
-//   StandIns.exe garvaren <port> <auth_id> <licence_id>   remplaçant d'une boutique web GARVAREN (voir GarvarenShop.cs)
+//   StandIns.exe garvaren <port> <auth_id> <licence_id> [<dossier>]   remplaçant d'une boutique web GARVAREN (voir
+//   GarvarenShop.cs) ; chaque fichier SOAPMsg (*.xml) déposé dans le dossier est mis en file pour « pop ».
 // Tourne jusqu'à Ctrl+C.
 
 using System;
+using System.IO;
 using System.Threading;
 
 namespace StandIns
@@ -12,9 +14,9 @@ namespace StandIns
 		public static int Main(string[] args)
 		{
 			int port;
-			if (args.Length != 4 || args[0] != "garvaren" || !int.TryParse(args[1], out port) || port < 0 || port > 65535)
+			if ((args.Length != 4 && args.Length != 5) || args[0] != "garvaren" || !int.TryParse(args[1], out port) || port < 0 || port > 65535)
 			{
-				Console.Error.WriteLine("usage : StandIns.exe garvaren <port> <auth_id> <licence_id>   (port 0 : un port libre)");
+				Console.Error.WriteLine("usage : StandIns.exe garvaren <port> <auth_id> <licence_id> [<dossier>]   (port 0 : un port libre)");
 				return 2;
 			}
 
@@ -27,7 +29,14 @@ namespace StandIns
 					fin.Set();
 				};
 				Console.WriteLine("Boutique GARVAREN (remplaçant) : {0} (le client ajoute « core/io/ »), Ctrl+C pour arrêter", boutique.Url);
-				fin.WaitOne();
+				while (!fin.WaitOne(1000))
+					if (args.Length == 5)
+						foreach (string fichier in Directory.GetFiles(args[4], "*.xml"))
+						{
+							boutique.QueuePop(File.ReadAllText(fichier));
+							File.Delete(fichier);
+							Console.WriteLine("[GARVAREN] {0} mis en file pour pop", Path.GetFileName(fichier));
+						}
 			}
 			return 0;
 		}

@@ -77,7 +77,8 @@ namespace RepGestionBase.Replication
 	}
 
 	/// <summary>
-	/// Insertion d'une ligne, changée en mise à jour quand une ligne a déjà les mêmes numéros (colonnes no_*).
+	/// Insertion d'une ligne, changée en mise à jour quand la ligne existe : celle de sa clé no_&lt;table&gt; si elle
+	/// est donnée, sinon celle qui a les mêmes numéros (colonnes no_*).
 	/// </summary>
 	public class InstInsToUpdate : Instruction
 	{
@@ -91,8 +92,9 @@ namespace RepGestionBase.Replication
 
 		internal override void Applique(IDbConnection connection, NoReturns retours)
 		{
-			List<Field> cles = _Champs.Where(c => c.Name.StartsWith("no_")).ToList();
-			List<Field> valeurs = _Champs.Where(c => !c.Name.StartsWith("no_")).ToList();
+			Func<Field, bool> estCle = _Champs.Any(c => c.Name == "no_" + Table) ? (Func<Field, bool>)(c => c.Name == "no_" + Table) : c => c.Name.StartsWith("no_");
+			List<Field> cles = _Champs.Where(estCle).ToList();
+			List<Field> valeurs = _Champs.Where(c => !estCle(c)).ToList();
 			int modifiees = 0;
 			if (valeurs.Count > 0)
 				using (IDbCommand command = Commande(connection, "UPDATE " + Table + " SET " + Affectations(valeurs, ", ") + " WHERE "
