@@ -280,6 +280,15 @@ CREATE TABLE listesequencephoto (
 CREATE TRIGGER listesequencephoto_lastmodif BEFORE INSERT OR UPDATE ON listesequencephoto FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
 
 -- Collections et catégories 1 à 4, avec leurs textes par site
+-- Saisons des modèles (caractéristique envoyée par l'exportation PrestaShop des informations étendues)
+CREATE TABLE saison (
+	no_saison bigserial PRIMARY KEY,
+	libelle text,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE TRIGGER saison_lastmodif BEFORE INSERT OR UPDATE ON saison FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+
 CREATE TABLE collection (
 	no_collection bigserial PRIMARY KEY,
 	libelle text,
@@ -672,6 +681,7 @@ CREATE TABLE critmod (
 	no_critmod bigserial PRIMARY KEY,
 	no_modele bigint,
 	no_collection bigint,
+	no_saison bigint,
 	no_sequencephoto bigint,
 	no_niveau1 bigint,
 	no_niveau2 bigint,
@@ -726,6 +736,7 @@ CREATE TABLE article (
 	no_magasin bigint,
 	stock numeric,
 	qrev numeric,
+	pa numeric,
 	pva numeric,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
@@ -790,6 +801,12 @@ CREATE TABLE soldeprix (
 	pvs4 numeric,
 	pvs5 numeric,
 	pvs6 numeric,
+	p1 numeric,
+	p2 numeric,
+	p3 numeric,
+	p4 numeric,
+	p5 numeric,
+	p6 numeric,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -815,6 +832,8 @@ CREATE TABLE membre (
 	flag integer,
 	tel2 text,
 	sexe integer,
+	memo text,
+	chef integer,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -824,6 +843,7 @@ CREATE TABLE familleclient (
 	no_familleclient bigserial PRIMARY KEY,
 	no_magasin bigint,
 	no_adresses bigint,
+	date_create timestamp,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -848,6 +868,17 @@ CREATE TABLE adresses (
 );
 CREATE TRIGGER adresses_lastmodif BEFORE INSERT OR UPDATE ON adresses FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
 
+-- Listes de diffusion des clients (no_clidiffusion : numéro de la liste, 32768 lettre d'information des sites PrestaShop)
+CREATE TABLE clidiffusionlien (
+	no_clidiffusionlien bigserial PRIMARY KEY,
+	no_clidiffusion bigint,
+	no_membre bigint,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE TRIGGER clidiffusionlien_lastmodif BEFORE INSERT OR UPDATE ON clidiffusionlien FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+CREATE INDEX clidiffusionlien_membre ON clidiffusionlien (no_membre);
+
 -- Cartes de fidélité : types (paramobject XML), magasins des types, cartes, codes des cartes
 CREATE TABLE typecarte (
 	no_typecarte bigserial PRIMARY KEY,
@@ -871,6 +902,7 @@ CREATE TABLE carte (
 	no_carte bigserial PRIMARY KEY,
 	no_membre bigint,
 	no_typecarte bigint,
+	date_emit date,
 	date_validite date,
 	date_passage date,
 	total_passage numeric,
@@ -904,6 +936,7 @@ CREATE TABLE bon (
 	date_validite date,
 	no_monnaies bigint,
 	n_retour integer,
+	date_retour date,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -1101,3 +1134,103 @@ CREATE TABLE si_gamme_prix (
 	t_lastmodif timestamp
 );
 CREATE TRIGGER si_gamme_prix_lastmodif BEFORE INSERT OR UPDATE ON si_gamme_prix FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+
+-- Ventes : journée de vente d'une caisse d'un magasin (entvte), ventes ou débits (ligvte : tag marque la vente
+-- importée d'un site, internet 1 vente internet, mode_ecole 1 vente de formation), lignes vendues (detvte : article
+-- trouvé par son code, ou sous-famille d'une ligne divers ; taction ralrifen_GestionStock.QueVeuxTu.TAction ; taxe1
+-- facteur de la taxe incluse, 1.2 pour 20 % ; pvt total TTC de la ligne), règlements (modreg : mode reglement ou bon,
+-- rg montant, rg_devise montant en devise et taux_devise son taux, 0 sans devise)
+CREATE TABLE entvte (
+	no_entvte bigserial PRIMARY KEY,
+	no_magasin bigint,
+	code_caisse integer,
+	date_vte date,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE TRIGGER entvte_lastmodif BEFORE INSERT OR UPDATE ON entvte FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+CREATE UNIQUE INDEX entvte_journee ON entvte (no_magasin, code_caisse, date_vte) WHERE quarantaine = 0;
+
+CREATE TABLE ligvte (
+	no_ligvte bigserial PRIMARY KEY,
+	no_entvte bigint,
+	no_vendeur bigint,
+	heure_vte timestamp,
+	libelle text,
+	tag text,
+	internet integer NOT NULL DEFAULT 0,
+	mode_ecole integer NOT NULL DEFAULT 0,
+	no_membre bigint,
+	no_carte bigint,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE TRIGGER ligvte_lastmodif BEFORE INSERT OR UPDATE ON ligvte FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+CREATE INDEX ligvte_entvte ON ligvte (no_entvte);
+CREATE INDEX ligvte_tag ON ligvte (tag);
+
+CREATE TABLE detvte (
+	no_detvte bigserial PRIMARY KEY,
+	no_ligvte bigint,
+	code text,
+	no_article bigint,
+	no_critmod bigint,
+	no_libtaille bigint,
+	no_sous_famille bigint,
+	taction integer,
+	qte integer,
+	pvuttc numeric,
+	pvt numeric,
+	taxe1 numeric,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE TRIGGER detvte_lastmodif BEFORE INSERT OR UPDATE ON detvte FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+CREATE INDEX detvte_ligvte ON detvte (no_ligvte);
+
+CREATE TABLE modreg (
+	no_modreg bigserial PRIMARY KEY,
+	no_ligvte bigint,
+	no_reglement bigint,
+	no_bon bigint,
+	rg numeric,
+	rg_devise numeric NOT NULL DEFAULT 0,
+	taux_devise numeric NOT NULL DEFAULT 0,
+	transacid text,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE TRIGGER modreg_lastmodif BEFORE INSERT OR UPDATE ON modreg FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+CREATE INDEX modreg_ligvte ON modreg (no_ligvte);
+
+-- Tables de correspondance entre numéros Polaris et numéros d'un système externe (norroZo.Utilitaire.MegaMappage) :
+-- la table (nom, « PrestaShop-<site> »), ses catégories, et dans chaque catégorie au plus un numéro externe par numéro interne
+CREATE TABLE mega_mappage_map (
+	no_mega_mappage_map bigserial PRIMARY KEY,
+	nom text NOT NULL UNIQUE,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE TRIGGER mega_mappage_map_lastmodif BEFORE INSERT OR UPDATE ON mega_mappage_map FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+
+CREATE TABLE mega_mappage_category (
+	no_mega_mappage_category bigserial PRIMARY KEY,
+	no_mega_mappage_map bigint NOT NULL,
+	nom text NOT NULL,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp,
+	UNIQUE (no_mega_mappage_map, nom)
+);
+CREATE TRIGGER mega_mappage_category_lastmodif BEFORE INSERT OR UPDATE ON mega_mappage_category FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+
+CREATE TABLE mega_mappage_item (
+	no_mega_mappage_item bigserial PRIMARY KEY,
+	no_mega_mappage_category bigint NOT NULL,
+	no_interne bigint NOT NULL,
+	no_externe text,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp,
+	UNIQUE (no_mega_mappage_category, no_interne)
+);
+CREATE TRIGGER mega_mappage_item_lastmodif BEFORE INSERT OR UPDATE ON mega_mappage_item FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+CREATE INDEX mega_mappage_item_externe ON mega_mappage_item (no_mega_mappage_category, no_externe);

@@ -33,10 +33,13 @@ namespace PolarisGestion.Tests
 		/// </summary>
 		private static void Importe(BoutiqueGarvaren site, int restants, params string[][] messages)
 		{
+			// le site chargé (sa configuration poussée), sa boucle pop tourne : un rechargement ne l'arrêtera pas en cours de lot
+			Base.DemarreServeur();
+			if (site.Shop.Records("config").Count == 0)
+				Base.Daemon.Garvaren.InvalidateConfig();
+			Assert.True(Base.Attend(() => site.Shop.Records("config").Count > 0, 150));
 			foreach (string[] requetes in messages)
 				site.Shop.QueuePop("<SOAPMsg xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"><Requests>" + string.Concat(requetes) + "</Requests></SOAPMsg>");
-			Base.DemarreServeur();
-			Base.Daemon.Garvaren.InvalidateConfig();
 			Assert.True(Base.Attend(() => site.Shop.PopQueueCount == restants, 150));
 		}
 

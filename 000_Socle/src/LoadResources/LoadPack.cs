@@ -43,6 +43,23 @@ namespace LoadResources
 		}
 
 		/// <summary>
+		/// Nom du produit, tel qu'il se présente aux serveurs qu'il appelle.
+		/// </summary>
+		public static string ProductName
+		{
+			get { return "Polaris Gestion"; }
+		}
+
+		/// <summary>
+		/// Version du produit en texte : majeure.mineure.construction, suivie de la révision quand elle n'est pas nulle.
+		/// </summary>
+		public static string ProductVersionToString()
+		{
+			Version version = ProductVersion;
+			return version.Revision > 0 ? version.ToString(4) : version.ToString(3);
+		}
+
+		/// <summary>
 		/// Version du produit (celle de la bibliothèque Polaris).
 		/// </summary>
 		public static Version ProductVersion

@@ -70,6 +70,11 @@ namespace RepCommon
 			return string.Join(", ", valeurs);
 		}
 
+		public static string GenerationIN(IEnumerable<long> valeurs)
+		{
+			return string.Join(", ", valeurs);
+		}
+
 		public static string GenerationIN(params int[] valeurs)
 		{
 			return string.Join(", ", valeurs);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
+using System.IO;
 using logger;
 using RepCommon;
 using RepCommon.Constantes;
@@ -69,6 +70,87 @@ namespace RepGestionBase
 		}
 
 		/// <summary>
+		/// Exécute la requête ; avec connexionDediee, sur une connexion à elle prise au pool et rendue ensuite : elle ne
+		/// voit alors que ce qui est validé, et peut être lancée pendant que la connexion du contexte est occupée (lecture
+		/// en cours, transaction ouverte).
+		/// </summary>
+		public void SQLReader(string sql, Action<SQLReaderResult> parLigne, bool connexionDediee)
+		{
+			if (!connexionDediee)
+			{
+				SQLReader(sql, parLigne);
+				return;
+			}
+			IDbConnection connection = Pool.GetConnection(ProgressTraitment);
+			try
+			{
+				using (IDbCommand command = connection.CreateCommand())
+				{
+					command.CommandText = sql;
+					using (DataVega reader = new DataVega(command.ExecuteReader()))
+					{
+						SQLReaderResult result = new SQLReaderResult(reader);
+						while (reader.Read())
+							parLigne(result);
+					}
+				}
+			}
+			finally
+			{
+				Pool.Delock(connection);
+			}
+		}
+
+		/// <summary>
+		/// Première colonne de la première ligne ; null si la requête ne rend rien ou NULL.
+		/// </summary>
+		public object SQLReader(string sql)
+		{
+			using (IDbCommand command = SqlConnection.CreateCommand())
+			{
+				command.CommandText = sql;
+				object valeur = command.ExecuteScalar();
+				return valeur is DBNull ? null : valeur;
+			}
+		}
+
+		/// <summary>
+		/// Les nombres de la première colonne de chaque ligne, lus en entier avant d'être rendus (les NULL sont omis).
+		/// </summary>
+		public List<long> SqlQueryListInt64(string sql)
+		{
+			List<long> valeurs = new List<long>();
+			SQLReader(sql, r =>
+			{
+				if (!r.DataReader.IsDBNull(0))
+					valeurs.Add(r.DataReader.GetInt64(0));
+			});
+			return valeurs;
+		}
+
+		/// <summary>
+		/// Les textes de la première colonne de chaque ligne, lus en entier avant d'être rendus (les NULL sont omis).
+		/// </summary>
+		public List<string> SqlQueryListString(string sql)
+		{
+			List<string> valeurs = new List<string>();
+			SQLReader(sql, r =>
+			{
+				if (!r.DataReader.IsDBNull(0))
+					valeurs.Add(r.DataReader.GetString(0));
+			});
+			return valeurs;
+		}
+
+		/// <summary>
+		/// Chemin d'un nouveau fichier temporaire, créé vide : l'appelant le garde ou le supprime.
+		/// </summary>
+		public string GetTempFilename()
+		{
+			return Path.GetTempFileName();
+		}
+
+		/// <summary>
 		/// Transmet le travail au réplicateur ; sur ce nœud il est appliqué à la base, et rend les numéros donnés.
 		/// </summary>
 		public NoReturns SendToReplicateur(RepJob job)
@@ -86,6 +168,15 @@ namespace RepGestionBase
 		public NoReturns SendToReplicateur(Instruction instruction, RepPriorities priorite, JobTypes type, object etat, bool attendre)
 		{
 			return SendToReplicateur(new RepJob(instruction));
+		}
+
+		/// <summary>
+		/// Transmet l'instruction avec cette priorité et ce type de travail ; ce nœud l'applique tout de suite, quels
+		/// qu'ils soient.
+		/// </summary>
+		public NoReturns SendToReplicateur(Instruction instruction, RepPriorities priorite, JobTypes type)
+		{
+			return SendToReplicateur(instruction, priorite, type, null, false);
 		}
 
 		private ParamsUtilisateur _UserParams;

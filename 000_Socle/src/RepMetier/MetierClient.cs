@@ -1,15 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using ralrifen_Clients;
 using RepCommon;
 using RepGestionBase;
+using TemplateObjet.API;
 
 namespace RepMetier
 {
 	/// <summary>
 	/// Un client : sa fiche (membre), sa famille de clients (familleclient : magasin du client) et l'adresse principale
-	/// de la famille (adresses sans no_membre, familleclient.no_adresses), que les SetAdresses* renseignent.
+	/// de la famille (adresses sans no_membre, familleclient.no_adresses), que les SetAdresses* renseignent ; ses listes
+	/// de diffusion (clidiffusionlien) et, pour SetNoTypeCarte, sa carte de fidélité.
 	/// </summary>
 	public class MetierClient : CMetier
 	{
@@ -21,6 +24,13 @@ namespace RepMetier
 		private TClassTable _Adresses;
 		private bool _AdresseRenseignee;
 		private bool _FamilleRenseignee;
+		/// <summary>Une valeur a été changée depuis le chargement (IsChanged).</summary>
+		private bool _Change;
+		/// <summary>Listes de diffusion du client en base.</summary>
+		private readonly HashSet<long> _Listes = new HashSet<long>();
+		private readonly HashSet<long> _ListesAjoutees = new HashSet<long>();
+		private readonly HashSet<long> _ListesRetirees = new HashSet<long>();
+		private long? _NoTypeCarte;
 
 		protected override TClassTable[] NewClass(TClassTable Parent, ContexteCMetier ContexteCMetier)
 		{
@@ -55,7 +65,72 @@ namespace RepMetier
 				client.Load(ctx, new ChampWhere("familleclient", "no_familleclient = " + Convert.ToInt64(client._Membre["no_familleclient"])));
 			if (client._FamilleClient["no_adresses"] != null)
 				client.Load(ctx, new ChampWhere("adresses", "no_adresses = " + Convert.ToInt64(client._FamilleClient["no_adresses"])));
+			if (!client.IsCreation())
+				foreach (long liste in ctx.SqlQueryListInt64("SELECT no_clidiffusion FROM clidiffusionlien WHERE no_membre = " + noMembre))
+					client._Listes.Add(liste);
 			return client;
+		}
+
+		/// <summary>
+		/// Le client de cette adresse e-mail (casse et blancs ignorés ; d'abord celui qui a un mot de passe, puis le plus
+		/// ancien), comme LoadFromClient ; noMagasin, s'il est donné, restreint aux clients de ce magasin ; avecQuarantaine :
+		/// aussi les clients en quarantaine. Sans client (ou sans adresse), l'objet reste à créer (IsCreation).
+		/// </summary>
+		public static MetierClient LoadMail(ContexteMetier ctx, string mail, string noMagasin, bool avecQuarantaine)
+		{
+			string cherche = mail == null ? "" : mail.Trim().ToLower();
+			if (cherche == "")
+				return new MetierClient();
+			string condition = string.Format("LOWER(TRIM(mail)) = '{0}'", FormatString.SqlEscape(cherche));
+			if (!avecQuarantaine)
+				condition += " AND quarantaine = 0";
+			if (noMagasin != null)
+				condition += string.Format(" AND no_familleclient IN (SELECT no_familleclient FROM familleclient WHERE no_magasin = '{0}')", StringSQL.AddSlash(noMagasin));
+			long noMembre = ctx.SqlQueryScalar("SELECT no_membre FROM membre WHERE " + condition + " ORDER BY (COALESCE(motdepasse, '') <> '') DESC, no_membre LIMIT 1", 0L);
+			return noMembre == 0 ? new MetierClient() : LoadFromClient(ctx, noMembre, noMagasin);
+		}
+
+		/// <summary>
+		/// Une valeur du client a changé depuis son chargement (pour un nouveau client : une valeur a été donnée).
+		/// </summary>
+		public bool IsChanged()
+		{
+			return _Change || _ListesAjoutees.Count > 0 || _ListesRetirees.Count > 0;
+		}
+
+		/// <summary>
+		/// Donne la valeur à la colonne ; une valeur différente de celle qu'elle avait est un changement (IsChanged).
+		/// </summary>
+		private void Ecrit(TClassTable table, string colonne, object valeur)
+		{
+			if (!Pareil(table[colonne], valeur))
+				_Change = true;
+			table[colonne] = valeur;
+		}
+
+		private static bool Pareil(object a, object b)
+		{
+			a = Normalise(a);
+			b = Normalise(b);
+			if (a == null || b == null)
+				return a == null && b == null;
+			if (EstNombre(a) && EstNombre(b))
+				return Convert.ToDecimal(a) == Convert.ToDecimal(b);
+			return Convert.ToString(a, CultureInfo.InvariantCulture) == Convert.ToString(b, CultureInfo.InvariantCulture);
+		}
+
+		private static object Normalise(object valeur)
+		{
+			if (valeur is Enum)
+				return Convert.ToInt64(valeur);
+			if (valeur is bool)
+				return (bool)valeur ? 1 : 0;
+			return valeur;
+		}
+
+		private static bool EstNombre(object valeur)
+		{
+			return valeur is int || valeur is long || valeur is short || valeur is decimal || valeur is double || valeur is float;
 		}
 
 		public long? GetMembreNoMembre()
@@ -66,55 +141,55 @@ namespace RepMetier
 
 		public void SetMembreNom(string nom)
 		{
-			_Membre["nom"] = nom;
+			Ecrit(_Membre, "nom", nom);
 		}
 
 		public void SetMembrePrenom(string prenom)
 		{
-			_Membre["prenom"] = prenom;
+			Ecrit(_Membre, "prenom", prenom);
 		}
 
 		public void SetMembreIdent(string ident)
 		{
-			_Membre["ident"] = ident;
+			Ecrit(_Membre, "ident", ident);
 		}
 
 		public void SetMembreMail(string mail)
 		{
-			_Membre["mail"] = mail;
+			Ecrit(_Membre, "mail", mail);
 		}
 
 		public void SetMembreMotDePasse(string motDePasse)
 		{
-			_Membre["motdepasse"] = motDePasse;
+			Ecrit(_Membre, "motdepasse", motDePasse);
 		}
 
 		public void SetMembreSexe(Sexe sexe)
 		{
-			_Membre["sexe"] = sexe;
+			Ecrit(_Membre, "sexe", sexe);
 		}
 
 		public void SetMembreNewsletter(bool newsletter)
 		{
 			int flag = _Membre["flag"] == null ? 0 : Convert.ToInt32(_Membre["flag"]);
-			_Membre["flag"] = newsletter ? flag | FlagNewsletter : flag & ~FlagNewsletter;
+			Ecrit(_Membre, "flag", newsletter ? flag | FlagNewsletter : flag & ~FlagNewsletter);
 		}
 
 		/// <summary>Téléphone portable du client.</summary>
 		public void SetMembreTel1(string tel)
 		{
-			_Membre["tel1"] = tel;
+			Ecrit(_Membre, "tel1", tel);
 		}
 
 		/// <summary>Téléphone fixe du client.</summary>
 		public void SetMembreTel2(string tel)
 		{
-			_Membre["tel2"] = tel;
+			Ecrit(_Membre, "tel2", tel);
 		}
 
 		public void SetFamilleClientNoMagasin(long noMagasin)
 		{
-			_FamilleClient["no_magasin"] = noMagasin;
+			Ecrit(_FamilleClient, "no_magasin", noMagasin);
 			_FamilleRenseignee = true;
 		}
 
@@ -166,8 +241,57 @@ namespace RepMetier
 
 		private void SetAdresses(string colonne, object valeur)
 		{
-			_Adresses[colonne] = valeur;
+			Ecrit(_Adresses, colonne, valeur);
 			_AdresseRenseignee = true;
+		}
+
+		/// <summary>Le client est le chef de sa famille de clients.</summary>
+		public void SetMembreChef(bool chef)
+		{
+			Ecrit(_Membre, "chef", chef ? 1 : 0);
+		}
+
+		public void SetMembreMemo(string memo)
+		{
+			Ecrit(_Membre, "memo", memo);
+		}
+
+		/// <summary>
+		/// Date de naissance (jj1, mm1, aa1 : premier anniversaire du client) ; null l'efface.
+		/// </summary>
+		public void SetMembreDateDeNaissance(DateTime? date)
+		{
+			Ecrit(_Membre, "jj1", date == null ? (object)null : date.Value.Day);
+			Ecrit(_Membre, "mm1", date == null ? (object)null : date.Value.Month);
+			Ecrit(_Membre, "aa1", date == null ? (object)null : date.Value.Year);
+		}
+
+		/// <summary>
+		/// À l'enregistrement, le client reçoit une carte de fidélité de ce type s'il n'en a pas déjà une.
+		/// </summary>
+		public void SetNoTypeCarte(long noTypeCarte)
+		{
+			_NoTypeCarte = noTypeCarte;
+		}
+
+		/// <summary>
+		/// Le client est inscrit à la liste de diffusion (clidiffusionlien.no_clidiffusion) à l'enregistrement.
+		/// </summary>
+		public void AddListDiffustion(int noListe)
+		{
+			_ListesRetirees.Remove(noListe);
+			if (!_Listes.Contains(noListe))
+				_ListesAjoutees.Add(noListe);
+		}
+
+		/// <summary>
+		/// Le client est retiré de la liste de diffusion à l'enregistrement.
+		/// </summary>
+		public void RemoveListDiffustion(int noListe)
+		{
+			_ListesAjoutees.Remove(noListe);
+			if (_Listes.Contains(noListe))
+				_ListesRetirees.Add(noListe);
 		}
 
 		[ErreurAttribut(@"1 : Ni nom ni adresse e-mail")]
@@ -202,10 +326,14 @@ namespace RepMetier
 				}
 				if (avecFamille)
 				{
+					if (_FamilleClient.Creation && _FamilleClient["date_create"] == null)
+						_FamilleClient["date_create"] = DateTime.Now;
 					_FamilleClient.Sauvegarde(ctx.SqlConnection, transaction);
 					Lier(_Membre, "no_familleclient", _FamilleClient["no_familleclient"]);
 				}
 				_Membre.Sauvegarde(ctx.SqlConnection, transaction);
+				SauvegardeListes(ctx, transaction);
+				SauvegardeCarte(ctx);
 				if (transaction != null)
 					transaction.Commit();
 			}
@@ -215,9 +343,58 @@ namespace RepMetier
 					transaction.Rollback();
 				throw;
 			}
+			_Change = false;
 			ctx.CacheStore.TableChanged("adresses");
 			ctx.CacheStore.TableChanged("familleclient");
 			ctx.CacheStore.TableChanged("membre");
+			ctx.CacheStore.TableChanged("clidiffusionlien");
+			ctx.CacheStore.TableChanged("carte");
+		}
+
+		/// <summary>
+		/// Inscrit le client aux listes ajoutées, le retire des listes retirées.
+		/// </summary>
+		private void SauvegardeListes(ContexteMetier ctx, IDbTransaction transaction)
+		{
+			long noMembre = GetMembreNoMembre().Value;
+			foreach (long liste in _ListesAjoutees)
+			{
+				TClassTable lien = new TClassTable(null, new TRefTable("clidiffusionlien"), null);
+				lien["no_clidiffusion"] = liste;
+				lien["no_membre"] = noMembre;
+				lien["quarantaine"] = 0;
+				lien.Sauvegarde(ctx.SqlConnection, transaction);
+			}
+			foreach (long liste in _ListesRetirees)
+				using (IDbCommand command = ctx.SqlConnection.CreateCommand())
+				{
+					command.Transaction = transaction;
+					command.CommandText = string.Format("DELETE FROM clidiffusionlien WHERE no_clidiffusion = {0} AND no_membre = {1}", liste, noMembre);
+					command.ExecuteNonQuery();
+				}
+			_Listes.UnionWith(_ListesAjoutees);
+			_Listes.ExceptWith(_ListesRetirees);
+			_ListesAjoutees.Clear();
+			_ListesRetirees.Clear();
+		}
+
+		/// <summary>
+		/// Donne au client une carte du type SetNoTypeCarte s'il n'en a pas (dans la transaction de l'enregistrement).
+		/// </summary>
+		private void SauvegardeCarte(ContexteMetier ctx)
+		{
+			if (_NoTypeCarte == null)
+				return;
+			long noMembre = GetMembreNoMembre().Value;
+			if (ctx.SqlQueryScalar(string.Format("SELECT COUNT(*) FROM carte WHERE quarantaine = 0 AND no_membre = {0} AND no_typecarte = {1}", noMembre, _NoTypeCarte.Value), 0L) == 0)
+			{
+				MetierCarteClient carte = new MetierCarteClient(this);
+				carte.TransactionClient = false;
+				carte.SetCarteClientDateEmit(DateTime.Today);
+				carte.SetCarteClientNoTypeCarte(ctx, _NoTypeCarte.Value);
+				carte.Sauvegarde(ctx, false);
+			}
+			_NoTypeCarte = null;
 		}
 
 		private static void Lier(TClassTable table, string colonne, object no)

@@ -5,20 +5,40 @@ namespace logger
 {
 	/// <summary>
 	/// Journal d'une opération : chaque ligne va à la console et au fichier du journal.
+	/// Un format sans argument est écrit tel quel.
 	/// </summary>
 	public class ULog
 	{
 		private static readonly object _Verrou = new object();
 		public readonly string Operation;
 		public readonly string FilePath;
+		private readonly ULogNF525 _NF525;
+
+		/// <summary>Mode de mise au point : les traitements écrivent alors leurs détails (réponses reçues, fichiers envoyés).</summary>
+		public bool DebugMode { get; set; }
+
+		/// <summary>Une erreur a été écrite dans ce journal.</summary>
+		public bool HasErrors { get; private set; }
+
+		/// <summary>Un avertissement a été écrit dans ce journal.</summary>
+		public bool HasWarning { get; private set; }
 
 		public ULog(string operation, string filePath)
 		{
 			Operation = operation;
 			FilePath = filePath;
+			_NF525 = new ULogNF525(this);
 		}
 
-		private void Write(string niveau, string message)
+		/// <summary>
+		/// Le journal des événements NF525 (audit), dans le dossier de ce journal.
+		/// </summary>
+		public ULogNF525 NF525
+		{
+			get { return _NF525; }
+		}
+
+		internal void Write(string niveau, string message)
 		{
 			string ligne = string.Format("{0:yyyy-MM-dd HH:mm:ss} [{1}] {2}: {3}", DateTime.Now, Operation, niveau, message);
 			lock (_Verrou)
@@ -28,9 +48,19 @@ namespace logger
 			}
 		}
 
+		private static string Texte(string format, object[] args)
+		{
+			return args == null || args.Length == 0 ? format : string.Format(format, args);
+		}
+
 		public void Info(string message)
 		{
 			Write("INFO", message);
+		}
+
+		public void Info(string format, params object[] args)
+		{
+			Write("INFO", Texte(format, args));
 		}
 
 		/// <summary>
@@ -38,7 +68,7 @@ namespace logger
 		/// </summary>
 		public LogProcess Do(string format, params object[] args)
 		{
-			Write("ETAPE", string.Format(format, args));
+			Write("ETAPE", Texte(format, args));
 			return new LogProcess(null);
 		}
 
@@ -47,14 +77,14 @@ namespace logger
 		/// </summary>
 		public LogProcess DoAndLog(string format, params object[] args)
 		{
-			string libelle = string.Format(format, args);
+			string libelle = Texte(format, args);
 			Write("ETAPE", libelle);
 			return new LogProcess(duree => Write("FIN", libelle + " (" + duree + ")"));
 		}
 
 		public void Debug(string format, params object[] args)
 		{
-			Write("DEBUG", string.Format(format, args));
+			Write("DEBUG", Texte(format, args));
 		}
 
 		/// <summary>
@@ -62,7 +92,7 @@ namespace logger
 		/// </summary>
 		public void DoStep(string format, params object[] args)
 		{
-			Write("ETAPE", string.Format(format, args));
+			Write("ETAPE", Texte(format, args));
 		}
 
 		/// <summary>
@@ -70,27 +100,55 @@ namespace logger
 		/// </summary>
 		public void DoChange(string format, params object[] args)
 		{
-			Write("MODIF", string.Format(format, args));
+			Write("MODIF", Texte(format, args));
+		}
+
+		public void Warning(string message)
+		{
+			HasWarning = true;
+			Write("ATTENTION", message);
 		}
 
 		public void Warning(string format, params object[] args)
 		{
-			Write("ATTENTION", string.Format(format, args));
+			HasWarning = true;
+			Write("ATTENTION", Texte(format, args));
 		}
 
 		public void Warning(Exception e)
 		{
+			HasWarning = true;
 			Write("ATTENTION", e.Message);
+		}
+
+		/// <summary>
+		/// Avertissement sur une exception dont le traitement se remet : le texte, puis le message de l'exception.
+		/// </summary>
+		public void Warning(Exception e, string format, params object[] args)
+		{
+			HasWarning = true;
+			Write("ATTENTION", Texte(format, args) + " : " + e.Message);
 		}
 
 		public void Error(string format, params object[] args)
 		{
-			Write("ERREUR", string.Format(format, args));
+			HasErrors = true;
+			Write("ERREUR", Texte(format, args));
 		}
 
 		public void Error(Exception e)
 		{
+			HasErrors = true;
 			Write("ERREUR", e.ToString());
+		}
+
+		/// <summary>
+		/// Erreur sur une exception : le texte, puis l'exception entière.
+		/// </summary>
+		public void Error(Exception e, string format, params object[] args)
+		{
+			HasErrors = true;
+			Write("ERREUR", Texte(format, args) + " : " + e);
 		}
 	}
 }

@@ -477,6 +477,8 @@ namespace RepCommon
             Private = 0x02,
             BlockedToTLR = 0x04,
             Inventaire = 0x08,
+            /// <summary>Travail secondaire : sans urgence, il passe après les travaux standard (resynchronisations).</summary>
+            Secondary = 0x10,
             Tous = 0,
         }
 
@@ -489,7 +491,10 @@ namespace RepCommon
             [Description("Moyenne")]
             Medium,
             [Description("Basse")]
-            Low
+            Low,
+            /// <summary>Hors file d'attente : le travail est appliqué tout de suite, sans attendre son tour.</summary>
+            [Description("Immédiate, hors file d'attente")]
+            NotInQueue
         }
 
         [Flags]

@@ -531,7 +531,7 @@ namespace sydaZo.PrestaShop.LinkApi
                 var instruction = new RepGestionBase.Replication.InstructionUpdate("si_site", new RepGestionBase.Replication.Field[] { new RepGestionBase.Replication.Field("checkpoint", json) }, Configuration.NoSite.ToString());
                 instruction.DNRAM = true;
 
-                ctx.SendToReplicateur(instruction, Constantes.RepPriorities.Normal, Constantes.JobTypes.Standard, null, false);
+                ctx.SendToReplicateur(instruction, RepCommon.Constantes.RepPriorities.Medium, RepCommon.Constantes.JobTypes.Standard, null, false);
 
                 _SyncInfosStr = json;
             }
@@ -3016,7 +3016,7 @@ namespace sydaZo.PrestaShop.LinkApi
 					xmlOutput.WriteElementString("reference", CodeModele.ToUpper());
 					xmlOutput.WriteElementString("name", Libelle);
 
-                    if ((TypeModele & TypeModeles.PrestationService) > 0)
+                    if ((TypeModele & TypeModeles.Service) > 0)
                     {
                         xmlOutput.WriteElementString("type", "service");
                     }

@@ -60,6 +60,12 @@ namespace RepGestionBase.Replication
 		private readonly Field[] _Champs;
 		private readonly string _Cle;
 
+		/// <summary>
+		/// Ne pas répliquer vers les magasins : la modification ne concerne que le serveur (point de reprise d'un pont).
+		/// Ce nœud unique n'a pas de magasins à qui la transmettre : elle y est appliquée comme les autres.
+		/// </summary>
+		public bool DNRAM { get; set; }
+
 		public InstructionUpdate(string table, Field[] champs, string cle)
 			: base(table)
 		{
@@ -72,6 +78,30 @@ namespace RepGestionBase.Replication
 			List<Field> champs = new List<Field>(_Champs) { new Field("no_" + Table, _Cle) };
 			using (IDbCommand command = Commande(connection, "UPDATE " + Table + " SET " + Affectations(_Champs, ", ")
 				+ " WHERE no_" + Table + " = @p" + _Champs.Length, champs))
+				command.ExecuteNonQuery();
+		}
+	}
+
+	/// <summary>
+	/// Mise à jour de colonnes de toutes les lignes qui remplissent une condition SQL.
+	/// </summary>
+	public class InstructionUpdateWithCondition : Instruction
+	{
+		private readonly Field[] _Champs;
+		private readonly string _Condition;
+
+		public InstructionUpdateWithCondition(string table, Field[] champs, string condition)
+			: base(table)
+		{
+			if (string.IsNullOrWhiteSpace(condition))
+				throw new ArgumentException("Une mise à jour avec condition doit avoir une condition", "condition");
+			_Champs = champs;
+			_Condition = condition;
+		}
+
+		internal override void Applique(IDbConnection connection, NoReturns retours)
+		{
+			using (IDbCommand command = Commande(connection, "UPDATE " + Table + " SET " + Affectations(_Champs, ", ") + " WHERE " + _Condition, _Champs))
 				command.ExecuteNonQuery();
 		}
 	}

@@ -16,6 +16,15 @@ namespace TemplateObjet.API
 		}
 
 		/// <summary>
+		/// Coupe le texte à longueur caractères.
+		/// </summary>
+		public static string Trunc(string texte, int longueur)
+		{
+			if (texte == null || texte.Length <= longueur) return texte;
+			return texte.Substring(0, longueur);
+		}
+
+		/// <summary>
 		/// Coupe le texte à longueur caractères, le dernier remplacé par fin quand il est coupé.
 		/// </summary>
 		public static string Trunc(string texte, int longueur, char fin)

@@ -24,18 +24,13 @@ using System.ComponentModel;
 using sydaZo.PrestaShop.Exporters;
 using sydaZo.PrestaShop.Objects;
 using sydaZo.PrestaShop.Types;
-using sydaZo.Serveur;
-using sydaZo.Serveur.Rest;
 using ralrifen_Ventes;
 using ralrifen_Clients;
 using ralrifen_GestionStock;
 using ralrifen_GestionStock.QueVeuxTu;
 using sydaZo.PrestaShop.Sync;
-using RepMetier.ReferencesFille;
-using RepMetier.Tables;
 using NetworkLayer;
 using norroZo.Utilitaire;
-using TemplateObjet.API.Tables.DatabaseManipulator;
 using TemplateObjet.SQL;
 using TemplateObjet.SQL.WhereFunctions;
 
@@ -2287,7 +2282,7 @@ namespace sydaZo.PrestaShop
 										price.Delete(); // Important, sinon ça ne marche pas :(
 									}
 
-									foreach (var tod in ds.todo.Values)
+									foreach (PromoInfoToDo tod in ds.todo.Values)
 									{
 										foreach (var promo in tod.Promos)
 										{
