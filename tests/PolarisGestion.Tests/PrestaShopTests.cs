@@ -177,5 +177,57 @@ namespace PolarisGestion.Tests
 				Assert.Equal("5", boutique.Shop.Get("stock_availables", stock["id"])["quantity"]);
 			}
 		}
+
+		[Fact]
+		public void ImporteLesCommandesEnVentesUneSeuleFois()
+		{
+			using (ContexteReplicateur ctx = Base.Contexte())
+			using (Boutique boutique = new Boutique(ctx))
+			{
+				long reglement = BoutiqueGarvaren.Insert(ctx, "INSERT INTO reglement (type_reg) VALUES (1) RETURNING no_reglement");
+				ctx.SqlQueryScalar<int>($"UPDATE si_site SET params = replace(params, '</PrestaShopXmlConfig>', '<Reglements><Reglement><Nom>Carte bancaire</Nom><NoReglement>{reglement}</NoReglement></Reglement></Reglements></PrestaShopXmlConfig>') WHERE no_si_site = {boutique.NoSite} RETURNING 0", 0);
+				// une commande déjà là quand le pont démarre fixe le point de départ de l'importation : elle n'est pas importée
+				string avant = DateTime.Now.AddHours(-2).ToString("yyyy-MM-dd HH:mm:ss");
+				string ancienne = boutique.Shop.Put("orders", new Dictionary<string, string> { { "id_customer", "0" }, { "current_state", "2" }, { "date_add", avant }, { "date_upd", avant }, { "valid", "1" } });
+				boutique.Connecte(ctx).ImportSales();
+
+				string maintenant = DateTime.Now.AddMinutes(-5).ToString("yyyy-MM-dd HH:mm:ss");
+				string commande = boutique.Shop.Put("orders", new Dictionary<string, string> { { "id_customer", "0" }, { "current_state", "2" }, { "payment", "Carte bancaire" }, { "date_add", maintenant }, { "date_upd", maintenant },
+					{ "invoice_date", maintenant }, { "total_paid", "60.000000" }, { "total_shipping", "0.000000" }, { "total_wrapping", "0.000000" }, { "total_discounts", "0.000000" }, { "carrier_tax_rate", "20.000" }, { "valid", "1" } });
+				boutique.Shop.Put("order_details", new Dictionary<string, string> { { "id_order", commande }, { "product_supplier_reference", boutique.Code + "-M" }, { "product_ean13", "" }, { "product_quantity", "1" },
+					{ "product_price", "50.000000" }, { "total_price_tax_incl", "60.000000" }, { "reduction_amount", "0.000000" }, { "reduction_percent", "0.00" } });
+				boutique.Shop.Put("order_histories", new Dictionary<string, string> { { "id_order", commande }, { "id_order_state", "2" }, { "date_add", maintenant } });
+
+				boutique.Connecte(ctx).ImportSales();
+				boutique.Connecte(ctx).ImportSales();
+
+				string libelle = $"Commande PrestaShop {boutique.NoSite} n°{commande}";
+				Assert.Equal(1, ctx.SqlQueryScalar<int>($"SELECT COUNT(*) FROM ligvte WHERE libelle = '{libelle}'", -1));
+				Assert.Equal(0, ctx.SqlQueryScalar<int>($"SELECT COUNT(*) FROM ligvte WHERE libelle = 'Commande PrestaShop {boutique.NoSite} n°{ancienne}'", -1));
+				Assert.Equal($"{boutique.NoArticle}|1", ctx.SqlQueryScalar<string>($"SELECT d.no_article || '|' || d.qte::int FROM detvte d JOIN ligvte l USING (no_ligvte) WHERE l.libelle = '{libelle}' AND d.no_article IS NOT NULL", null));
+			}
+		}
+
+		[Fact]
+		public void RenvoieToutLeCatalogueQuandOnLePlanifie()
+		{
+			using (ContexteReplicateur ctx = Base.Contexte())
+			using (Boutique boutique = new Boutique(ctx))
+			{
+				boutique.Connecte(ctx).SyncProducts();
+				var produit = Assert.Single(boutique.Shop.List("products"));
+				produit["name"] = "<language id=\"1\">Renommé dans la boutique</language>";
+				boutique.Shop.Put("products", produit);
+
+				boutique.Connecte(ctx).SyncProducts();
+				Assert.Equal("Renommé dans la boutique", boutique.Shop.Localized("products", produit["id"], "name", 1));
+
+				PrestaShopWebService ws = boutique.Connecte(ctx);
+				ws.PlanResyncAll();
+				ws.SyncProducts();
+				Assert.Equal("Robe longue", boutique.Shop.Localized("products", produit["id"], "name", 1));
+				Assert.Single(boutique.Shop.List("products"));
+			}
+		}
 	}
 }
