@@ -220,6 +220,8 @@ CREATE TRIGGER magasin_lastmodif BEFORE INSERT OR UPDATE ON magasin FOR EACH ROW
 CREATE TABLE monnaies (
 	no_monnaies bigserial PRIMARY KEY,
 	symbole text,
+	nom text,
+	code_int text,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -518,6 +520,17 @@ CREATE TABLE si_theme (
 );
 CREATE TRIGGER si_theme_lastmodif BEFORE INSERT OR UPDATE ON si_theme FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
 
+-- Classifications des modèles (arbre par no_classificationlien), catégories PrestaShop du pont LinkApi
+CREATE TABLE classification (
+	no_classification bigserial PRIMARY KEY,
+	no_classificationlien bigint,
+	libelle text,
+	t_niveau integer,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE TRIGGER classification_lastmodif BEFORE INSERT OR UPDATE ON classification FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+
 -- Classifications publiées par site (lues par garvarenSite.CopySite)
 CREATE TABLE si_classification (
 	no_si_classification bigserial PRIMARY KEY,
@@ -559,6 +572,9 @@ CREATE TABLE modele (
 	ecotaxeht numeric,
 	no_groupe_taxe bigint,
 	flag integer,
+	poids integer,
+	volume integer[],
+	no_classification bigint,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -614,6 +630,8 @@ CREATE TABLE si_niveau1 (
 	no_si_site bigint,
 	libelle text,
 	description text,
+	generic_name text,
+	code_couleur text,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -633,6 +651,8 @@ CREATE TABLE si_niveau2 (
 	no_si_site bigint,
 	libelle text,
 	description text,
+	generic_name text,
+	code_couleur text,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -652,6 +672,8 @@ CREATE TABLE si_niveau3 (
 	no_si_site bigint,
 	libelle text,
 	description text,
+	generic_name text,
+	code_couleur text,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -671,6 +693,8 @@ CREATE TABLE si_niveau4 (
 	no_si_site bigint,
 	libelle text,
 	description text,
+	generic_name text,
+	code_couleur text,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -688,6 +712,7 @@ CREATE TABLE critmod (
 	no_niveau3 bigint,
 	no_niveau4 bigint,
 	libelle text,
+	t_lastmaj timestamp DEFAULT now(),
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -738,6 +763,7 @@ CREATE TABLE article (
 	qrev numeric,
 	pa numeric,
 	pva numeric,
+	t_dateinsert timestamp DEFAULT now(),
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -819,7 +845,7 @@ CREATE TABLE membre (
 	no_familleclient bigint,
 	mail text,
 	motdepasse text,
-	ident text,
+	ident text DEFAULT '',
 	nom text,
 	prenom text,
 	tel1 text,

@@ -12,6 +12,7 @@
 // Les filtres du client (FilterRange, FilterValues, DateFilterRange) ne sont pas encore dans l'arbre : la syntaxe acceptée
 // est celle que documente PrestaShop (filter[c]=[v], [a|b], [de,à] avec date=1 pour date_add/date_upd, >[v], <[v], ![v],
 // %[v]%, sort=[c_ASC,c2_DESC], limit=n ou limit=début,n).
+// Il répond aussi au module PolarisLink (index.php?fc=module&module=polarislink&controller=…), voir sa région.
 // Il écoute sur 127.0.0.1 seulement, en http, et exige l'authentification HTTP Basic de PrestaShop : la clef d'API comme
 // utilisateur, mot de passe vide (ou ws_key=clef dans la requête).
 
@@ -600,6 +601,11 @@ namespace StandIns
 				methode = surcharge;
 
 			string journal = methode + " " + chemin + (texteRequete == "" ? "" : "?" + _DecoderUrl(texteRequete, true));
+			if (chemin.EndsWith("/index.php") && _Parametre(parametres, "fc") == "module" && _Parametre(parametres, "module") == "polarislink")
+			{
+				_TraiterModule(contexte, methode, parametres, corps, journal);
+				return;
+			}
 			Reponse reponse;
 			if (!_Authentifie(requete.Headers["Authorization"], _Parametre(parametres, "ws_key")))
 			{
@@ -1684,6 +1690,383 @@ namespace StandIns
 			else
 				throw new ErreurPrestaShop(400, 62, "This type of image format is not recognized, allowed formats are: gif, jpg, jpeg, png");
 			return image;
+		}
+
+		#endregion
+
+		#region Module polarislink : index.php?fc=module&module=polarislink&controller=…
+
+		// Le module PolarisLink (pont sydaZo.PrestaShop.LinkApi.LinkApi, 004_iCatalog/src/PrestaShop/LinkApi.cs) :
+		//  - api_version (sans authentification) : {api_enabled, support_zip, version, max_upload} en JSON ;
+		//  - les autres contrôleurs exigent HTTP Basic « linkapi » / clef d'API ; une erreur est {"error":N,"msg":"…"} ;
+		//  - api_info : {resync, accept_photos, Taxes} ; &resync_ok=1 acquitte la demande de resynchronisation ;
+		//  - api_pullchanges&since=D : <changes date="…"> avec les clients et commandes créés dans la boutique après D ;
+		//  - api_photoInfo (PUT « id,id,… », gzip possible) : [{id_polaris, etag}] des photos connues ;
+		//  - api_storePhoto&id=N&etag=E (PUT de l'image) ;
+		//  - api_enqueueJob : PUT du document <import> entier (gzip quand support_zip), ou par morceaux
+		//    (&partial=1&id=…&startAt=…, le premier sans id) terminés par GET &id=…&startAt=longueur ; le document est mis
+		//    en file puis appliqué au magasin du module, comme le fait la file du module à la fin de l'envoi ;
+		//  - api_run : applique les documents en file.
+
+		private string _ModuleVersion = "3.12.0";
+		private bool _ModuleZip = true;
+		private int _ModuleMaxUpload = 4000000;
+		private int _ModuleResync;
+		private long _ProchainTravail = 1;
+		private readonly Dictionary<string, MemoryStream> _TravauxPartiels = new Dictionary<string, MemoryStream>();
+		private readonly List<byte[]> _TravauxEnFile = new List<byte[]>();
+		private readonly List<string> _DocumentsAppliques = new List<string>();
+		private readonly Dictionary<string, Dictionary<string, XElement>> _Magasin = new Dictionary<string, Dictionary<string, XElement>>();
+		private readonly Dictionary<ulong, KeyValuePair<string, byte[]>> _Photos = new Dictionary<ulong, KeyValuePair<string, byte[]>>();
+		private readonly List<KeyValuePair<string, XElement>> _Changements = new List<KeyValuePair<string, XElement>>();
+
+		/// <summary>
+		/// Ce que le module annonce par api_version : sa version, la compression gzip acceptée, la taille d'envoi maximale.
+		/// </summary>
+		public void SetModule(string version, bool supportZip, int maxUpload)
+		{
+			lock (_Verrou)
+			{
+				_ModuleVersion = version;
+				_ModuleZip = supportZip;
+				_ModuleMaxUpload = maxUpload;
+			}
+		}
+
+		/// <summary>
+		/// La boutique demande (1) ou non (0) une resynchronisation complète, annoncée par api_info.
+		/// </summary>
+		public int ModuleResync
+		{
+			get { lock (_Verrou) return _ModuleResync; }
+			set { lock (_Verrou) _ModuleResync = value; }
+		}
+
+		/// <summary>
+		/// Les éléments du magasin du module d'un nom (product, stock, warehouse, manufacturer, category, customer, voucher,
+		/// productdiscountplan), le dernier reçu par clef, copiés.
+		/// </summary>
+		public List<XElement> ModuleElements(string nom)
+		{
+			lock (_Verrou)
+			{
+				Dictionary<string, XElement> elements;
+				return _Magasin.TryGetValue(nom, out elements) ? elements.Values.Select(e => new XElement(e)).ToList() : new List<XElement>();
+			}
+		}
+
+		/// <summary>
+		/// Les documents &lt;import&gt; appliqués, dans l'ordre (XML décompressé).
+		/// </summary>
+		public IReadOnlyList<string> ModuleDocuments { get { lock (_Verrou) return _DocumentsAppliques.ToArray(); } }
+
+		/// <summary>
+		/// Les photos reçues par api_storePhoto : numéro Polaris → etag.
+		/// </summary>
+		public Dictionary<ulong, string> ModulePhotos
+		{
+			get { lock (_Verrou) return _Photos.ToDictionary(p => p.Key, p => p.Value.Key); }
+		}
+
+		/// <summary>
+		/// Un client créé dans la boutique (élément &lt;customer&gt; du format d'api_pullchanges), rendu aux suivants
+		/// api_pullchanges.
+		/// </summary>
+		public void CreateModuleCustomer(XElement customer)
+		{
+			_AjouterChangement("customer", customer);
+		}
+
+		/// <summary>
+		/// Une commande passée dans la boutique (élément &lt;order id="N"&gt; du format d'api_pullchanges), rendue aux suivants
+		/// api_pullchanges.
+		/// </summary>
+		public void CreateModuleOrder(XElement order)
+		{
+			_AjouterChangement("order", order);
+		}
+
+		private void _AjouterChangement(string nom, XElement element)
+		{
+			if (element == null || element.Name.LocalName != nom)
+				throw new ArgumentException("un élément <" + nom + "> est attendu");
+			lock (_Verrou)
+			{
+				// l'heure de création, unique et croissante, pour « since »
+				string date = _HeureModule();
+				while (_Changements.Count > 0 && string.CompareOrdinal(_Changements[_Changements.Count - 1].Key, date) >= 0)
+				{
+					Thread.Sleep(2);
+					date = _HeureModule();
+				}
+				_Changements.Add(new KeyValuePair<string, XElement>(date, new XElement(element)));
+			}
+		}
+
+		private static string _HeureModule()
+		{
+			return DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
+		}
+
+		private void _TraiterModule(HttpListenerContext contexte, string methode, List<KeyValuePair<string, string>> parametres, byte[] corps, string journal)
+		{
+			string controleur = _Parametre(parametres, "controller") ?? "";
+			Reponse reponse;
+			if (controleur != "api_version" && !_AuthentifieModule(contexte.Request.Headers["Authorization"]))
+			{
+				reponse = _ReponseModule(401, "{\"error\":401,\"msg\":\"Authentification requise\"}");
+				reponse.Defi = true;
+			}
+			else
+			{
+				lock (_Verrou)
+				{
+					_Requetes.Add(journal);
+					try
+					{
+						reponse = _RepondreModule(controleur, methode, parametres, corps);
+					}
+					catch (Exception e)
+					{
+						reponse = _ReponseModule(400, _Json(new Dictionary<string, object> { { "error", 1 }, { "msg", e.Message } }));
+					}
+				}
+			}
+
+			string resume = reponse.Resume == "" ? "" : " " + reponse.Resume;
+			if (resume.Length > 200)
+				resume = resume.Substring(0, 200) + "…";
+			Console.WriteLine("[PrestaShop] {0} -> {1}{2}", journal, reponse.Statut, resume);
+
+			HttpListenerResponse sortie = contexte.Response;
+			sortie.StatusCode = reponse.Statut;
+			sortie.ContentType = reponse.Type;
+			sortie.Headers.Add("Date", DateTime.UtcNow.ToString("r", CultureInfo.InvariantCulture));
+			if (reponse.Defi)
+				sortie.AddHeader("WWW-Authenticate", "Basic realm=\"PolarisLink\"");
+			sortie.ContentLength64 = reponse.Octets.Length;
+			if (reponse.Octets.Length > 0)
+				sortie.OutputStream.Write(reponse.Octets, 0, reponse.Octets.Length);
+			sortie.Close();
+		}
+
+		private bool _AuthentifieModule(string entete)
+		{
+			if (entete == null || !entete.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
+				return false;
+			try
+			{
+				return _Utf8.GetString(Convert.FromBase64String(entete.Substring(6).Trim())) == "linkapi:" + _CleApi;
+			}
+			catch (FormatException)
+			{
+				return false;
+			}
+		}
+
+		private static Reponse _ReponseModule(int statut, string texte, string type = "application/json")
+		{
+			return new Reponse { Statut = statut, Octets = _Utf8.GetBytes(texte), Type = type + ";charset=utf-8", Resume = texte };
+		}
+
+		// Appelé sous _Verrou.
+		private Reponse _RepondreModule(string controleur, string methode, List<KeyValuePair<string, string>> parametres, byte[] corps)
+		{
+			switch (controleur)
+			{
+				case "api_version":
+					return _ReponseModule(200, _Json(new Dictionary<string, object> { { "api_enabled", true }, { "support_zip", _ModuleZip }, { "version", _ModuleVersion }, { "max_upload", _ModuleMaxUpload } }));
+
+				case "api_info":
+					if (_Parametre(parametres, "resync_ok") == "1")
+						_ModuleResync = 0;
+					return _ReponseModule(200, "{\"resync\":" + _ModuleResync + ",\"accept_photos\":1,\"Taxes\":[]}");
+
+				case "api_pullchanges":
+					{
+						string depuis = _Parametre(parametres, "since") ?? "";
+						string maintenant = _HeureModule();
+						XElement changements = new XElement("changes", new XAttribute("date", maintenant));
+						foreach (KeyValuePair<string, XElement> changement in _Changements)
+							if (string.CompareOrdinal(changement.Key, depuis) > 0 && string.CompareOrdinal(changement.Key, maintenant) <= 0)
+								changements.Add(new XElement(changement.Value));
+						Reponse reponse = _ReponseModule(200, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" + changements.ToString(), "text/xml");
+						reponse.Resume = changements.Elements().Count() + " changement(s)";
+						return reponse;
+					}
+
+				case "api_photoInfo":
+					{
+						if (methode != "PUT")
+							throw new Exception("api_photoInfo attend un PUT");
+						List<string> reponses = new List<string>();
+						foreach (string texte in _Utf8.GetString(_Decompresser(corps)).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+						{
+							ulong id = ulong.Parse(texte.Trim(), CultureInfo.InvariantCulture);
+							KeyValuePair<string, byte[]> photo;
+							if (_Photos.TryGetValue(id, out photo))
+								reponses.Add(_Json(new Dictionary<string, object> { { "id_polaris", id }, { "etag", photo.Key } }));
+						}
+						return _ReponseModule(200, "[" + string.Join(",", reponses) + "]");
+					}
+
+				case "api_storePhoto":
+					{
+						if (methode != "PUT" || corps.Length == 0)
+							throw new Exception("api_storePhoto attend l'image en PUT");
+						ulong id = ulong.Parse(_Parametre(parametres, "id") ?? "", CultureInfo.InvariantCulture);
+						string etag = _Parametre(parametres, "etag") ?? "";
+						_Photos[id] = new KeyValuePair<string, byte[]>(etag, corps);
+						return _ReponseModule(200, _Json(new Dictionary<string, object> { { "id_polaris", id }, { "etag", etag } }));
+					}
+
+				case "api_enqueueJob":
+					return _EnfilerTravail(methode, parametres, corps);
+
+				case "api_run":
+					return _ReponseModule(200, "{\"run\":" + _LancerTravaux() + "}");
+
+				default:
+					throw new Exception("contrôleur inconnu : " + controleur);
+			}
+		}
+
+		private Reponse _EnfilerTravail(string methode, List<KeyValuePair<string, string>> parametres, byte[] corps)
+		{
+			string id = _Parametre(parametres, "id") ?? "";
+			long debut = long.Parse(_Parametre(parametres, "startAt") ?? "0", CultureInfo.InvariantCulture);
+			byte[] document;
+			if (_Parametre(parametres, "partial") == "1")
+			{
+				// un morceau : le premier ouvre le travail, les suivants s'ajoutent à leur position
+				if (methode != "PUT" || corps.Length == 0)
+					throw new Exception("un morceau s'envoie en PUT");
+				if (corps.Length > _ModuleMaxUpload)
+					throw new Exception("morceau plus grand que max_upload");
+				MemoryStream partiel;
+				if (id == "")
+				{
+					if (debut != 0)
+						throw new Exception("le premier morceau commence à 0");
+					id = "job" + _ProchainTravail++;
+					_TravauxPartiels[id] = partiel = new MemoryStream();
+				}
+				else if (!_TravauxPartiels.TryGetValue(id, out partiel))
+					throw new Exception("travail inconnu : " + id);
+				if (partiel.Length != debut)
+					throw new Exception(string.Format("morceau à {0} attendu, reçu à {1}", partiel.Length, debut));
+				partiel.Write(corps, 0, corps.Length);
+				return _ReponseModule(200, _Json(new Dictionary<string, object> { { "id", id }, { "len", partiel.Length } }));
+			}
+			if (id != "")
+			{
+				// fin d'un envoi par morceaux
+				MemoryStream partiel;
+				if (!_TravauxPartiels.TryGetValue(id, out partiel))
+					throw new Exception("travail inconnu : " + id);
+				if (partiel.Length != debut)
+					throw new Exception(string.Format("longueur {0} annoncée, {1} reçue", debut, partiel.Length));
+				_TravauxPartiels.Remove(id);
+				document = partiel.ToArray();
+			}
+			else
+			{
+				if (methode != "PUT" || corps.Length == 0)
+					throw new Exception("api_enqueueJob attend le document en PUT");
+				if (corps.Length > _ModuleMaxUpload)
+					throw new Exception("document plus grand que max_upload : l'envoyer par morceaux");
+				id = "job" + _ProchainTravail++;
+				document = corps;
+			}
+			// le document doit se lire avant d'être accepté
+			XDocument.Parse(_Utf8.GetString(_Decompresser(document)));
+			_TravauxEnFile.Add(document);
+			_LancerTravaux();
+			return _ReponseModule(200, _Json(new Dictionary<string, object> { { "id", id }, { "len", document.Length } }));
+		}
+
+		/// <summary>
+		/// Applique les documents en file au magasin du module : chaque élément de &lt;import&gt; remplace celui de même clef,
+		/// ou le retire avec deleted="1". Rend le nombre de documents appliqués.
+		/// </summary>
+		private int _LancerTravaux()
+		{
+			int nb = 0;
+			foreach (byte[] travail in _TravauxEnFile)
+			{
+				string xml = _Utf8.GetString(_Decompresser(travail));
+				XElement import = XDocument.Parse(xml).Root;
+				if (import == null || import.Name.LocalName != "import")
+					throw new Exception("document sans <import>");
+				foreach (XElement element in import.Elements())
+				{
+					string nom = element.Name.LocalName;
+					string clef = _ClefModule(element);
+					Dictionary<string, XElement> elements;
+					if (!_Magasin.TryGetValue(nom, out elements))
+						_Magasin[nom] = elements = new Dictionary<string, XElement>();
+					if ((string)element.Attribute("deleted") == "1")
+						elements.Remove(clef);
+					else
+						elements[clef] = new XElement(element);
+				}
+				_DocumentsAppliques.Add(xml);
+				nb++;
+			}
+			_TravauxEnFile.Clear();
+			return nb;
+		}
+
+		private static string _ClefModule(XElement element)
+		{
+			switch (element.Name.LocalName)
+			{
+				case "product": return (string)element.Attribute("group") ?? "";
+				case "warehouse": return (string)element.Attribute("code") ?? "";
+				case "stock": return ((string)element.Attribute("sku") ?? "") + "|" + ((string)element.Attribute("ean") ?? "");
+				case "productdiscountplan": return ((string)element.Attribute("skus") ?? "") + "|" + ((string)element.Attribute("eans") ?? "");
+				case "category": return ((string)element.Attribute("type") ?? "") + ":" + ((string)element.Attribute("ref") ?? "");
+				case "customer": return (string)element.Attribute("mail") ?? "";
+				default: return (string)element.Attribute("ref") ?? element.ToString();
+			}
+		}
+
+		/// <summary>
+		/// Le corps tel quel, ou décompressé s'il est en gzip (le client n'envoie pas de Content-Type).
+		/// </summary>
+		private static byte[] _Decompresser(byte[] corps)
+		{
+			if (corps.Length < 2 || corps[0] != 0x1f || corps[1] != 0x8b)
+				return corps;
+			using (MemoryStream sortie = new MemoryStream())
+			{
+				using (System.IO.Compression.GZipStream gzip = new System.IO.Compression.GZipStream(new MemoryStream(corps), System.IO.Compression.CompressionMode.Decompress))
+					gzip.CopyTo(sortie);
+				return sortie.ToArray();
+			}
+		}
+
+		private static string _Json(Dictionary<string, object> valeurs)
+		{
+			return "{" + string.Join(",", valeurs.Select(v => "\"" + v.Key + "\":" + _ValeurJson(v.Value))) + "}";
+		}
+
+		private static string _ValeurJson(object valeur)
+		{
+			if (valeur is bool)
+				return (bool)valeur ? "true" : "false";
+			if (valeur is string)
+			{
+				StringBuilder sb = new StringBuilder("\"");
+				foreach (char c in (string)valeur)
+				{
+					if (c == '"' || c == '\\') sb.Append('\\').Append(c);
+					else if (c < ' ') sb.AppendFormat("\\u{0:x4}", (int)c);
+					else sb.Append(c);
+				}
+				return sb.Append('"').ToString();
+			}
+			return Convert.ToString(valeur, CultureInfo.InvariantCulture);
 		}
 
 		#endregion

@@ -12,6 +12,7 @@ namespace PolarisGestion.Tests
 	/// Exportation du catalogue vers PrestaShop (SyncProducts et ses exportateurs) : un modèle d'une marque, rangé dans
 	/// un rayon, une famille et une sous-famille, d'une collection, avec un thème, une photo et deux tailles.
 	/// </summary>
+	[Collection("Serveur")]
 	public class CataloguePrestaShopTests
 	{
 		private sealed class Catalogue : IDisposable

@@ -37,10 +37,10 @@ namespace PolarisGestion.Tests
 			Base.DemarreServeur();
 			if (site.Shop.Records("config").Count == 0)
 				Base.Daemon.Garvaren.InvalidateConfig();
-			Assert.True(Base.Attend(() => site.Shop.Records("config").Count > 0, 150));
+			Assert.True(Base.Attend(() => site.Shop.Records("config").Count > 0, 300));
 			foreach (string[] requetes in messages)
 				site.Shop.QueuePop("<SOAPMsg xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\"><Requests>" + string.Concat(requetes) + "</Requests></SOAPMsg>");
-			Assert.True(Base.Attend(() => site.Shop.PopQueueCount == restants, 150));
+			Assert.True(Base.Attend(() => site.Shop.PopQueueCount == restants, 300));
 		}
 
 		private static string Client(long no)

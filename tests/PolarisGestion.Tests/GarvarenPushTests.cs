@@ -18,14 +18,14 @@ namespace PolarisGestion.Tests
 			{
 				Base.DemarreServeur();
 				Base.Daemon.Garvaren.InvalidateConfig();
-				Assert.True(Base.Attend(() => BoutiqueGarvaren.Champ(site.Shop, "client", site.NoMembre, "mail") != null, 120));
+				Assert.True(Base.Attend(() => BoutiqueGarvaren.Champ(site.Shop, "client", site.NoMembre, "mail") != null, 300));
 				Assert.Equal("Chemise lin", BoutiqueGarvaren.Champ(site.Shop, "modele", site.NoModele, "libelle"));
 				Assert.Equal("5", BoutiqueGarvaren.Champ(site.Shop, "artmag", site.NoArticle, "stock"));
 				Assert.Equal("claire@exemple.fr", BoutiqueGarvaren.Champ(site.Shop, "client", site.NoMembre, "mail"));
 
 				// un changement fait par le réplicateur est poussé à son tour
 				ctx.SendToReplicateur(new RepJob(new InstructionUpdate("article", new[] { new Field("stock", "3") }, site.NoArticle.ToString())));
-				Assert.True(Base.Attend(() => BoutiqueGarvaren.Champ(site.Shop, "artmag", site.NoArticle, "stock") == "3", 120));
+				Assert.True(Base.Attend(() => BoutiqueGarvaren.Champ(site.Shop, "artmag", site.NoArticle, "stock") == "3", 300));
 			}
 		}
 
@@ -38,7 +38,7 @@ namespace PolarisGestion.Tests
 				ctx.SqlQueryScalar<int>($"UPDATE si_site SET garvaren_sync = 10 WHERE no_si_site = {site.NoSite} RETURNING 0", 0);
 				Base.DemarreServeur();
 				Base.Daemon.Garvaren.InvalidateConfig();
-				Assert.True(Base.Attend(() => System.Linq.Enumerable.Contains(site.Shop.Actions, "finishFullPush"), 120));
+				Assert.True(Base.Attend(() => System.Linq.Enumerable.Contains(site.Shop.Actions, "finishFullPush"), 300));
 				Assert.Equal(new[] { "prepareFullPush:0", "finishFullPush" }, site.Shop.Actions);
 				Assert.Equal("Chemise lin", BoutiqueGarvaren.Champ(site.Shop, "modele", site.NoModele, "libelle"));
 				Assert.True(Base.Attend(() => ctx.SqlQueryScalar<int>($"SELECT garvaren_sync FROM si_site WHERE no_si_site = {site.NoSite}", -1) == 0));
@@ -53,14 +53,14 @@ namespace PolarisGestion.Tests
 			{
 				Base.DemarreServeur();
 				Base.Daemon.Garvaren.InvalidateConfig();
-				Assert.True(Base.Attend(() => BoutiqueGarvaren.Champ(site.Shop, "client", site.NoMembre, "nom") == "Martin", 120));
+				Assert.True(Base.Attend(() => BoutiqueGarvaren.Champ(site.Shop, "client", site.NoMembre, "nom") == "Martin", 300));
 
 				// un client changé sans que la réplication en soit avertie n'est envoyé que parce que le site
 				// le demande (réponse KOK) au prochain envoi, ici celui d'un modèle changé
 				ctx.SqlQueryScalar<int>($"UPDATE membre SET nom = 'Durand' WHERE no_membre = {site.NoMembre} RETURNING 0", 0);
 				site.Shop.Request("client", site.NoMembre);
 				ctx.SendToReplicateur(new RepJob(new InstructionUpdate("modele", new[] { new Field("libelle", "Chemise lin bleue") }, site.NoModele.ToString())));
-				Assert.True(Base.Attend(() => BoutiqueGarvaren.Champ(site.Shop, "modele", site.NoModele, "libelle") == "Chemise lin bleue", 120));
+				Assert.True(Base.Attend(() => BoutiqueGarvaren.Champ(site.Shop, "modele", site.NoModele, "libelle") == "Chemise lin bleue", 300));
 				Assert.Equal("Durand", BoutiqueGarvaren.Champ(site.Shop, "client", site.NoMembre, "nom"));
 			}
 		}

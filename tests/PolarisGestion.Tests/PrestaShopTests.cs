@@ -13,6 +13,7 @@ namespace PolarisGestion.Tests
 	/// Le pont PrestaShop par le web service (PrestaShopWebService), avec la boutique remplaçante : un site PrestaShop
 	/// avec son magasin, un modèle en une taille avec ses codes, son stock et son prix, et un client avec son adresse.
 	/// </summary>
+	[Collection("Serveur")]
 	public class PrestaShopTests
 	{
 		private sealed class Boutique : IDisposable

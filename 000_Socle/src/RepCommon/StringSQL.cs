@@ -75,6 +75,11 @@ namespace RepCommon
 			return string.Join(", ", valeurs);
 		}
 
+		public static string GenerationIN(IEnumerable<ulong> valeurs)
+		{
+			return string.Join(", ", valeurs);
+		}
+
 		public static string GenerationIN(params int[] valeurs)
 		{
 			return string.Join(", ", valeurs);

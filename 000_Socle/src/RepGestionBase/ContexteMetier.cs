@@ -26,6 +26,8 @@ namespace RepGestionBase
 		public readonly ProgressTraitment ProgressTraitment;
 		/// <summary>Profil au nom duquel le traitement est fait.</summary>
 		public string NoProfil;
+		/// <summary>La licence de l'installation ; sans réglages du service, une licence sans numéro.</summary>
+		public global::IOLicence.Licence IOLicence { get; protected set; }
 
 		public ContexteMetier(Pool pool, IDbConnection sqlConnection, ULog logs, UCacheStore cacheStore, long noReplicateur, ProgressTraitment progressTraitment)
 		{
@@ -35,6 +37,7 @@ namespace RepGestionBase
 			CacheStore = cacheStore;
 			NoReplicateur = noReplicateur;
 			ProgressTraitment = progressTraitment;
+			IOLicence = new global::IOLicence.Licence(null);
 		}
 
 		/// <summary>

@@ -9,10 +9,20 @@ namespace TemplateObjet
 	public class ProgressTraitment
 	{
 		private readonly ManualResetEvent _Annule = new ManualResetEvent(false);
+		private readonly CancellationTokenSource _AnnuleTaches = new CancellationTokenSource();
 
 		public void Cancel()
 		{
 			_Annule.Set();
+			_AnnuleTaches.Cancel();
+		}
+
+		/// <summary>
+		/// Jeton d'annulation des tâches (appels HTTP) faites pour le traitement : annulé avec le traitement.
+		/// </summary>
+		public CancellationToken CreateCancelToken()
+		{
+			return _AnnuleTaches.Token;
 		}
 
 		/// <summary>

@@ -13,7 +13,6 @@ using ralrifen_GestionStock;
 using norroZo.Utilitaire;
 using TemplateObjet;
 using TemplateObjet.API;
-using Parametre;
 using LoadResources;
 using System.Data;
 using RepMetier;
@@ -25,6 +24,7 @@ using System.Xml;
 using NetworkLayer.Utilitaires;
 using System.Net;
 using System.Xml.Serialization;
+using HttpClient = System.Net.Http.HttpClient;
 
 namespace sydaZo.PrestaShop.LinkApi
 {
@@ -965,7 +965,7 @@ namespace sydaZo.PrestaShop.LinkApi
                             else
                             {
                                 //on crée la ligne de vente articles
-                                dtvte = debit.AddDetail(ctx, code_found, QueVeuxTu.TAction.TA_UniteSortie, qty, detail.product_price_tax_incl);
+                                dtvte = debit.AddDetail(ctx, code_found, ralrifen_GestionStock.QueVeuxTu.TAction.TA_UniteSortie, qty, detail.product_price_tax_incl);
                             }
 
                             dtvte.Taxe1 = 1 + detail.tax_rate / 100;

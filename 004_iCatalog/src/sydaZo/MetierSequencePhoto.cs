@@ -24,8 +24,14 @@ namespace sydaZo
 		public static Stream GetPhotoStream(ContexteMetier ctx, long noPhoto, PhotoSize taille)
 		{
 			byte[] image = null;
-			ctx.SQLReader("SELECT image FROM photo WHERE no_photo = " + noPhoto, r => image = r.DataReader.IsDBNull(0) ? null : (byte[])r.DataReader.GetValue(0));
+			// sur une connexion à part : l'appelant lit souvent encore les photos sur la sienne
+			ctx.SQLReader("SELECT image FROM photo WHERE no_photo = " + noPhoto, r => image = r.DataReader.IsDBNull(0) ? null : (byte[])r.DataReader.GetValue(0), true);
 			return image == null ? null : new MemoryStream(image);
+		}
+
+		public static Stream GetPhotoStream(ContexteMetier ctx, ulong noPhoto, PhotoSize taille)
+		{
+			return GetPhotoStream(ctx, (long)noPhoto, taille);
 		}
 	}
 }

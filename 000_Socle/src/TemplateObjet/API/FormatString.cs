@@ -54,6 +54,40 @@ namespace TemplateObjet.API
 			return false;
 		}
 
+		/// <summary>
+		/// Prénom mis en forme : chaque partie (séparée par espace, tiret ou apostrophe) en majuscule initiale, le reste en minuscules.
+		/// </summary>
+		public static string StylePrenom(string prenom)
+		{
+			if (string.IsNullOrEmpty(prenom))
+				return prenom;
+			char[] lettres = prenom.Trim().ToLower().ToCharArray();
+			for (int i = 0; i < lettres.Length; i++)
+			{
+				if (i == 0 || lettres[i - 1] == ' ' || lettres[i - 1] == '-' || lettres[i - 1] == '\'')
+					lettres[i] = char.ToUpper(lettres[i]);
+			}
+			return new string(lettres);
+		}
+
+		/// <summary>
+		/// Le texte avec sa première lettre en majuscule, le reste inchangé.
+		/// </summary>
+		public static string UcFirst(string texte)
+		{
+			if (string.IsNullOrEmpty(texte))
+				return texte;
+			return char.ToUpper(texte[0]) + texte.Substring(1);
+		}
+
+		/// <summary>
+		/// La première des chaînes qui n'est ni nulle ni vide (espaces compris) ; "" s'il n'y en a pas.
+		/// </summary>
+		public static string PremiereChaineNonVide(params string[] chaines)
+		{
+			return chaines.FirstOrDefault(c => !string.IsNullOrWhiteSpace(c)) ?? "";
+		}
+
 		private static string SansSeparateurs(string texte)
 		{
 			return new string((texte ?? "").Where(c => !char.IsWhiteSpace(c) && c != '.' && c != '-' && c != '(' && c != ')').ToArray());
