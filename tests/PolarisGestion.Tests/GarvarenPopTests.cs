@@ -149,7 +149,8 @@ namespace PolarisGestion.Tests
 			using (BoutiqueGarvaren site = new BoutiqueGarvaren(ctx))
 			{
 				long client = Numero(), cde = Numero();
-				long bon = BoutiqueGarvaren.Insert(ctx, $"INSERT INTO bon (no_membre, montant, n_retour, date_validite, type_bon) VALUES ({client}, 10, 0, CURRENT_DATE + 30, 0) RETURNING no_bon");
+				long codeBon = BoutiqueGarvaren.Insert(ctx, $"INSERT INTO code (code, type) VALUES ('BON{client}', 0) RETURNING no_code");
+				long bon = BoutiqueGarvaren.Insert(ctx, $"INSERT INTO bon (no_code, no_membre, montant, n_retour, date_validite, type_bon) VALUES ({codeBon}, {client}, 10, 0, CURRENT_DATE + 30, 0) RETURNING no_bon");
 				long carte = BoutiqueGarvaren.Insert(ctx, $"INSERT INTO carte (no_membre, date_validite) VALUES ({client}, CURRENT_DATE + 30) RETURNING no_carte");
 				long resa = BoutiqueGarvaren.Insert(ctx, $"INSERT INTO si_entcdecli (no_si_site, no_magasin, no_membre, typecommande, etat) VALUES ({site.NoSite}, {site.NoMagasin}, {client}, 1, 0) RETURNING no_si_entcdecli");
 				Importe(site, 0, new[] {
