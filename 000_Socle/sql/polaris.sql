@@ -130,6 +130,36 @@ CREATE TABLE umessage_attachement (
 	donnees bytea
 );
 
+-- Tâches planifiées du service (RepGestionBase.Replication.CronTabHandler) : classe CronTache, arguments XML, options
+-- CronTabOptions ; periode en minutes entre deux exécutions, 0 pour une seule ; résultat de la dernière exécution
+CREATE TABLE cron_tache (
+	no_cron_tache bigserial PRIMARY KEY,
+	libelle text NOT NULL DEFAULT '',
+	classe text NOT NULL,
+	args text,
+	options integer NOT NULL DEFAULT 0,
+	prochaine_execution timestamp,
+	periode integer NOT NULL DEFAULT 0,
+	derniere_execution timestamp,
+	erreur boolean NOT NULL DEFAULT false,
+	message text,
+	journal text,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE TRIGGER cron_tache_lastmodif BEFORE INSERT OR UPDATE ON cron_tache FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+
+-- Travaux en file du service (RepCommon.RepQueuedWork) : etat 0 en attente, 1 en cours, 2 fait, 3 en erreur
+CREATE TABLE rep_queued_work (
+	no_rep_queued_work bigserial PRIMARY KEY,
+	process_type text NOT NULL,
+	classe text NOT NULL,
+	xml text NOT NULL,
+	execution_date timestamp NOT NULL,
+	etat integer NOT NULL DEFAULT 0,
+	message text
+);
+
 -- Réplication GARVAREN (sydaZo.IPSIO) : fonctions SQL et tables que lisent les pushers et garvarenPushToServer
 
 -- ARRAY_ACCUM(x) : agrégat qui range les valeurs dans un tableau (comme array_agg, mais '{}' et non NULL sans ligne)

@@ -3,6 +3,8 @@
 //   GarvarenShop.cs) ; chaque fichier SOAPMsg (*.xml) déposé dans le dossier est mis en file pour « pop ».
 //   StandIns.exe prestashop <port> <api_key> <version>                  remplaçant du service web XML d'une boutique
 //   PrestaShop (voir PrestaShopShop.cs), vide au départ ; l'adresse affichée (…/api/) est celle à configurer.
+//   StandIns.exe licence <port>                                         remplaçant du serveur de licences (voir
+//   LicenceServer.cs) : refuse toute demande ; l'adresse affichée est celle des réglages (LicenceServer).
 // Port 0 : un port libre. Tourne jusqu'à Ctrl+C (SIGTERM arrête le processus).
 
 using System;
@@ -20,6 +22,8 @@ namespace StandIns
 				return _Garvaren(args);
 			if (mode == "prestashop")
 				return _PrestaShop(args);
+			if (mode == "licence")
+				return _Licence(args);
 			_Usage();
 			return 2;
 		}
@@ -28,6 +32,7 @@ namespace StandIns
 		{
 			Console.Error.WriteLine("usage : StandIns.exe garvaren <port> <auth_id> <licence_id> [<dossier>]");
 			Console.Error.WriteLine("        StandIns.exe prestashop <port> <api_key> <version>");
+			Console.Error.WriteLine("        StandIns.exe licence <port>");
 			Console.Error.WriteLine("        (port 0 : un port libre)");
 		}
 
@@ -89,6 +94,24 @@ namespace StandIns
 			using (PrestaShopShop boutique = new PrestaShopShop(port, args[2], args[3]))
 			{
 				Console.WriteLine("Boutique PrestaShop (remplaçant) : {0} (clef {1}, PSWS-Version {2}), Ctrl+C pour arrêter", boutique.Url, args[2], boutique.Version);
+				fin.WaitOne();
+			}
+			return 0;
+		}
+
+		private static int _Licence(string[] args)
+		{
+			int port;
+			if (args.Length != 2 || !_LirePort(args[1], out port))
+			{
+				_Usage();
+				return 2;
+			}
+
+			ManualResetEvent fin = _FinSurCtrlC();
+			using (LicenceServer serveur = new LicenceServer(port))
+			{
+				Console.WriteLine("Serveur de licences (remplaçant, refuse tout) : {0}, Ctrl+C pour arrêter", serveur.Url);
 				fin.WaitOne();
 			}
 			return 0;

@@ -12,13 +12,18 @@ namespace PolarisGestion.Tests
 	/// </summary>
 	public static class Base
 	{
+		/// <summary>
+		/// Le serveur de licences des tests : le remplaçant, qui refuse toute demande.
+		/// </summary>
+		public static readonly StandIns.LicenceServer Licences = new StandIns.LicenceServer(0);
+
 		public static VNWConfig Config()
 		{
 			string connexion = Environment.GetEnvironmentVariable("POLARIS_CONNECTION");
 			if (string.IsNullOrEmpty(connexion))
 				throw new InvalidOperationException("POLARIS_CONNECTION n'est pas défini : lancer les tests par bash tests/run");
 			string zone = Path.Combine(Path.GetTempPath(), "polaris-zone-" + Guid.NewGuid().ToString("N"));
-			return new VNWConfig { ConnectionString = connexion, ZonePath = zone, SmtpPort = int.Parse(Environment.GetEnvironmentVariable("POLARIS_SMTP_PORT") ?? "25") };
+			return new VNWConfig { ConnectionString = connexion, ZonePath = zone, SmtpPort = int.Parse(Environment.GetEnvironmentVariable("POLARIS_SMTP_PORT") ?? "25"), LicenceServer = Licences.Url };
 		}
 
 		private static ReplicationDaemon _Daemon;

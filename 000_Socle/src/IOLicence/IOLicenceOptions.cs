@@ -13,6 +13,7 @@ namespace IOLicence
 		Purge = 0x02,
 		Fiscalisation = 0x04,
 		Stock = 0x08,
-		SingleStock = 0x10
+		SingleStock = 0x10,
+		BridgePrestaShop = 0x20
 	}
 }

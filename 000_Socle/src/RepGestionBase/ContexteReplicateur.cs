@@ -16,7 +16,7 @@ namespace RepGestionBase
 			: base(daemon.SqlPool, sqlConnection, logs, daemon.CacheStore, daemon.Config.NoReplicateur, progressTraitment)
 		{
 			Daemon = daemon;
-			IOLicence = new global::IOLicence.Licence(daemon.Environment);
+			IOLicence = daemon.Licence;
 		}
 
 		public override void Dispose()

@@ -11,5 +11,10 @@ namespace TemplateObjet
 			: base(string.Format(LoadResources.LoadPack.Translate(format), args))
 		{
 		}
+
+		public LException(Exception innerException, string format, params object[] args)
+			: base(string.Format(LoadResources.LoadPack.Translate(format), args), innerException)
+		{
+		}
 	}
 }

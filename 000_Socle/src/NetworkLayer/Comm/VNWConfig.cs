@@ -15,6 +15,13 @@ namespace NetworkLayer.Comm
 		public long NoReplicateur = 1;
 		/// <summary>Numéro de licence de cette installation.</summary>
 		public string LicenceID = "";
+		/// <summary>Adresse du serveur de licences qui accorde la licence au démarrage du service.</summary>
+		public string LicenceServer = "";
+		/// <summary>Ce service est le service de réplication principal (TLR).</summary>
+		public bool TLR = true;
+		/// <summary>Mode isolé (mode école) et mode école des caisses : rien ne part vers l'extérieur.</summary>
+		public bool IsolatedMode;
+		public bool ModeEcoleCaisse;
 		/// <summary>Nom public du service et son port HTTPS, pour les adresses données aux applications.</summary>
 		public string Domain = "localhost";
 		public int SecuredPort = 443;

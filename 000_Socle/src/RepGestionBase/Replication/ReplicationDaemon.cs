@@ -23,13 +23,27 @@ namespace RepGestionBase.Replication
 		private ProgressTraitment _GeneralTraitment = new ProgressTraitment();
 		/// <summary>La réplication vers les sites GARVAREN, démarrée avec le service.</summary>
 		public garvarenPushToServer Garvaren { get; private set; }
+		/// <summary>La licence, demandée au serveur de licences au démarrage.</summary>
+		public global::IOLicence.Licence Licence { get; private set; }
+		/// <summary>Les tâches planifiées (cron_tache) et les travaux en file (rep_queued_work).</summary>
+		public readonly CronTabHandler CronTab;
+		public readonly RepWorkQueue WorkQueue;
 
 		public ReplicationDaemon(VNWConfig config)
 			: base(config, "SERVREP")
 		{
 			SqlPool = new Pool(config.ConnectionString);
 			MessageHandler = new UMessageHandler(this);
+			Licence = new global::IOLicence.Licence(config);
+			CronTab = new CronTabHandler(this);
+			WorkQueue = new RepWorkQueue(this);
 		}
+
+		public bool IsTLR { get { return Config.TLR; } }
+
+		public bool IsIsolated { get { return Config.IsolatedMode; } }
+
+		public bool ModeEcoleCaisse { get { return Config.ModeEcoleCaisse; } }
 
 		/// <summary>
 		/// L'environnement du service (nom public, port, licence) : celui de ses réglages.
@@ -101,7 +115,10 @@ namespace RepGestionBase.Replication
 			{
 				SqlPool.Delock(connection);
 			}
+			Licence = global::IOLicence.Licence.Demande(Config, Log);
 			MessageHandler.Start();
+			CronTab.Start();
+			WorkQueue.Start();
 			Garvaren = new garvarenPushToServer(this, _GeneralTraitment);
 			CacheStore.Changed += Garvaren.Invalidate;
 			Garvaren.Start();
@@ -113,6 +130,8 @@ namespace RepGestionBase.Replication
 			CacheStore.Changed -= Garvaren.Invalidate;
 			Garvaren.Stop();
 			MessageHandler.Stop();
+			CronTab.Stop();
+			WorkQueue.Stop();
 			NpgsqlConnection.ClearAllPools();
 			Log.Info(LoadPack.Translate("Service de réplication arrêté"));
 		}

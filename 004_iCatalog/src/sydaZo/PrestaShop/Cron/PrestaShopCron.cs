@@ -1,7 +1,5 @@
-using Parametre;
 using norroZo.Utilitaire;
 using RepCommon;
-using RepCommon.Table;
 using RepGestionBase;
 using System;
 using System.Drawing.Imaging;
