@@ -17,6 +17,8 @@ namespace NetworkLayer.Comm
 		public string LicenceID = "";
 		/// <summary>Adresse du serveur de licences qui accorde la licence au démarrage du service.</summary>
 		public string LicenceServer = "";
+		/// <summary>Adresse du web service d'étiquettes Colissimo (…/SlsServiceWSRest/2.0/).</summary>
+		public string ColissimoServer = "";
 		/// <summary>Ce service est le service de réplication principal (TLR).</summary>
 		public bool TLR = true;
 		/// <summary>Mode isolé (mode école) et mode école des caisses : rien ne part vers l'extérieur.</summary>

@@ -7,6 +7,7 @@ using RepCommon.Utilitaires;
 using RepGestionBase.Utilitaire.IMessage;
 using RepGestionSQL;
 using sydaZo.IPSIO;
+using sydaZo.TransportIntegration.WebserviceColissimo;
 using TemplateObjet;
 
 namespace RepGestionBase.Replication
@@ -37,6 +38,7 @@ namespace RepGestionBase.Replication
 			Licence = new global::IOLicence.Licence(config);
 			CronTab = new CronTabHandler(this);
 			WorkQueue = new RepWorkQueue(this);
+			ColissimoService.ServiceUrl = config.ColissimoServer;
 		}
 
 		public bool IsTLR { get { return Config.TLR; } }
