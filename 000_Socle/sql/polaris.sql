@@ -13,10 +13,22 @@ $$ LANGUAGE plpgsql;
 CREATE TABLE profil (
 	no_profil bigserial PRIMARY KEY,
 	utilisateur text,
+	no_magasin bigint,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
 CREATE TRIGGER profil_lastmodif BEFORE INSERT OR UPDATE ON profil FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+
+-- Paramètres utilisateur (ParamsUtilisateur) : la valeur d'une clé pour un profil, ou celle de l'installation (no_profil NULL)
+CREATE TABLE params_utilisateur (
+	no_params_utilisateur bigserial PRIMARY KEY,
+	no_profil bigint,
+	cle text NOT NULL,
+	valeur text,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE TRIGGER params_utilisateur_lastmodif BEFORE INSERT OR UPDATE ON params_utilisateur FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
 
 CREATE TABLE groupe_profils (
 	no_groupe_profils bigserial PRIMARY KEY,
@@ -271,11 +283,13 @@ CREATE TABLE si_magasin (
 CREATE TRIGGER si_magasin_lastmodif BEFORE INSERT OR UPDATE ON si_magasin FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
 
 -- Pays ; format_tel_mobile : formats des portables séparés par ; (# = un chiffre), ex. 06########;07######## (FormatString.IsPhone)
+-- iso_3166a2 : code ISO 3166-1 alpha-2 en minuscules, ex. fr (étiquettes Colissimo)
 CREATE TABLE pays (
 	no_pays bigserial PRIMARY KEY,
 	pays text,
 	province text,
 	codeiso text,
+	iso_3166a2 text,
 	format_tel_mobile text,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
@@ -422,6 +436,7 @@ CREATE TABLE rayon (
 	no_rayon bigserial PRIMARY KEY,
 	code_rayon text,
 	libelle text,
+	hscode text,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -448,6 +463,7 @@ CREATE TABLE famille (
 	code_famille text,
 	code_rf text,
 	libelle text,
+	hscode text,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -474,6 +490,7 @@ CREATE TABLE sous_famille (
 	code_rfs text,
 	code_sous_famille text,
 	libelle text,
+	hscode text,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -588,6 +605,7 @@ CREATE TRIGGER thememodele_lastmodif BEFORE INSERT OR UPDATE ON thememodele FOR 
 
 -- Modèles et leurs textes par site ; taxes et taux (date_debut/date_fin seulement dans tauxtaxe, lues sans alias)
 -- taxe.ordre : RepCommon.TypeTaxe (1 taxe incluse dans le prix, 10 taxe exclue) ; tauxtaxe.date : date d'effet du taux
+-- modele.poids en grammes ; codedouane (sinon hscode de la sous-famille, de la famille, du rayon) : code tarifaire harmonisé ; no_pays : pays d'origine
 CREATE TABLE modele (
 	no_modele bigserial PRIMARY KEY,
 	no_sous_famille bigint,
@@ -605,6 +623,8 @@ CREATE TABLE modele (
 	poids integer,
 	volume integer[],
 	no_classification bigint,
+	codedouane text,
+	no_pays bigint,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -998,12 +1018,13 @@ CREATE TABLE bon (
 );
 CREATE TRIGGER bon_lastmodif BEFORE INSERT OR UPDATE ON bon FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
 
--- Transporteurs des sites et grilles de frais de port
+-- Transporteurs des sites et grilles de frais de port ; webservice_params : XML de sydaZo.TransportIntegration.TransportIntegrationParams
 CREATE TABLE si_transporteur (
 	no_si_transporteur bigserial PRIMARY KEY,
 	no_si_site bigint,
 	nom text,
 	description text,
+	webservice_params text,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -1117,7 +1138,7 @@ CREATE TABLE si_modreg (
 );
 CREATE TRIGGER si_modreg_lastmodif BEFORE INSERT OR UPDATE ON si_modreg FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
 
--- Colis des commandes et leur détail
+-- Colis des commandes et leur détail ; si_colis.poids en grammes (0 ou NULL : non pesé)
 CREATE TABLE si_colis (
 	no_si_colis bigserial PRIMARY KEY,
 	no_si_entcdecli bigint,
@@ -1126,6 +1147,7 @@ CREATE TABLE si_colis (
 	date_envoi timestamp,
 	date_recu timestamp,
 	no_si_transporteur bigint,
+	poids integer,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );

@@ -5,6 +5,8 @@
 //   PrestaShop (voir PrestaShopShop.cs), vide au départ ; l'adresse affichée (…/api/) est celle à configurer.
 //   StandIns.exe licence <port>                                         remplaçant du serveur de licences (voir
 //   LicenceServer.cs) : refuse toute demande ; l'adresse affichée est celle des réglages (LicenceServer).
+//   StandIns.exe colissimo <port> <contractNumber> <password>           remplaçant du web service d'étiquettes
+//   Colissimo (voir ColissimoLabelService.cs) ; l'adresse affichée est celle des réglages (ColissimoServer).
 // Port 0 : un port libre. Tourne jusqu'à Ctrl+C (SIGTERM arrête le processus).
 
 using System;
@@ -24,6 +26,8 @@ namespace StandIns
 				return _PrestaShop(args);
 			if (mode == "licence")
 				return _Licence(args);
+			if (mode == "colissimo")
+				return _Colissimo(args);
 			_Usage();
 			return 2;
 		}
@@ -33,6 +37,7 @@ namespace StandIns
 			Console.Error.WriteLine("usage : StandIns.exe garvaren <port> <auth_id> <licence_id> [<dossier>]");
 			Console.Error.WriteLine("        StandIns.exe prestashop <port> <api_key> <version>");
 			Console.Error.WriteLine("        StandIns.exe licence <port>");
+			Console.Error.WriteLine("        StandIns.exe colissimo <port> <contractNumber> <password>");
 			Console.Error.WriteLine("        (port 0 : un port libre)");
 		}
 
@@ -112,6 +117,24 @@ namespace StandIns
 			using (LicenceServer serveur = new LicenceServer(port))
 			{
 				Console.WriteLine("Serveur de licences (remplaçant, refuse tout) : {0}, Ctrl+C pour arrêter", serveur.Url);
+				fin.WaitOne();
+			}
+			return 0;
+		}
+
+		private static int _Colissimo(string[] args)
+		{
+			int port;
+			if (args.Length != 4 || !_LirePort(args[1], out port) || args[2] == "")
+			{
+				_Usage();
+				return 2;
+			}
+
+			ManualResetEvent fin = _FinSurCtrlC();
+			using (ColissimoLabelService service = new ColissimoLabelService(port, args[2], args[3]))
+			{
+				Console.WriteLine("Web service d'étiquettes Colissimo (remplaçant) : {0} (contrat {1}), Ctrl+C pour arrêter", service.Url, args[2]);
 				fin.WaitOne();
 			}
 			return 0;

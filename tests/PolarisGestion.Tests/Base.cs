@@ -17,13 +17,18 @@ namespace PolarisGestion.Tests
 		/// </summary>
 		public static readonly StandIns.LicenceServer Licences = new StandIns.LicenceServer(0);
 
+		/// <summary>
+		/// Le web service d'étiquettes Colissimo des tests (remplaçant), pour le contrat 123456 / secret.
+		/// </summary>
+		public static readonly StandIns.ColissimoLabelService Colissimo = new StandIns.ColissimoLabelService(0, "123456", "secret");
+
 		public static VNWConfig Config()
 		{
 			string connexion = Environment.GetEnvironmentVariable("POLARIS_CONNECTION");
 			if (string.IsNullOrEmpty(connexion))
 				throw new InvalidOperationException("POLARIS_CONNECTION n'est pas défini : lancer les tests par bash tests/run");
 			string zone = Path.Combine(Path.GetTempPath(), "polaris-zone-" + Guid.NewGuid().ToString("N"));
-			return new VNWConfig { ConnectionString = connexion, ZonePath = zone, SmtpPort = int.Parse(Environment.GetEnvironmentVariable("POLARIS_SMTP_PORT") ?? "25"), LicenceServer = Licences.Url };
+			return new VNWConfig { ConnectionString = connexion, ZonePath = zone, SmtpPort = int.Parse(Environment.GetEnvironmentVariable("POLARIS_SMTP_PORT") ?? "25"), LicenceServer = Licences.Url, ColissimoServer = Colissimo.Url };
 		}
 
 		private static ReplicationDaemon _Daemon;

@@ -1,9 +1,14 @@
+using System.Globalization;
+using RepCommon;
+using TemplateObjet.ParamsControl;
+
 namespace RepGestionBase
 {
 	/// <summary>
-	/// Les paramètres que lit un traitement, là où ils sont enregistrés : ceux des pays sont dans leur ligne (pays).
+	/// Les paramètres que lit un traitement, là où ils sont enregistrés : ceux des pays sont dans leur ligne (pays) ; les
+	/// paramètres utilisateur (params_utilisateur) sont ceux du profil du contexte, sinon ceux de l'installation.
 	/// </summary>
-	public class ParamsUtilisateur
+	public class ParamsUtilisateur : IParamsValues
 	{
 		private readonly ContexteMetier _Contexte;
 
@@ -18,6 +23,52 @@ namespace RepGestionBase
 		public string GetFormatTelMobile(long noPays)
 		{
 			return _Contexte.SqlQueryScalar("SELECT format_tel_mobile FROM pays WHERE no_pays = " + noPays, "");
+		}
+
+		/// <summary>
+		/// Le magasin du profil du contexte (profil.no_magasin) ; "" sans profil ou sans magasin.
+		/// </summary>
+		public string No_Magasin
+		{
+			get
+			{
+				long profil;
+				if (!long.TryParse(_Contexte.NoProfil, out profil))
+					return "";
+				return _Contexte.SqlQueryScalar("SELECT no_magasin FROM profil WHERE no_profil = " + profil, "");
+			}
+		}
+
+		public string GetString(string cle)
+		{
+			return Valeur(cle) ?? "";
+		}
+
+		public object GetValue(string cle)
+		{
+			string valeur = Valeur(cle);
+			int entier;
+			if (valeur != null && int.TryParse(valeur, NumberStyles.Integer, CultureInfo.InvariantCulture, out entier))
+				return entier;
+			return valeur;
+		}
+
+		public int GetInt32(string cle)
+		{
+			int entier;
+			return int.TryParse(GetString(cle), NumberStyles.Integer, CultureInfo.InvariantCulture, out entier) ? entier : 0;
+		}
+
+		/// <summary>
+		/// Le texte enregistré pour la clé : celui du profil du contexte s'il en a un, sinon celui de l'installation
+		/// (no_profil NULL) ; null s'il n'y en a pas.
+		/// </summary>
+		private string Valeur(string cle)
+		{
+			long profil;
+			string profils = long.TryParse(_Contexte.NoProfil, out profil) ? "(no_profil = " + profil + " OR no_profil IS NULL)" : "no_profil IS NULL";
+			return _Contexte.SqlQueryScalar<string>(string.Format("SELECT valeur FROM params_utilisateur WHERE quarantaine = 0 AND cle = '{0}' AND {1} ORDER BY no_profil IS NULL LIMIT 1",
+				StringSQL.AddSlash(cle), profils), null);
 		}
 	}
 }

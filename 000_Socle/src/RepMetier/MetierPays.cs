@@ -1,5 +1,6 @@
 using System;
 using RepGestionBase;
+using TemplateObjet.API;
 
 namespace RepMetier
 {
@@ -40,6 +41,45 @@ namespace RepMetier
 		public string GetPaysFormatTelMobile()
 		{
 			return (string)_Pays["format_tel_mobile"] ?? "";
+		}
+
+		public string GetPaysPays()
+		{
+			return (string)_Pays["pays"] ?? "";
+		}
+
+		public string GetPaysProvince()
+		{
+			return (string)_Pays["province"] ?? "";
+		}
+
+		/// <summary>
+		/// Code ISO 3166-1 alpha-2 du pays (pays.iso_3166a2), tel qu'il est enregistré ; "" quand il n'est pas renseigné.
+		/// </summary>
+		public string GetPaysCodeISO3166a2()
+		{
+			return (string)_Pays["iso_3166a2"] ?? "";
+		}
+
+		/// <summary>
+		/// Le numéro est un numéro de portable du pays (il suit un des formats de portable du pays).
+		/// </summary>
+		public bool EstUnPortable(ContexteMetier ctx, string tel)
+		{
+			return FormatString.IsPhone(tel, ctx.UserParams, GetNoPays(), true);
+		}
+
+		/// <summary>
+		/// Le premier des deux numéros qui est un portable du pays ; sans portable, le premier numéro renseigné ; "" s'il
+		/// n'y en a pas.
+		/// </summary>
+		public string ObtenirNumeroPortableDePreferenceParmi(ContexteMetier ctx, string tel1, string tel2)
+		{
+			if (EstUnPortable(ctx, tel1))
+				return tel1;
+			if (EstUnPortable(ctx, tel2))
+				return tel2;
+			return FormatString.PremiereChaineNonVide(tel1, tel2);
 		}
 	}
 }

@@ -16,5 +16,13 @@ namespace TemplateObjet
 			FieldInfo field = value.GetType().GetField(value.ToString());
 			return field == null ? null : Attribute.GetCustomAttribute(field, attributeType);
 		}
+
+		/// <summary>
+		/// Le texte du membre, lu sur son attribut [Description] (voir EnumDescriptionExtension.ReturnDescription).
+		/// </summary>
+		public static string ReturnDescription(Enum value)
+		{
+			return EnumDescriptionExtension.ReturnDescription(value);
+		}
 	}
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Text;
-using RepMetier.ParamGene;
 using TemplateObjet;
 using sydaZo.GestionCdes;
 

@@ -1,8 +1,6 @@
 using System;
 
-using RepMetier.ParamGene;
 using TemplateObjet;
-using TemplateObjet.Crypto;
 using sydaZo;
 using sydaZo.GestionCdes;
 using sydaZo.TransportIntegration.WebserviceColissimo;

@@ -146,6 +146,26 @@ namespace sydaZo.GestionCdes
 		}
 
 		/// <summary>
+		/// Le numéro de la commande tel que le site le montre : type de commande, année sur 2 chiffres, magasin sur 4 et
+		/// séquence de l'année sur 6 (code_ent).
+		/// </summary>
+		public string CodeCdeFormated
+		{
+			get
+			{
+				long code = Convert.ToInt64(_Entete["code_ent"]);
+				return string.Format("{0}{1:00}{2:0000}{3:000000}", Convert.ToInt32(_Entete["typecommande"]), DateCde.Year % 100,
+					code & ((1L << BitsMagasin) - 1), code >> BitsMagasin);
+			}
+		}
+
+		/// <summary>Quantité commandée : somme des quantités commandées des détails.</summary>
+		public decimal QteCde
+		{
+			get { return Details.Sum(d => d.QteCde); }
+		}
+
+		/// <summary>
 		/// Le site peut encore la changer : elle n'est ni annulée ni soldée, et rien n'en a été expédié.
 		/// </summary>
 		public bool IsModifiable
@@ -209,7 +229,7 @@ namespace sydaZo.GestionCdes
 			get
 			{
 				decimal quantite = Details.Sum(d => d.QteCde - d.QteAnnul);
-				decimal total = quantite > 0 ? Details.Sum(d => (d.QteCde - d.QteAnnul) * d.PVUTTC) + TotalFraisDePortTTC - TotalRemise : 0;
+				decimal total = quantite > 0 ? Details.Sum(d => (d.QteCde - d.QteAnnul) * d.Pvuttc) + TotalFraisDePortTTC - TotalRemise : 0;
 				return total - _Reglements.Sum(r => Nombre(r, "rg"));
 			}
 		}
@@ -223,6 +243,14 @@ namespace sydaZo.GestionCdes
 		private IEnumerable<DetailLigneCommandeClient> Details
 		{
 			get { return _Lignes.SelectMany(l => l.Details); }
+		}
+
+		/// <summary>
+		/// Le détail de ce numéro (no_si_detcdecli) ; null s'il n'est pas dans la commande.
+		/// </summary>
+		internal DetailLigneCommandeClient GetDetail(string noDetail)
+		{
+			return Details.FirstOrDefault(d => Convert.ToString(d.Table["no_si_detcdecli"]) == noDetail);
 		}
 
 		/// <summary>

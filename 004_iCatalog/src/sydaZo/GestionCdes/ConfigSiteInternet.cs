@@ -34,14 +34,15 @@ namespace sydaZo.GestionCdes
 			if (!long.TryParse(noSite, out no))
 				return null;
 			ConfigSiteInternet site = null;
-			new SQLDirectReader(pool, "SELECT s.no_si_site, s.no_profil, s.flags, m.no_magasin, m.no_pays FROM si_site AS s LEFT JOIN magasin AS m ON (m.no_magasin = s.no_magasin) WHERE s.no_si_site = " + no)
+			new SQLDirectReader(pool, "SELECT s.no_si_site, s.no_profil, s.flags, m.no_magasin, m.no_pays, mo.no_monnaies, mo.code_int FROM si_site AS s LEFT JOIN magasin AS m ON (m.no_magasin = s.no_magasin) LEFT JOIN monnaies AS mo ON (mo.no_monnaies = m.no_monnaies) WHERE s.no_si_site = " + no)
 				.OnData(delegate (SQLDirectReader reader, SQLReaderResult result)
 				{
 					if (result.DataReader.Read())
 					{
 						string noMagasin = result.DataReader.GetString(3);
+						InfosMonnaie monnaie = result.DataReader.GetString(5) == null ? null : new InfosMonnaie(result.DataReader.GetString(6));
 						site = new ConfigSiteInternet(result.DataReader.GetString(0), result.DataReader.GetString(1),
-							noMagasin == null ? null : new InfosMagasin(noMagasin, result.DataReader.GetString(4)),
+							noMagasin == null ? null : new InfosMagasin(noMagasin, result.DataReader.GetString(4), monnaie),
 							(FlagsConfigSite)result.DataReader.GetInt32(2));
 					}
 				}).Execute(traitment);

@@ -72,7 +72,7 @@ namespace sydaZo.GestionCdes
 			get { return Nombre("qte_annul"); }
 		}
 
-		internal decimal PVUTTC
+		internal decimal Pvuttc
 		{
 			get { return Nombre("pvuttc"); }
 		}

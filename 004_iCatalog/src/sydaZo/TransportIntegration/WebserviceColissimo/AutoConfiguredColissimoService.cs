@@ -1,7 +1,6 @@
 using InfosReaders;
 using logger;
 using LoadResources;
-using PlugIns;
 using RepCommon;
 using RepGestionBase;
 using RepGestionSQL;
