@@ -955,7 +955,8 @@ CREATE TABLE clidiffusionlien (
 CREATE TRIGGER clidiffusionlien_lastmodif BEFORE INSERT OR UPDATE ON clidiffusionlien FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
 CREATE INDEX clidiffusionlien_membre ON clidiffusionlien (no_membre);
 
--- Cartes de fidélité : types (paramobject XML), magasins des types, cartes, codes des cartes
+-- Cartes de fidélité : types (paramobject XML), magasins des types, cartes (point_flottant : points acquis non encore
+-- transformés en bon), codes des cartes
 CREATE TABLE typecarte (
 	no_typecarte bigserial PRIMARY KEY,
 	libelle text,
@@ -984,6 +985,7 @@ CREATE TABLE carte (
 	total_passage numeric,
 	total_article numeric,
 	p_rem numeric,
+	point_flottant integer NOT NULL DEFAULT 0,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -998,7 +1000,8 @@ CREATE TABLE codecarte (
 );
 CREATE TRIGGER codecarte_lastmodif BEFORE INSERT OR UPDATE ON codecarte FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
 
--- Bons d'achat et avoirs
+-- Bons d'achat et avoirs (type_bon ralrifen_Ventes.TypeBon ; flag bit 2 bon cadeau ; nb_impression : impressions du bon
+-- sur ticket, NF525)
 CREATE TABLE bon (
 	no_bon bigserial PRIMARY KEY,
 	no_code bigint,
@@ -1013,10 +1016,33 @@ CREATE TABLE bon (
 	no_monnaies bigint,
 	n_retour integer,
 	date_retour date,
+	nb_impression integer NOT NULL DEFAULT 0,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
 CREATE TRIGGER bon_lastmodif BEFORE INSERT OR UPDATE ON bon FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+
+-- Cartes pré-payées (cpcarte : valeur chargée, valables de date_depart à date_validite, code barre no_code)
+CREATE TABLE cpcarte (
+	no_cpcarte bigserial PRIMARY KEY,
+	no_code bigint,
+	valeur numeric,
+	date_depart date,
+	date_validite date,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE TRIGGER cpcarte_lastmodif BEFORE INSERT OR UPDATE ON cpcarte FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+
+-- Services vendus en caisse (retouche, réparation…) : le titre et le texte de leur ticket de service
+CREATE TABLE ticketservice (
+	no_ticketservice bigserial PRIMARY KEY,
+	titre text,
+	text_ticket text,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE TRIGGER ticketservice_lastmodif BEFORE INSERT OR UPDATE ON ticketservice FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
 
 -- Transporteurs des sites et grilles de frais de port ; webservice_params : XML de sydaZo.TransportIntegration.TransportIntegrationParams
 CREATE TABLE si_transporteur (
@@ -1214,10 +1240,11 @@ CREATE TABLE si_gamme_prix (
 CREATE TRIGGER si_gamme_prix_lastmodif BEFORE INSERT OR UPDATE ON si_gamme_prix FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
 
 -- Ventes : journée de vente d'une caisse d'un magasin (entvte), ventes ou débits (ligvte : tag marque la vente
--- importée d'un site, internet 1 vente internet, mode_ecole 1 vente de formation), lignes vendues (detvte : article
--- trouvé par son code, ou sous-famille d'une ligne divers ; taction ralrifen_GestionStock.QueVeuxTu.TAction ; taxe1
--- facteur de la taxe incluse, 1.2 pour 20 % ; pvt total TTC de la ligne), règlements (modreg : mode reglement ou bon,
--- rg montant, rg_devise montant en devise et taux_devise son taux, 0 sans devise)
+-- importée d'un site, internet 1 vente internet, mode_ecole 1 vente de formation, post_email 1 ticket envoyé par e-mail
+-- au client, nb_impression impressions du ticket (NF525)), lignes vendues (detvte : article trouvé par son code, ou
+-- sous-famille d'une ligne divers ; taction ralrifen_GestionStock.QueVeuxTu.TAction ; taxe1 facteur de la taxe incluse,
+-- 1.2 pour 20 % ; pvt total TTC de la ligne), règlements (modreg : mode reglement ou bon, rg montant, rg_devise montant
+-- en devise et taux_devise son taux, 0 sans devise ; date_dif date d'encaissement d'un chèque différé)
 CREATE TABLE entvte (
 	no_entvte bigserial PRIMARY KEY,
 	no_magasin bigint,
@@ -1240,6 +1267,8 @@ CREATE TABLE ligvte (
 	mode_ecole integer NOT NULL DEFAULT 0,
 	no_membre bigint,
 	no_carte bigint,
+	post_email integer NOT NULL DEFAULT 0,
+	nb_impression integer NOT NULL DEFAULT 0,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
@@ -1275,11 +1304,23 @@ CREATE TABLE modreg (
 	rg_devise numeric NOT NULL DEFAULT 0,
 	taux_devise numeric NOT NULL DEFAULT 0,
 	transacid text,
+	date_dif date,
 	quarantaine integer NOT NULL DEFAULT 0,
 	t_lastmodif timestamp
 );
 CREATE TRIGGER modreg_lastmodif BEFORE INSERT OR UPDATE ON modreg FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
 CREATE INDEX modreg_ligvte ON modreg (no_ligvte);
+
+-- Ouvertures du tiroir-caisse (NF525) : une ligne par ouverture, avec le magasin et le profil du poste
+CREATE TABLE ouverture_tiroir (
+	no_ouverture_tiroir bigserial PRIMARY KEY,
+	date_ouverture timestamp NOT NULL,
+	no_magasin bigint,
+	no_profil bigint,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE TRIGGER ouverture_tiroir_lastmodif BEFORE INSERT OR UPDATE ON ouverture_tiroir FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
 
 -- Tables de correspondance entre numéros Polaris et numéros d'un système externe (norroZo.Utilitaire.MegaMappage) :
 -- la table (nom, « PrestaShop-<site> »), ses catégories, et dans chaque catégorie au plus un numéro externe par numéro interne

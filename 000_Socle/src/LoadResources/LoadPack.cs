@@ -21,6 +21,14 @@ namespace LoadResources
 			return text;
 		}
 
+		/// <summary>
+		/// La culture de l'interface : le français, langue des sources.
+		/// </summary>
+		public static System.Globalization.CultureInfo CurrentCulture
+		{
+			get { return System.Globalization.CultureInfo.GetCultureInfo("fr-FR"); }
+		}
+
 		public static string StringFormat(string format, params object[] args)
 		{
 			return string.Format(Translate(format), args);

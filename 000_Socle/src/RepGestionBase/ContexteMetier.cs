@@ -182,6 +182,24 @@ namespace RepGestionBase
 			return SendToReplicateur(instruction, priorite, type, null, false);
 		}
 
+		/// <summary>
+		/// Le traitement est fait hors réseau (poste isolé) : ses documents sont des brouillons. Faux pour un contexte
+		/// qui n'est pas celui d'un service.
+		/// </summary>
+		public virtual bool IsolatedMode
+		{
+			get { return false; }
+		}
+
+		/// <summary>
+		/// Caisse en mode école (formation) : ses documents sont des brouillons. Faux pour un contexte qui n'est pas
+		/// celui d'un service.
+		/// </summary>
+		public virtual bool ModeEcoleCaisse
+		{
+			get { return false; }
+		}
+
 		private ParamsUtilisateur _UserParams;
 
 		/// <summary>

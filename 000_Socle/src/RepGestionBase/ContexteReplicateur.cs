@@ -19,6 +19,18 @@ namespace RepGestionBase
 			IOLicence = daemon.Licence;
 		}
 
+		/// <summary>Le service est isolé (réglage IsolatedMode).</summary>
+		public override bool IsolatedMode
+		{
+			get { return Daemon.IsIsolated; }
+		}
+
+		/// <summary>Le service est en mode école (réglage ModeEcoleCaisse).</summary>
+		public override bool ModeEcoleCaisse
+		{
+			get { return Daemon.ModeEcoleCaisse; }
+		}
+
 		public override void Dispose()
 		{
 			Daemon.SqlPool.Delock(SqlConnection);

@@ -60,6 +60,34 @@ namespace RepGestionBase
 		}
 
 		/// <summary>
+		/// Le paramètre est vrai : un entier non nul ou « true » ; faux sinon, et quand il n'est pas enregistré.
+		/// </summary>
+		public bool GetBool(string cle)
+		{
+			string valeur = GetString(cle).Trim();
+			int entier;
+			bool vrai;
+			if (int.TryParse(valeur, NumberStyles.Integer, CultureInfo.InvariantCulture, out entier))
+				return entier != 0;
+			return bool.TryParse(valeur, out vrai) && vrai;
+		}
+
+		private ComportementLocal _LocalComportement;
+
+		/// <summary>
+		/// Le comportement du poste (options de la vente), lu dans ces paramètres.
+		/// </summary>
+		public ComportementLocal LocalComportement
+		{
+			get
+			{
+				if (_LocalComportement == null)
+					_LocalComportement = new ComportementLocal(this);
+				return _LocalComportement;
+			}
+		}
+
+		/// <summary>
 		/// Le texte enregistré pour la clé : celui du profil du contexte s'il en a un, sinon celui de l'installation
 		/// (no_profil NULL) ; null s'il n'y en a pas.
 		/// </summary>

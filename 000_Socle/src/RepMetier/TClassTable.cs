@@ -40,6 +40,15 @@ namespace RepMetier
 		}
 
 		/// <summary>
+		/// Donne à la colonne la valeur que la base a déjà (écrite directement par une requête) : elle n'est pas marquée
+		/// modifiée, la sauvegarde ne la réécrit pas.
+		/// </summary>
+		internal void SetValeurEnBase(string colonne, object valeur)
+		{
+			_Valeurs[colonne] = valeur;
+		}
+
+		/// <summary>
 		/// Charge la première ligne qui remplit la condition ; sans ligne, la ligne reste à créer.
 		/// </summary>
 		internal void Load(IDbConnection connection, string condition)

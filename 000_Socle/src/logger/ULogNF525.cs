@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using RepGestionBase;
+using TemplateObjet;
 
 namespace logger
 {
@@ -30,6 +32,15 @@ namespace logger
 		public void Audit140_ImportationDonnees(string tag)
 		{
 			Audit(140, "Importation de données", tag);
+		}
+
+		/// <summary>
+		/// Utilisation d'une fonction de l'éditeur : l'événement de la fonction (son code, sa description), detail
+		/// désigne le document (« Numéro : … »).
+		/// </summary>
+		public void AuditFonctionEditeur(FonctionEditeurAuditNF525 fonction, string detail)
+		{
+			Audit((int)fonction, EnumDescription.ReturnDescription(fonction), detail);
 		}
 
 		private void Audit(int code, string libelle, string detail)

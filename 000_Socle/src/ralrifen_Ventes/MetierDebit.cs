@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
+using LoadResources;
+using ralrifen_Clients;
 using ralrifen_GestionStock.QueVeuxTu;
 using RepCommon;
 using RepGestionBase;
@@ -14,12 +17,14 @@ namespace ralrifen_Ventes
 	/// <summary>
 	/// Une vente (débit) d'une journée de vente : la vente (ligvte : libellé, marqueur, client et carte de fidélité),
 	/// ses lignes vendues (detvte) et ses règlements (modreg). Les ajouts sont gardés jusqu'à Sauvegarde, qui les
-	/// enregistre ensemble, sort du stock les articles vendus et compte comme rendus les bons utilisés.
+	/// enregistre ensemble, sort du stock les articles vendus et compte comme rendus les bons utilisés. Les impressions
+	/// de son ticket sont comptées (ligvte.nb_impression, NF525).
 	/// </summary>
 	public class MetierDebit : MetierObjetSynchro
 	{
 		private TClassTable _LigVte;
 		private MetierJourneeVente _Journee;
+		private MetierCarteClient _CarteClient;
 		private readonly List<DetVte> _Details = new List<DetVte>();
 		private readonly List<ModReg> _ModRegs = new List<ModReg>();
 
@@ -56,10 +61,26 @@ namespace ralrifen_Ventes
 		public class ModReg
 		{
 			internal readonly TClassTable Table;
+			/// <summary>La vente que règle ce règlement.</summary>
+			public readonly MetierDebit MetierDebit;
 
-			internal ModReg(TClassTable table)
+			internal ModReg(MetierDebit debit, TClassTable table)
 			{
+				MetierDebit = debit;
 				Table = table;
+			}
+
+			/// <summary>Le numéro du règlement ; null tant qu'il n'est pas enregistré.</summary>
+			public long? No_ModReg
+			{
+				get { return Numero(Table, "no_modreg"); }
+			}
+
+			/// <summary>La date d'encaissement d'un chèque différé (modreg.date_dif) ; DateTime.MinValue sans date.</summary>
+			public DateTime Date_Dif
+			{
+				get { return Table["date_dif"] == null ? DateTime.MinValue : Convert.ToDateTime(Table["date_dif"]); }
+				set { Table["date_dif"] = value.Date; }
 			}
 
 			/// <summary>Montant réglé, dans la monnaie du magasin.</summary>
@@ -118,22 +139,59 @@ namespace ralrifen_Ventes
 				return debits;
 			foreach (long no in ctx.SqlQueryListInt64(string.Format("SELECT no_ligvte FROM ligvte WHERE tag = '{0}'{1} ORDER BY no_ligvte",
 				FormatString.SqlEscape(tag), avecQuarantaine ? "" : " AND quarantaine = 0")))
-				debits.Add(Charge(ctx, no));
+				debits.Add(Charge(ctx, no, true, true));
 			return debits;
 		}
 
-		private static MetierDebit Charge(ContexteMetier ctx, long noLigVte)
+		/// <summary>
+		/// La vente de ce numéro avec sa journée, sa carte et son client ; avecDetails : avec ses lignes vendues,
+		/// avecReglements : avec ses règlements.
+		/// </summary>
+		public static MetierDebit LoadLigVte(ContexteMetier ctx, long noLigVte, bool avecDetails, bool avecReglements)
+		{
+			MetierDebit debit = Charge(ctx, noLigVte, avecDetails, avecReglements);
+			if (debit.IsCreation())
+				throw new LException("La vente {0} est introuvable", noLigVte);
+			return debit;
+		}
+
+		private static MetierDebit Charge(ContexteMetier ctx, long noLigVte, bool avecDetails, bool avecReglements)
 		{
 			MetierDebit debit = new MetierDebit();
 			debit.Load(ctx, new ChampWhere("ligvte", "no_ligvte = " + noLigVte));
 			long? noEntVte = Numero(debit._LigVte, "no_entvte");
 			if (noEntVte != null)
 				debit._Journee = MetierJourneeVente.Charge(ctx, noEntVte.Value);
-			foreach (long no in ctx.SqlQueryListInt64("SELECT no_detvte FROM detvte WHERE quarantaine = 0 AND no_ligvte = " + noLigVte + " ORDER BY no_detvte"))
-				debit._Details.Add(new DetVte(LigneExistante(ctx, debit._LigVte, "detvte", "no_detvte = " + no)));
-			foreach (long no in ctx.SqlQueryListInt64("SELECT no_modreg FROM modreg WHERE quarantaine = 0 AND no_ligvte = " + noLigVte + " ORDER BY no_modreg"))
-				debit._ModRegs.Add(new ModReg(LigneExistante(ctx, debit._LigVte, "modreg", "no_modreg = " + no)));
+			debit.ChargeCarteClient(ctx);
+			if (avecDetails)
+				foreach (long no in ctx.SqlQueryListInt64("SELECT no_detvte FROM detvte WHERE quarantaine = 0 AND no_ligvte = " + noLigVte + " ORDER BY no_detvte"))
+					debit._Details.Add(new DetVte(LigneExistante(ctx, debit._LigVte, "detvte", "no_detvte = " + no)));
+			if (avecReglements)
+				foreach (long no in ctx.SqlQueryListInt64("SELECT no_modreg FROM modreg WHERE quarantaine = 0 AND no_ligvte = " + noLigVte + " ORDER BY no_modreg"))
+					debit._ModRegs.Add(new ModReg(debit, LigneExistante(ctx, debit._LigVte, "modreg", "no_modreg = " + no)));
 			return debit;
+		}
+
+		/// <summary>
+		/// Charge la carte et le client de la vente ; sans l'une ni l'autre, la vente n'a pas de MetierCarteClient.
+		/// </summary>
+		private void ChargeCarteClient(ContexteMetier ctx)
+		{
+			long? noCarte = Numero(_LigVte, "no_carte");
+			long? noMembre = Numero(_LigVte, "no_membre");
+			_CarteClient = noCarte == null && noMembre == null ? null : MetierCarteClient.Charge(ctx, noCarte, noMembre);
+		}
+
+		/// <summary>La journée de vente de la vente.</summary>
+		public MetierJourneeVente MetierJourneeVente
+		{
+			get { return _Journee; }
+		}
+
+		/// <summary>La carte de fidélité et le client de la vente ; null quand elle n'a ni l'une ni l'autre.</summary>
+		public MetierCarteClient MetierCarteClient
+		{
+			get { return _CarteClient; }
 		}
 
 		/// <summary>Le numéro de la vente ; null tant qu'elle n'est pas enregistrée.</summary>
@@ -199,12 +257,74 @@ namespace ralrifen_Ventes
 			}
 			else if (no_membre != null)
 				_LigVte["no_membre"] = no_membre.Value;
+			ChargeCarteClient(ctx);
 		}
 
 		/// <summary>Une carte de fidélité est rattachée à la vente.</summary>
 		public bool IsCarte()
 		{
 			return _LigVte["no_carte"] != null;
+		}
+
+		/// <summary>Un client est rattaché à la vente (avec ou sans carte).</summary>
+		public bool IsMembre()
+		{
+			return _LigVte["no_membre"] != null;
+		}
+
+		/// <summary>
+		/// Le ticket de la vente est envoyé par e-mail : le client l'a demandé (ligvte.post_email) et il a une adresse.
+		/// </summary>
+		public bool IsPostEMail
+		{
+			get { return Convert.ToInt32(_LigVte["post_email"] ?? 0) != 0 && _CarteClient != null && _CarteClient.GetMembreMail1() != ""; }
+		}
+
+		/// <summary>Vente de formation (mode école) ; null pour une vente dont le mode n'est pas connu.</summary>
+		public bool? GetModeEcole()
+		{
+			return _LigVte["mode_ecole"] == null ? (bool?)null : Convert.ToInt32(_LigVte["mode_ecole"]) != 0;
+		}
+
+		/// <summary>
+		/// Le message de fidélité du ticket, une ligne par information (séparées par \n) : le code de la carte, ses points
+		/// restants le jour de la vente, sa remise ; les nombres au format donné. "" sans carte.
+		/// </summary>
+		public string GetTextTicketFidelite(NumberFormatInfo format)
+		{
+			if (!IsCarte() || _CarteClient == null)
+				return "";
+			List<string> lignes = new List<string>();
+			if (_CarteClient.GetCodes().Count > 0)
+				lignes.Add(LoadPack.StringFormat("Carte de fidélité {0}", _CarteClient.GetCodes()[0].Code));
+			lignes.Add(LoadPack.StringFormat("Points restants : {0}", _CarteClient.GetMetaCartePointFlottantRestant(_Journee.GetEntVteDateVte())));
+			decimal remise = _CarteClient.GetCarteClientPRem();
+			if (remise != 0)
+				lignes.Add(string.Format(format, LoadPack.Translate("Remise fidélité : {0:n} %"), remise));
+			return string.Join("\n", lignes);
+		}
+
+		/// <summary>
+		/// Compte une impression du ticket de la vente de ce numéro (ligvte.nb_impression, NF525) : la première est
+		/// l'original, les suivantes des duplicatas.
+		/// </summary>
+		public static void CompteTicket(ContexteMetier ctx, long noLigVte)
+		{
+			using (IDbCommand command = ctx.SqlConnection.CreateCommand())
+			{
+				command.CommandText = "UPDATE ligvte SET nb_impression = nb_impression + 1 WHERE no_ligvte = " + noLigVte;
+				command.ExecuteNonQuery();
+			}
+			ctx.CacheStore.TableChanged("ligvte");
+		}
+
+		/// <summary>
+		/// Met la vente chargée à jour de l'impression que CompteTicket(ctx, no) vient de compter dans la base (sans
+		/// la compter une seconde fois : sa sauvegarde ne réécrit pas le compteur).
+		/// </summary>
+		public void CompteTicket()
+		{
+			_LigVte.SetValeurEnBase("nb_impression", Convert.ToInt32(_LigVte["nb_impression"] ?? 0) + 1);
 		}
 
 		/// <summary>
@@ -279,7 +399,7 @@ namespace ralrifen_Ventes
 		/// </summary>
 		public ModReg AddModReg(long noReglement, decimal rg, decimal rgDevise, decimal tauxDevise)
 		{
-			ModReg modReg = new ModReg(NouvelleLigne(_LigVte, "modreg"));
+			ModReg modReg = new ModReg(this, NouvelleLigne(_LigVte, "modreg"));
 			modReg.Table["no_reglement"] = noReglement;
 			modReg.Table["rg"] = rg;
 			modReg.Table["rg_devise"] = rgDevise;
@@ -312,7 +432,7 @@ namespace ralrifen_Ventes
 			});
 			if (noBon == null)
 				return null;
-			ModReg modReg = new ModReg(NouvelleLigne(_LigVte, "modreg"));
+			ModReg modReg = new ModReg(this, NouvelleLigne(_LigVte, "modreg"));
 			modReg.Table["no_bon"] = noBon.Value;
 			modReg.Table["rg"] = montant;
 			_ModRegs.Add(modReg);

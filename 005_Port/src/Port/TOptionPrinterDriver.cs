@@ -4,18 +4,16 @@ namespace Port
     using EditionsSpec;
     using EditionsSpec.Brouillard;
     using LienSGBDM;
-    using LienSGBDM.Impressions;
     using LoadResources;
     using ManagedReports.Cron;
-    using ManagedReports.Elements;
     using Filters;
     using Parametre;
-    using piu_Clients;
-    using piu_GestionStock.Metier.Mouvement;
-    using piu_GestionStock.Metier.Vente;
+    using ralrifen_Clients;
+    using ralrifen_GestionStock.Metier.Mouvement;
+    using ralrifen_GestionStock.Metier.Vente;
     using norroZo.IMail;
-    using piu_Ventes;
-    using piu_Ventes.Metier;
+    using ralrifen_Ventes;
+    using ralrifen_Ventes.Metier;
     using PdfSharp.Drawing;
     using Port.Params;
     using RepCommon;
@@ -29,7 +27,6 @@ namespace Port
     using System.Windows.Forms;
     using TemplateObjet;
     using TemplateObjet.API;
-    using TemplateObjet.ParamsControl.TypeParametre;
     using VReport;
 
     [Serializable]
@@ -599,15 +596,15 @@ namespace Port
                             text1 = "BON_DEVIS_CLIENT_TICKET";
                             break;
 
-                        case TypeCdeClient.CB:
+                        case TypeCdeClient.Internet:
                             text1 = "INTERNET_CDE_BONCDE_TICKET";
                             break;
 
-                        case TypeCdeClient.BonCde:
+                        case TypeCdeClient.Negoce:
                             text1 = "BON_COMMANDE_CLIENT_TICKET";
                             break;
 
-                        case TypeCdeClient.Resa:
+                        case TypeCdeClient.Reservation:
                             text1 = "BON_RESERVATION_CLIENT_TICKET";
                             break;
                     }
@@ -620,15 +617,15 @@ namespace Port
                             text1 = "BON_DEVIS_CLIENT";
                             break;
 
-                        case TypeCdeClient.CB:
+                        case TypeCdeClient.Internet:
                             text1 = "INTERNET_CDE_BONCDE";
                             break;
 
-                        case TypeCdeClient.BonCde:
+                        case TypeCdeClient.Negoce:
                             text1 = "BON_COMMANDE_CLIENT";
                             break;
 
-                        case TypeCdeClient.Resa:
+                        case TypeCdeClient.Reservation:
                             text1 = "BON_RESERVATION_CLIENT";
                             break;
                     }

@@ -88,6 +88,18 @@ namespace TemplateObjet.API
 			return chaines.FirstOrDefault(c => !string.IsNullOrWhiteSpace(c)) ?? "";
 		}
 
+		/// <summary>
+		/// Le code mis en forme pour une police code barre : un EAN13 (13 chiffres, clé juste) codé pour la police EAN13
+		/// (RepCommon.CodeBars.Format), tout autre code tel quel, sans espaces autour.
+		/// </summary>
+		public static string FormatageCodeBarre(string code)
+		{
+			string texte = (code ?? "").Trim();
+			if (Regex.IsMatch(texte, "^[0-9]{13}$") && RepCommon.CodeBars.VerifCle(texte))
+				return RepCommon.CodeBars.Format(texte);
+			return texte;
+		}
+
 		private static string SansSeparateurs(string texte)
 		{
 			return new string((texte ?? "").Where(c => !char.IsWhiteSpace(c) && c != '.' && c != '-' && c != '(' && c != ')').ToArray());

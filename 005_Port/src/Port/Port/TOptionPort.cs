@@ -5,16 +5,13 @@ using RepGestionBase;
 using ParamPort;
 using System.Windows.Forms;
 using CustomReports;
-using CustomReports.Configuration;
-using ManagedReports.Formats.Spruce;
-using ManagedReports.Elements;
 using VReport;
 using TemplateObjet;
-using piu_Ventes;
-using piu_GestionStock.Metier.Mouvement;
+using ralrifen_Ventes;
+using ralrifen_GestionStock.Metier.Mouvement;
 using logger;
-using piu_GestionStock.Metier.Vente;
-using piu_GestionStock.Metier;
+using ralrifen_GestionStock.Metier.Vente;
+using ralrifen_GestionStock.Metier;
 using LoadResources;
 using Port.Params;
 
@@ -311,8 +308,8 @@ namespace Port
                     switch (pair.Key)
                     {
                         case RepCommon.TypeCdeClient.Devis: reportName = "BON_DEVIS_CLIENT"; break;
-                        case RepCommon.TypeCdeClient.CdeInternet: reportName = "INTERNET_CDE_BONCDE"; break;
-                        case RepCommon.TypeCdeClient.Commande: reportName = "BON_COMMANDE_CLIENT"; break;
+                        case RepCommon.TypeCdeClient.Internet: reportName = "INTERNET_CDE_BONCDE"; break;
+                        case RepCommon.TypeCdeClient.Negoce: reportName = "BON_COMMANDE_CLIENT"; break;
                         case RepCommon.TypeCdeClient.Reservation: reportName = "BON_RESERVATION_CLIENT"; break;
                     }
                     if (reportName != null)
