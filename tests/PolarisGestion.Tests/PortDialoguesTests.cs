@@ -11,6 +11,7 @@ namespace PolarisGestion.Tests
 	/// <summary>
 	/// Les dialogues de paramétrage des ports, ouverts comme l'écran des options du poste les ouvre (Param).
 	/// </summary>
+	[Collection("Serveur")]
 	public class PortDialoguesTests
 	{
 		private static T Champ<T>(Form dialogue, string nom)

@@ -156,7 +156,7 @@ namespace Port
             if (!IsParametrage) return;
             IEditPort EditZ = (IEditPort)Activator.CreateInstance(Type.GetType(ParamPort.OptionPort.Assembly[(int)TypePortParam].Z));
             EditZ.Port = CreatePort();
-            EditZ.Print(Source, new object[] { DateDeb, DateFin, ListMags, TouteCaisse, CaisseDeb, CaisseFin, RemiseBanque, Bons, RemiseEs });
+            EditZ.Print(Source, new object[] { DateDeb, DateFin, ListMags, TouteCaisse, CaisseDeb, CaisseFin, RemiseBanque, Bons, RemiseEs, CumuleZ });
         }
 
         public void OpenTiroir(ContexteMetier Source)
