@@ -1311,6 +1311,30 @@ CREATE TABLE modreg (
 CREATE TRIGGER modreg_lastmodif BEFORE INSERT OR UPDATE ON modreg FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
 CREATE INDEX modreg_ligvte ON modreg (no_ligvte);
 
+-- Factures (EditionsSpec.Cron.EditFactures) : le numéro de facture donné à une vente (ligvte), à sa date
+CREATE TABLE facture (
+	no_facture bigserial PRIMARY KEY,
+	numero text,
+	no_ligvte bigint,
+	date_facture date NOT NULL,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE TRIGGER facture_lastmodif BEFORE INSERT OR UPDATE ON facture FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+
+-- Bons de mouvements de stock (EditionsSpec.Cron.EditBon) : entête d'un bon, type_mouvement
+-- ralrifen_GestionStock.Metier.Mouvement.MetierMvt.TypeRealMvt (commande, réception, transfert…), numéro, date, magasin
+CREATE TABLE bon_mouvement (
+	no_bon_mouvement bigserial PRIMARY KEY,
+	numero text,
+	type_mouvement integer NOT NULL,
+	date_mouvement date NOT NULL,
+	no_magasin bigint,
+	quarantaine integer NOT NULL DEFAULT 0,
+	t_lastmodif timestamp
+);
+CREATE TRIGGER bon_mouvement_lastmodif BEFORE INSERT OR UPDATE ON bon_mouvement FOR EACH ROW EXECUTE FUNCTION t_lastmodif();
+
 -- Ouvertures du tiroir-caisse (NF525) : une ligne par ouverture, avec le magasin et le profil du poste
 CREATE TABLE ouverture_tiroir (
 	no_ouverture_tiroir bigserial PRIMARY KEY,

@@ -1,25 +1,41 @@
 // Remplaçant du moteur de rapports CustomReports : un rapport ne met pas en page un format enregistré, il rend un
 // document dont les lignes sont le nom du rapport, les clés des documents demandés et ses options, que l'on imprime
-// (CUPS sous Mono) ou que l'on écrit en PDF (PDFsharp).
+// (CUPS sous Mono) ou que l'on écrit en PDF (PDFsharp) ; le format que le paramètre du rapport désigne (son
+// identifiant, celui enregistré ou, à défaut, celui que déclare le plug-in) est écrit en dernière ligne.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using PdfSharp.Drawing;
 using RepGestionBase;
+using TemplateObjet.ParamsControl;
 
 namespace CustomReports
 {
 	public class CustomReport
 	{
 		public readonly string Nom;
+		/// <summary>L'identifiant du format du rapport, lu dans le paramètre du même nom ; "" sans contexte ou sans
+		/// format.</summary>
+		private readonly string _Format;
 		private CustomReportDocument _Construit;
 
 		/// <summary>
-		/// Le rapport du format enregistré sous ce nom dans les paramètres du produit.
+		/// Le rapport du format enregistré sous ce nom dans les paramètres du produit (celui que déclare le plug-in tant
+		/// qu'aucun n'est enregistré).
 		/// </summary>
 		public CustomReport(ContexteMetier contexte, string nom)
 		{
 			Nom = nom;
+			_Format = contexte != null ? contexte.UserParams.GetString(nom) : "";
+		}
+
+		/// <summary>
+		/// Le paramètre d'un emplacement de rapport : un texte, l'identifiant du format du rapport, qui vaut par défaut
+		/// celui donné ("" : aucun).
+		/// </summary>
+		public static Param CreateParamsForReport(string cle, string libelle, string categorie, string idFormatDefaut)
+		{
+			return new Param(categorie, cle, libelle, ParamType.TEXT, idFormatDefaut, ParamLocation.InAdvancedConsole, "");
 		}
 
 		/// <summary>
@@ -36,7 +52,7 @@ namespace CustomReports
 				lignes.AddRange(options.Lignes());
 			if (modeEcole)
 				lignes.Add("BROUILLON");
-			return new CustomReportDocument(Nom, lignes);
+			return new CustomReportDocument(Nom, lignes, _Format);
 		}
 
 		/// <summary>

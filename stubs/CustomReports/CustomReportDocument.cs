@@ -1,6 +1,6 @@
 // Remplaçant du document rendu par le moteur CustomReports : ses lignes, imprimées telles quelles par
 // System.Drawing.Printing (Mono les passe à CUPS) ou écrites dans un PDF (PDFsharp), sans autre mise en page que la
-// coupure des lignes plus larges que la page.
+// coupure des lignes plus larges que la page, suivies, quand le rapport a un format, de la ligne « format : {id} ».
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -16,12 +16,23 @@ namespace CustomReports
 	{
 		public readonly string Nom;
 		public readonly IReadOnlyList<string> Lignes;
+		/// <summary>L'identifiant du format du rapport qui a rendu le document ; "" sans format.</summary>
+		internal readonly string Format;
 		private static readonly object _Verrou = new object();
 
-		internal CustomReportDocument(string nom, IEnumerable<string> lignes)
+		internal CustomReportDocument(string nom, IEnumerable<string> lignes, string format)
 		{
 			Nom = nom;
 			Lignes = lignes.ToList().AsReadOnly();
+			Format = format;
+		}
+
+		/// <summary>
+		/// Les lignes imprimées ou écrites : celles du document, puis « format : {id} » quand il a un format.
+		/// </summary>
+		internal IReadOnlyList<string> LignesRendues
+		{
+			get { return string.IsNullOrEmpty(Format) ? Lignes : Lignes.Concat(new[] { "format : " + Format }).ToList().AsReadOnly(); }
 		}
 
 		/// <summary>
@@ -30,7 +41,7 @@ namespace CustomReports
 		/// </summary>
 		public string Print(string imprimante)
 		{
-			return Imprimer(imprimante, Nom, new[] { Lignes });
+			return Imprimer(imprimante, Nom, new[] { LignesRendues });
 		}
 
 		/// <summary>
@@ -103,7 +114,7 @@ namespace CustomReports
 					y = marge;
 				}
 				NouvellePage();
-				foreach (string ligne in Lignes)
+				foreach (string ligne in LignesRendues)
 					foreach (string morceau in Couper(ligne, t => graphique.MeasureString(t, police).Width, largeur.Point - 2 * marge).ToList())
 					{
 						if (y != marge && y + interligne > hauteur.Point - marge)

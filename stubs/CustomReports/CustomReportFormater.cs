@@ -30,7 +30,7 @@ namespace CustomReports
 
 		internal void Ajouter(CustomReportDocument document)
 		{
-			_Documents.Add(Filigrane ? new CustomReportDocument(document.Nom, document.Lignes.Concat(new[] { TexteFiligrane ?? "" })) : document);
+			_Documents.Add(Filigrane ? new CustomReportDocument(document.Nom, document.Lignes.Concat(new[] { TexteFiligrane ?? "" }), document.Format) : document);
 		}
 
 		/// <summary>
@@ -41,7 +41,7 @@ namespace CustomReports
 		{
 			if (_Documents.Count == 0)
 				return null;
-			return CustomReportDocument.Imprimer(imprimante, _Documents[0].Nom, _Documents.Select(d => d.Lignes).ToList());
+			return CustomReportDocument.Imprimer(imprimante, _Documents[0].Nom, _Documents.Select(d => d.LignesRendues).ToList());
 		}
 	}
 }

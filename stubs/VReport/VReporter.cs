@@ -1,5 +1,6 @@
 // Remplaçant du moteur de rapports gérés VReport : un rapport n'est pas mis en page, il est rendu comme un
-// CustomReport nommé d'après sa classe, avec ses options et ses filtres en lignes « clé : valeur », puis imprimé.
+// CustomReport nommé d'après sa classe, avec ses options et ses filtres en lignes « clé : valeur », puis imprimé ou
+// écrit en PDF.
 using System.Globalization;
 using CustomReports;
 using EditionsSpec.Brouillard;
@@ -16,6 +17,20 @@ namespace VReport
 		public static string BuildAndPrintTicket(ProgressTraitment traitement, BrouillardCaisse rapport, CultureInfo culture, string imprimante)
 		{
 			traitement?.CancelCheck();
+			return new CustomReport(null, nameof(BrouillardCaisse)).BuildAndRender(null, rapport, Options(rapport, culture), null, false, null).Print(imprimante);
+		}
+
+		/// <summary>
+		/// Écrit le brouillard de caisse, rendu comme BuildAndPrintTicket, dans un nouveau fichier PDF (A4) ; rend son chemin.
+		/// </summary>
+		public static string BuildAndRenderToPDF(ProgressTraitment traitement, BrouillardCaisse rapport, CultureInfo culture)
+		{
+			traitement?.CancelCheck();
+			return new CustomReport(null, nameof(BrouillardCaisse)).BuildAndRenderToPDF(null, rapport, Options(rapport, culture), null, true, false, null);
+		}
+
+		private static CustomReportOptions Options(BrouillardCaisse rapport, CultureInfo culture)
+		{
 			CustomReportOptions options = new CustomReportOptions();
 			options.Set("options", rapport.BrouillardOptions.ToString());
 			if (rapport.Filters != null)
@@ -27,7 +42,7 @@ namespace VReport
 				options.Set("caisse_deb", rapport.Filters.CaisseDeb);
 				options.Set("caisse_fin", rapport.Filters.CaisseFin);
 			}
-			return new CustomReport(null, nameof(BrouillardCaisse)).BuildAndRender(null, rapport, options, null, false, null).Print(imprimante);
+			return options;
 		}
 	}
 }

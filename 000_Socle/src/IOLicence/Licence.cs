@@ -11,7 +11,7 @@ namespace IOLicence
 {
 	/// <summary>
 	/// La licence de l'installation : son numéro, lu dans les réglages du service, et ce que le serveur de licences lui
-	/// accorde au démarrage (options et leur nombre, spécifiques). Sans accord du serveur, elle n'accorde rien.
+	/// accorde au démarrage (options et leur nombre, spécifiques, droits). Sans accord du serveur, elle n'accorde rien.
 	/// </summary>
 	public class Licence
 	{
@@ -21,6 +21,8 @@ namespace IOLicence
 		private Dictionary<IOLicenceOptions, int> Options = new Dictionary<IOLicenceOptions, int>();
 		[JsonProperty]
 		private HashSet<string> Specifics = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+		[JsonProperty]
+		private HashSet<CSTRights> Rights = new HashSet<CSTRights>();
 
 		public Licence(VNWConfig config)
 		{
@@ -29,7 +31,7 @@ namespace IOLicence
 
 		/// <summary>
 		/// Demande la licence au serveur de licences des réglages : GET {LicenceServer}?licence=…&amp;produit=…&amp;version=…,
-		/// qui répond par la licence accordée (JSON : Options, Specifics) ou la refuse.
+		/// qui répond par la licence accordée (JSON : Options, Specifics, Rights) ou la refuse.
 		/// </summary>
 		public static Licence Demande(VNWConfig config, ULog log)
 		{
@@ -71,6 +73,14 @@ namespace IOLicence
 		public bool ContainsAllSpecifics(string specifics)
 		{
 			return specifics.Split(',').Select(s => s.Trim()).All(Specifics.Contains);
+		}
+
+		/// <summary>
+		/// La licence accorde-t-elle ce droit ?
+		/// </summary>
+		public bool HasRight(CSTRights droit)
+		{
+			return Rights.Contains(droit);
 		}
 	}
 }

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Globalization;
 using RepCommon;
 using TemplateObjet.ParamsControl;
@@ -6,7 +7,8 @@ namespace RepGestionBase
 {
 	/// <summary>
 	/// Les paramètres que lit un traitement, là où ils sont enregistrés : ceux des pays sont dans leur ligne (pays) ; les
-	/// paramètres utilisateur (params_utilisateur) sont ceux du profil du contexte, sinon ceux de l'installation.
+	/// paramètres utilisateur (params_utilisateur) sont ceux du profil du contexte, sinon ceux de l'installation, sinon,
+	/// dans un contexte du service, la valeur par défaut du paramètre déclaré par un plug-in (ReplicationDaemon.Params).
 	/// </summary>
 	public class ParamsUtilisateur : IParamsValues
 	{
@@ -60,7 +62,7 @@ namespace RepGestionBase
 		}
 
 		/// <summary>
-		/// Le paramètre est vrai : un entier non nul ou « true » ; faux sinon, et quand il n'est pas enregistré.
+		/// Le paramètre est vrai : un entier non nul ou « true » ; faux sinon, et quand il n'est ni enregistré ni déclaré.
 		/// </summary>
 		public bool GetBool(string cle)
 		{
@@ -89,14 +91,26 @@ namespace RepGestionBase
 
 		/// <summary>
 		/// Le texte enregistré pour la clé : celui du profil du contexte s'il en a un, sinon celui de l'installation
-		/// (no_profil NULL) ; null s'il n'y en a pas.
+		/// (no_profil NULL) ; sans l'un ni l'autre, la valeur par défaut du paramètre déclaré sous cette clé, en texte
+		/// (booléen, entier, texte) ; null s'il n'y en a pas.
 		/// </summary>
 		private string Valeur(string cle)
 		{
 			long profil;
 			string profils = long.TryParse(_Contexte.NoProfil, out profil) ? "(no_profil = " + profil + " OR no_profil IS NULL)" : "no_profil IS NULL";
 			return _Contexte.SqlQueryScalar<string>(string.Format("SELECT valeur FROM params_utilisateur WHERE quarantaine = 0 AND cle = '{0}' AND {1} ORDER BY no_profil IS NULL LIMIT 1",
-				StringSQL.AddSlash(cle), profils), null);
+				StringSQL.AddSlash(cle), profils), null) ?? Defaut(cle);
+		}
+
+		/// <summary>
+		/// La valeur par défaut, en texte invariant, du paramètre déclaré sous la clé dans les paramètres du service ;
+		/// null hors d'un contexte du service ou quand aucun plug-in ne le déclare.
+		/// </summary>
+		private string Defaut(string cle)
+		{
+			ContexteReplicateur service = _Contexte as ContexteReplicateur;
+			Param param = service != null ? service.Daemon.Params.GetParam(cle) : null;
+			return param != null ? TypeDescriptor.GetConverter(param.Defaut).ConvertToInvariantString(param.Defaut) : null;
 		}
 	}
 }

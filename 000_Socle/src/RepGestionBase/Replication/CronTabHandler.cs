@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using logger;
 using LoadResources;
 using norroZo.Utilitaire;
+using PlugIns;
 using RepCommon;
 using TemplateObjet;
 
@@ -11,7 +14,8 @@ namespace RepGestionBase.Replication
 {
 	/// <summary>
 	/// Planificateur du service : exécute l'une après l'autre les tâches de cron_tache dont l'heure est venue, chacune
-	/// avec un contexte du service et son journal, et garde leur résultat (erreur, message, journal) avec elles.
+	/// avec un contexte du service et son journal, et garde leur résultat (erreur, message, journal) avec elles. Une tâche
+	/// d'un plug-in dont la licence n'accorde pas les droits n'est jamais exécutée : son exécution est gardée en erreur.
 	/// </summary>
 	public class CronTabHandler
 	{
@@ -19,10 +23,20 @@ namespace RepGestionBase.Replication
 		private readonly ManualResetEvent _Arret = new ManualResetEvent(false);
 		private ProgressTraitment _Traitment = new ProgressTraitment();
 		private Thread _Thread;
+		/// <summary>Les classes des tâches des plug-ins, avec les droits qui leur manquent (aucun : tâche acceptée).</summary>
+		private readonly Dictionary<Type, IOLicence.CSTRights[]> _TachesPlugins = new Dictionary<Type, IOLicence.CSTRights[]>();
 
 		public CronTabHandler(ReplicationDaemon daemon)
 		{
 			_Daemon = daemon;
+		}
+
+		/// <summary>
+		/// Inscrit la tâche d'un plug-in, acceptée si aucun droit ne lui manque, refusée sinon. À faire avant Start.
+		/// </summary>
+		public void Enregistre(PluginCronTache tache, IOLicence.CSTRights[] droitsManquants)
+		{
+			_TachesPlugins[tache.TypeTache] = droitsManquants;
 		}
 
 		public void Start()
@@ -89,9 +103,15 @@ namespace RepGestionBase.Replication
 			Exception erreur = null;
 			try
 			{
-				Type type = typeof(CronTache).Assembly.GetType(classe) ?? Type.GetType(classe, true);
-				tache = (CronTache)Activator.CreateInstance(type);
-				tache.SetArgs(args);
+				Type type = _TachesPlugins.Keys.FirstOrDefault(t => t.FullName == classe) ?? typeof(CronTache).Assembly.GetType(classe) ?? Type.GetType(classe, true);
+				IOLicence.CSTRights[] manquants;
+				if (_TachesPlugins.TryGetValue(type, out manquants) && manquants.Length > 0)
+					erreur = new LException(LoadPack.Translate("La tâche {0} n'est pas exécutée : la licence n'accorde pas le droit {1}"), classe, string.Join(", ", manquants));
+				else
+				{
+					tache = (CronTache)Activator.CreateInstance(type);
+					tache.SetArgs(args);
+				}
 			}
 			catch (Exception e)
 			{

@@ -3,12 +3,14 @@ using System.Data;
 using LoadResources;
 using NetworkLayer.Comm;
 using Npgsql;
+using PlugIns;
 using RepCommon.Utilitaires;
 using RepGestionBase.Utilitaire.IMessage;
 using RepGestionSQL;
 using sydaZo.IPSIO;
 using sydaZo.TransportIntegration.WebserviceColissimo;
 using TemplateObjet;
+using TemplateObjet.ParamsControl;
 
 namespace RepGestionBase.Replication
 {
@@ -29,6 +31,9 @@ namespace RepGestionBase.Replication
 		/// <summary>Les tâches planifiées (cron_tache) et les travaux en file (rep_queued_work).</summary>
 		public readonly CronTabHandler CronTab;
 		public readonly RepWorkQueue WorkQueue;
+		/// <summary>Les paramètres que déclarent les plug-ins, avec leurs valeurs par défaut : celles des paramètres
+		/// utilisateur qui ne sont pas enregistrés (ParamsUtilisateur).</summary>
+		public readonly ParamsSet Params = new ParamsSet();
 
 		public ReplicationDaemon(VNWConfig config)
 			: base(config, "SERVREP")
@@ -118,6 +123,7 @@ namespace RepGestionBase.Replication
 				SqlPool.Delock(connection);
 			}
 			Licence = global::IOLicence.Licence.Demande(Config, Log);
+			new PluginHost(this).Start(Log);
 			MessageHandler.Start();
 			CronTab.Start();
 			WorkQueue.Start();
