@@ -13,7 +13,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
@@ -47,12 +46,7 @@ namespace StandIns
 			_Contrat = contractNumber;
 			_MotDePasse = password;
 			if (port == 0)
-			{
-				TcpListener essai = new TcpListener(IPAddress.Loopback, 0);
-				essai.Start();
-				port = ((IPEndPoint)essai.LocalEndpoint).Port;
-				essai.Stop();
-			}
+				port = GarvarenShop.PortLibre();
 			Port = port;
 			_Ecouteur.Prefixes.Add(Url);
 			_Ecouteur.Start();

@@ -250,7 +250,10 @@ namespace StandIns
 
 		#region Écoute HTTP
 
-		private static int PortLibre()
+		/// <summary>
+		/// Un port libre de 127.0.0.1 (pour les remplaçants démarrés sur le port 0).
+		/// </summary>
+		internal static int PortLibre()
 		{
 			TcpListener essai = new TcpListener(IPAddress.Loopback, 0);
 			essai.Start();

@@ -4,7 +4,6 @@
 
 using System;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
@@ -21,12 +20,7 @@ namespace StandIns
 		public LicenceServer(int port)
 		{
 			if (port == 0)
-			{
-				TcpListener essai = new TcpListener(IPAddress.Loopback, 0);
-				essai.Start();
-				port = ((IPEndPoint)essai.LocalEndpoint).Port;
-				essai.Stop();
-			}
+				port = GarvarenShop.PortLibre();
 			Port = port;
 			_Ecouteur.Prefixes.Add(Url);
 			_Ecouteur.Start();

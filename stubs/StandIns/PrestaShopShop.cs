@@ -22,7 +22,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -235,7 +234,7 @@ namespace StandIns
 			HttpListenerException derniere = null;
 			for (int essai = 0; essai < 10 && _Ecouteur == null; essai++)
 			{
-				int choisi = port != 0 ? port : PortLibre();
+				int choisi = port != 0 ? port : GarvarenShop.PortLibre();
 				HttpListener ecouteur = new HttpListener();
 				ecouteur.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", choisi));
 				try
@@ -527,15 +526,6 @@ namespace StandIns
 		}
 
 		#region Écoute HTTP
-
-		private static int PortLibre()
-		{
-			TcpListener essai = new TcpListener(IPAddress.Loopback, 0);
-			essai.Start();
-			int port = ((IPEndPoint)essai.LocalEndpoint).Port;
-			essai.Stop();
-			return port;
-		}
 
 		private void _Ecouter()
 		{

@@ -8,7 +8,8 @@ namespace TemplateObjet
 	/// </summary>
 	public class NonClosingStream : Stream
 	{
-		private readonly Stream _Flux;
+		/// <summary>Le flux enveloppé.</summary>
+		protected readonly Stream _Flux;
 
 		public NonClosingStream(Stream flux)
 		{

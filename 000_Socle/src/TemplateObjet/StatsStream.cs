@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 
 namespace TemplateObjet
@@ -6,49 +5,14 @@ namespace TemplateObjet
 	/// <summary>
 	/// Enveloppe d'un flux qui compte les octets écrits ; le flux enveloppé est fermé avec elle.
 	/// </summary>
-	public class StatsStream : Stream
+	public class StatsStream : NonClosingStream
 	{
-		private readonly Stream _Flux;
-
 		/// <summary>Octets écrits dans le flux.</summary>
 		public long Written { get; private set; }
 
 		public StatsStream(Stream flux)
+			: base(flux)
 		{
-			if (flux == null)
-				throw new ArgumentNullException("flux");
-			_Flux = flux;
-		}
-
-		public override bool CanRead => _Flux.CanRead;
-		public override bool CanSeek => _Flux.CanSeek;
-		public override bool CanWrite => _Flux.CanWrite;
-		public override long Length => _Flux.Length;
-
-		public override long Position
-		{
-			get { return _Flux.Position; }
-			set { _Flux.Position = value; }
-		}
-
-		public override void Flush()
-		{
-			_Flux.Flush();
-		}
-
-		public override int Read(byte[] buffer, int offset, int count)
-		{
-			return _Flux.Read(buffer, offset, count);
-		}
-
-		public override long Seek(long offset, SeekOrigin origin)
-		{
-			return _Flux.Seek(offset, origin);
-		}
-
-		public override void SetLength(long value)
-		{
-			_Flux.SetLength(value);
 		}
 
 		public override void Write(byte[] buffer, int offset, int count)
@@ -59,9 +23,9 @@ namespace TemplateObjet
 
 		protected override void Dispose(bool disposing)
 		{
+			base.Dispose(disposing);
 			if (disposing)
 				_Flux.Dispose();
-			base.Dispose(disposing);
 		}
 	}
 }
