@@ -103,7 +103,7 @@ namespace PolarisGestion.Tests
 			HashSet<string> avant = new HashSet<string>(Directory.Exists(dossier) ? Directory.GetFiles(dossier) : new string[0]);
 			travail();
 			string pdf = null;
-			Assert.True(Base.Attend(() => (pdf = Directory.GetFiles(dossier, rapport + "-*.pdf").FirstOrDefault(f => !avant.Contains(f))) != null, 30), "pas de PDF pour " + rapport);
+			Assert.True(Base.Attend(() => Directory.Exists(dossier) && (pdf = Directory.GetFiles(dossier, rapport + "-*.pdf").FirstOrDefault(f => !avant.Contains(f))) != null, 30), "pas de PDF pour " + rapport);
 			long taille = -1;
 			Base.Attend(() => { long t = new FileInfo(pdf).Length; bool stable = t > 0 && t == taille; taille = t; return stable; }, 10);
 			using (Process pdftotext = Process.Start(new ProcessStartInfo("pdftotext", "\"" + pdf + "\" -") { UseShellExecute = false, RedirectStandardOutput = true }))
