@@ -457,7 +457,14 @@ namespace StandIns
 			string donnees = action == "push" ? (_Lire(champs, "data") ?? "") : "";
 			string attendu = _Signature(import ? _CleImport : _CleExport, action, donnees);
 			if (_Lire(champs, "token") != attendu)
-				return "KO\nBAD TOKEN";
+			{
+				// un client qui n'a pas encore de challenge (un serveur redémarré) signe avec la clef vide : on lui en publie un
+				if (import || _Lire(champs, "token") != _Signature("", action, donnees))
+					return "KO\nBAD TOKEN";
+				_CleExport = _NouvelleCle();
+				journal = "(client sans challenge)";
+				return "NEW CHALLENGE\n" + _CleExport;
+			}
 
 			// Les réponses demandées par le test ne concernent que le sens export (le fil pop a sa propre clef).
 			if (!import)
