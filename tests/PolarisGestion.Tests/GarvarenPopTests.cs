@@ -211,6 +211,10 @@ namespace PolarisGestion.Tests
 				long presta = BoutiqueGarvaren.Insert(ctx, "INSERT INTO si_site (libelle, site_type, params) VALUES ('PrestaShop', 2, '<PrestaShopXmlConfig><URL>http://boutique.exemple/api/</URL></PrestaShopXmlConfig>') RETURNING no_si_site");
 				BoutiqueGarvaren.Insert(ctx, $"INSERT INTO si_marque (no_marque, no_si_site, smart_url) VALUES (0, {site.NoSite}, 'marques/lin') RETURNING no_si_marque");
 				ctx.SqlQueryScalar<int>($"UPDATE modele SET no_marque = 0 WHERE no_modele = {site.NoModele} RETURNING 0", 0);
+				long marque = BoutiqueGarvaren.Insert(ctx, "INSERT INTO marque (nom) VALUES ('Sans adresse') RETURNING no_marque");
+				long modele = BoutiqueGarvaren.Insert(ctx, $"INSERT INTO modele (code_modele, libelle, no_groupe_taxe, no_marque) VALUES ('PANT01', 'Pantalon', 1, {marque}) RETURNING no_modele");
+				long critmod = BoutiqueGarvaren.Insert(ctx, $"INSERT INTO critmod (no_modele, libelle) VALUES ({modele}, 'Bleu') RETURNING no_critmod");
+				BoutiqueGarvaren.Insert(ctx, $"INSERT INTO si_critmod (no_critmod, no_si_site, published) VALUES ({critmod}, {site.NoSite}, 1) RETURNING no_si_critmod");
 
 				string zip = garvarenSite.ConvertURL2PrestaShop(ctx, site.NoSite, presta);
 				try
@@ -222,6 +226,7 @@ namespace PolarisGestion.Tests
 						Assert.Equal("http://boutique.exemple", lignes[0]);
 						Assert.Contains($"/produit/CHEM01,id-{site.NoCritmod}", lignes);
 						Assert.Contains("/marques/lin", lignes);
+						Assert.DoesNotContain("/", lignes);
 					}
 				}
 				finally

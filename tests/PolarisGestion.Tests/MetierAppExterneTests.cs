@@ -24,7 +24,7 @@ namespace PolarisGestion.Tests
 				string nouveau = Guid.NewGuid().ToString().ToUpper();
 				int pin = new Random().Next(100000, 999999);
 				EnAttente(ctx, ancien, pin + 1);
-				EnAttente(ctx, nouveau, pin, ancien);
+				EnAttente(ctx, nouveau, pin, ancien.ToUpper());
 				Assert.Contains(pin, MetierAppExterne.GetValidPINCodes(ctx));
 
 				var trouves = MetierAppExterne.GetValidNoMetierAppExterneWithPINCode(ctx, pin);

@@ -134,7 +134,7 @@ namespace norroZo.Core
             _App["nom"] = nomPeripherique.Trim().ToLower();
             _App["cle_acces"] = cle.Trim();
             _App["code_pin"] = codePIN;
-            _App["remplace_guid"] = replaceGUID;
+            _App["remplace_guid"] = replaceGUID.Trim().ToLower();
             _App["association_date"] = DateTime.UtcNow;
             _App["type_bind"] = (int)typeBind;
             _App["type_application"] = (int)typeApplication;

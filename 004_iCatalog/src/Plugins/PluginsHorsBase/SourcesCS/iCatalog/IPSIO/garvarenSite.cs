@@ -243,7 +243,7 @@ namespace sydaZo.IPSIO
                         {
                             var no_marque = result.DataReader.GetInt64(0);
                             var smart_url = result.DataReader.GetString(1);
-                            if (smart_url != "")
+                            if (!string.IsNullOrEmpty(smart_url))
                             {
                                 fichierListeURL.WriteLine("/" + smart_url);
                             }
@@ -259,7 +259,7 @@ namespace sydaZo.IPSIO
                             {
                                 var no_categorie = result.DataReader.GetInt64(0);
                                 var smart_url = result.DataReader.GetString(1);
-                                if (smart_url != "")
+                                if (!string.IsNullOrEmpty(smart_url))
                                 {
                                     fichierListeURL.WriteLine("/" + smart_url);
                                 }
@@ -275,7 +275,7 @@ namespace sydaZo.IPSIO
                         {
                             var no_sous_famille = result.DataReader.GetInt64(0);
                             var smart_url = result.DataReader.GetString(1);
-                            if (smart_url != "")
+                            if (!string.IsNullOrEmpty(smart_url))
                             {
                                 fichierListeURL.WriteLine("/" + smart_url);
                             }
@@ -291,7 +291,7 @@ namespace sydaZo.IPSIO
                         {
                             var no_famille = result.DataReader.GetInt64(0);
                             var smart_url = result.DataReader.GetString(1);
-                            if (smart_url != "")
+                            if (!string.IsNullOrEmpty(smart_url))
                             {
                                 fichierListeURL.WriteLine("/" + smart_url);
                             }
@@ -308,7 +308,7 @@ namespace sydaZo.IPSIO
                         {
                             var no_rayon = result.DataReader.GetInt64(0);
                             var smart_url = result.DataReader.GetString(1);
-                            if (smart_url != "")
+                            if (!string.IsNullOrEmpty(smart_url))
                             {
                                 fichierListeURL.WriteLine("/" + smart_url);
                             }
