@@ -54,7 +54,7 @@ namespace PolarisGestion.Tests
 					SELECT no_membre FROM mb", 0);
 				CartePrePayee = ctx.SqlQueryScalar<long>("WITH co AS (INSERT INTO code (code, type) VALUES ('2980000000010', 1) RETURNING no_code) INSERT INTO cpcarte (no_code, valeur, date_depart, date_validite) SELECT no_code, 50, '2024-03-15', '2025-03-15' FROM co RETURNING no_cpcarte", 0);
 				TicketService = ctx.SqlQueryScalar<long>("INSERT INTO ticketservice (titre, text_ticket) VALUES ('Retouche', 'Ourlet à retirer en magasin') RETURNING no_ticketservice", 0);
-				Avoir = ctx.SqlQueryScalar<long>("WITH co AS (INSERT INTO code (code, type) VALUES ('BON-AVOIR-1', 0) RETURNING no_code) INSERT INTO bon (no_code, no_membre, date_emis, montant, type_bon, flag, date_validite) SELECT no_code, " + membre + ", '2024-03-15', 15, 0, 0, '2024-09-15' FROM co RETURNING no_bon", 0);
+				Avoir = ctx.SqlQueryScalar<long>("WITH co AS (INSERT INTO code (code, type) VALUES ('BON-AVOIR-1', 0) RETURNING no_code) INSERT INTO bon (no_code, no_membre, date_emis, montant, type_bon, flag, date_validite) SELECT no_code, " + membre + ", '2024-03-15', 18.50, 0, 0, '2024-09-15' FROM co RETURNING no_bon", 0);
 				BonCadeau = ctx.SqlQueryScalar<long>("WITH co AS (INSERT INTO code (code, type) VALUES ('BON-CADEAU-1', 0) RETURNING no_code) INSERT INTO bon (no_code, no_membre, date_emis, montant, type_bon, flag, date_validite) SELECT no_code, " + membre + ", '2024-03-15', 20, 1, 2, '2024-09-15' FROM co RETURNING no_bon", 0);
 
 				MetierJourneeVente journee = MetierJourneeVente.AutoCreateVente(ctx, new DateTime(2024, 3, 15, 10, 30, 0), Magasin, 1);

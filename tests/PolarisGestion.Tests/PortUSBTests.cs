@@ -95,15 +95,17 @@ namespace PolarisGestion.Tests
 		[Fact]
 		public void RapportZEtJournal()
 		{
-			string z = Imprime(ctx => _Port.PrintZ(ctx, new DateTime(2024, 3, 1), new DateTime(2024, 3, 31), new List<string> { "LYON" }, true, 1, 2, false, false, false));
-			Assert.Contains("01/03/2024 00:00\r\n31/03/2024 00:00\r\nLYON\r\n1\r\n2", z.Replace("\r", "").Replace("\n", "\r\n"));
+			string z = Imprime(ctx => _Port.PrintZ(ctx, new DateTime(2024, 3, 1), new DateTime(2024, 3, 31), new List<string> { "LYON" }, true, 1, 2, false, false, false, true));
+			Assert.Contains("01/03/2024 00:00\r\n31/03/2024 00:00\r\nLYON\r\nOui\r\n1\r\n2\r\nNon\r\nNon\r\nNon\r\nOui\r\n", z.Replace("\r", "").Replace("\n", "\r\n"));
 			Assert.Contains("Ouverture caisse 1", Imprime(ctx => _Port.PrintLogBand(ctx, "Ouverture caisse 1")));
 		}
 
 		[Fact]
 		public void BonEtSaisiesCodeBarre()
 		{
-			Assert.Contains("n°" + _Vente.Avoir, Imprime(ctx => _Port.PrintBon(ctx, MetierBon.LoadFromBon(ctx, _Vente.Avoir), _Vente.Magasin.ToString())));
+			string avoir = Imprime(ctx => _Port.PrintBon(ctx, MetierBon.LoadFromBon(ctx, _Vente.Avoir), _Vente.Magasin.ToString()));
+			Assert.Contains("n°" + _Vente.Avoir, avoir);
+			Assert.Contains("Montant : 18,50, code : BON-AVOIR-1", avoir);
 			Assert.Contains("41, 42", Imprime(ctx => _Port.PrintSaisieBarre(ctx, new OptionSaisieBarre { TypeSaisie = TypeSaisie.Inventaire, No_Entetes = new List<string> { "41", "42" } })));
 			Assert.Contains("77", Imprime(ctx => _Port.ImpressionTransfert(ctx, new OptionSaisieBarre { TypeSaisie = TypeSaisie.Transfert, No_Entetes = new List<string> { "77" } })));
 		}
@@ -111,7 +113,7 @@ namespace PolarisGestion.Tests
 		[Fact]
 		public void EditionDesVentesDefectueuxEtEssai()
 		{
-			Assert.Contains("LYON", Imprime(ctx => _Port.EditionDesVente(ctx, new DateTime(2024, 3, 1), new DateTime(2024, 3, 31), new List<string> { "LYON" }, true, 1, 1, true, false, DateTime.MinValue, DateTime.MinValue, false, 0, 0)));
+			Assert.Contains("LYON\r\nOui\r\n1\r\n1\r\nOui\r\nNon", Imprime(ctx => _Port.EditionDesVente(ctx, new DateTime(2024, 3, 1), new DateTime(2024, 3, 31), new List<string> { "LYON" }, true, 1, 1, true, false, DateTime.MinValue, DateTime.MinValue, false, 0, 0)).Replace("\r", "").Replace("\n", "\r\n"));
 			Assert.Contains("Couture décousue\r\nA12", Imprime(ctx => _Port.MessageDefectueur(ctx, "Couture décousue", "A12")).Replace("\r", "").Replace("\n", "\r\n"));
 			Assert.Equal("\u001B@\u001Bt\u0013Essai d'impression" + Environment.NewLine + "\u001Bd\u0004\u001DV\u0001", Imprime(ctx => _Port.TestImpressionTicket(ctx)));
 		}

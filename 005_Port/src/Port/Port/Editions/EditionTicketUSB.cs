@@ -15,7 +15,7 @@ namespace Port.Editions
 	/// <summary>
 	/// Éditeur des imprimantes de tickets USB (ESC/POS) : écrit en texte chaque argument du travail (une vente : ses
 	/// lignes et son total, sans les prix pour un ticket sans prix ; une carte pré-payée, un service, un chèque, un bon,
-	/// un chèque différé, des numéros de bons, des lignes…) ; sans argument, un ticket d'essai ; puis avance le papier et le coupe.
+	/// un chèque différé, des numéros de bons, des lignes, des critères oui/non…) ; sans argument, un ticket d'essai ; puis avance le papier et le coupe.
 	/// </summary>
 	public class EditionTicketUSB : IEditPort
 	{
@@ -30,7 +30,8 @@ namespace Port.Editions
 			if (args.Length == 0)
 				texte.AppendLine(LoadResources.LoadPack.Translate("Essai d'impression"));
 			foreach (object arg in args)
-				Ecrit(ctx, texte, arg, sansPrix);
+				if (!(arg is bool) || !(args[0] is MetierDebit))	// sans prix, physique : les options du ticket de vente ne s'impriment pas
+					Ecrit(ctx, texte, arg, sansPrix);
 			List<byte> octets = new List<byte> { 0x1B, 0x40, 0x1B, 0x74, 19 };	// initialisation, page de code PC858
 			octets.AddRange(_Encodage.GetBytes(texte.ToString()));
 			octets.AddRange(new byte[] { 0x1B, 0x64, 4, 0x1D, 0x56, 1 });		// avance de 4 lignes, coupe
@@ -60,7 +61,11 @@ namespace Port.Editions
 			else if (arg is OptionCheque cheque)
 				texte.AppendLine(string.Format(fr, LoadResources.LoadPack.Translate("Chèque de {0:0.00} à l'ordre de {1}, à {2}, le {3:d}"), cheque.Montant, cheque.OrdreCheque, cheque.Ville, cheque.Date));
 			else if (arg is MetierBon bon)
+			{
 				texte.AppendLine(LoadResources.LoadPack.StringFormat("{0} n°{1}", EnumDescription.ReturnDescription(bon.GetBonTypeBon()), bon.GetBonNoBon()));
+				ctx.SQLReader("SELECT b.montant, c.code FROM bon AS b LEFT JOIN code AS c ON (c.no_code = b.no_code) WHERE b.no_bon = " + bon.GetBonNoBon(), r =>
+					texte.AppendLine(string.Format(fr, LoadResources.LoadPack.Translate("Montant : {0:0.00}, code : {1}"), r.DataReader.GetDecimal(0), r.DataReader.GetString(1))));
+			}
 			else if (arg is MetierDebit.ModReg reglement)
 				texte.AppendLine(string.Format(fr, LoadResources.LoadPack.Translate("Chèque différé de {0:0.00} encaissé le {1:d}"), reglement.Rg, reglement.Date_Dif));
 			else if (arg is OptionSaisieBarre saisie)
@@ -71,6 +76,8 @@ namespace Port.Editions
 			else if (arg is IEnumerable<string> lignes && !(arg is string))
 				foreach (string ligne in lignes)
 					texte.AppendLine(ligne);
+			else if (arg is bool oui)
+				texte.AppendLine(LoadResources.LoadPack.Translate(oui ? "Oui" : "Non"));
 			else if (arg is DateTime date)
 				texte.AppendLine(date.ToString("g", fr));
 			else if (arg is string || arg is long || arg is int || arg is decimal)
