@@ -2022,7 +2022,7 @@ namespace StandIns
 		}
 
 		/// <summary>
-		/// Le corps tel quel, ou décompressé s'il est en gzip (le client n'envoie pas de Content-Type).
+		/// Le corps tel quel, ou décompressé s'il est en gzip.
 		/// </summary>
 		private static byte[] _Decompresser(byte[] corps)
 		{

@@ -73,6 +73,16 @@ namespace PolarisGestion.Tests
 					+ "<Adresse1>3 Rue des Lilas</Adresse1><CodePostal>35000</CodePostal><Ville>Rennes</Ville>") });
 				Assert.Equal($"Durand|paul{client}@exemple.fr", ctx.SqlQueryScalar<string>($"SELECT nom || '|' || mail FROM membre WHERE no_membre = {client}", null));
 				Assert.Equal("3 rue des lilas|rennes", ctx.SqlQueryScalar<string>($"SELECT adresse1 || '|' || ville FROM adresses WHERE no_membre = {client} AND libelle = 'maison'", null));
+
+				// l'adresse retrouvée par son ancien libellé, majuscules comprises, est modifiée et non recréée
+				string adresse = "<Adresse1>3 Rue des Lilas</Adresse1><CodePostal>35000</CodePostal>";
+				Importe(site, 0, new[] { Requete("SOAPRequestAddress", $"<NoMembre>{client}</NoMembre><TypeAdresse>1</TypeAdresse><OldLibelle>maison</OldLibelle><Libelle>Maison</Libelle>{adresse}<Ville>Brest</Ville>") },
+					new[] { Requete("SOAPRequestAddress", $"<NoMembre>{client}</NoMembre><TypeAdresse>1</TypeAdresse><OldLibelle>Maison</OldLibelle><Libelle>Maison</Libelle>{adresse}<Ville>Vannes</Ville>") });
+				Assert.Equal("Maison|vannes", ctx.SqlQueryScalar<string>($"SELECT string_agg(libelle || '|' || ville, ';') FROM adresses WHERE no_membre = {client}", null));
+
+				// un client sans famille (ni adresse de famille) reçoit aussi son adresse
+				Importe(site, 0, new[] { Requete("SOAPRequestAddress", $"<NoMembre>{site.NoMembre}</NoMembre><TypeAdresse>1</TypeAdresse><Libelle>bureau</Libelle>{adresse}<Ville>Rennes</Ville>") });
+				Assert.Equal("rennes", ctx.SqlQueryScalar<string>($"SELECT ville FROM adresses WHERE no_membre = {site.NoMembre} AND libelle = 'bureau'", null));
 			}
 		}
 

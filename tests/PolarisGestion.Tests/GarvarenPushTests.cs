@@ -16,9 +16,12 @@ namespace PolarisGestion.Tests
 			using (ContexteReplicateur ctx = Base.Contexte())
 			using (BoutiqueGarvaren site = new BoutiqueGarvaren(ctx))
 			{
+				long transporteur = BoutiqueGarvaren.Insert(ctx, $"INSERT INTO si_transporteur (no_si_site, nom) VALUES ({site.NoSite}, 'Colissimo') RETURNING no_si_transporteur");
+				long grille = BoutiqueGarvaren.Insert(ctx, $"INSERT INTO si_grille_fports (no_si_transporteur, typepalier) VALUES ({transporteur}, 1) RETURNING no_si_grille_fports");
 				Base.DemarreServeur();
 				Base.Daemon.Garvaren.InvalidateConfig();
 				Assert.True(Base.Attend(() => BoutiqueGarvaren.Champ(site.Shop, "client", site.NoMembre, "mail") != null, 300));
+				Assert.True(Base.Attend(() => BoutiqueGarvaren.Champ(site.Shop, "grilleports", grille, "typepalier") == "1", 300));
 				Assert.Equal("Chemise lin", BoutiqueGarvaren.Champ(site.Shop, "modele", site.NoModele, "libelle"));
 				Assert.Equal("5", BoutiqueGarvaren.Champ(site.Shop, "artmag", site.NoArticle, "stock"));
 				Assert.Equal("claire@exemple.fr", BoutiqueGarvaren.Champ(site.Shop, "client", site.NoMembre, "mail"));
@@ -26,6 +29,10 @@ namespace PolarisGestion.Tests
 				// un changement fait par le réplicateur est poussé à son tour
 				ctx.SendToReplicateur(new RepJob(new InstructionUpdate("article", new[] { new Field("stock", "3") }, site.NoArticle.ToString())));
 				Assert.True(Base.Attend(() => BoutiqueGarvaren.Champ(site.Shop, "artmag", site.NoArticle, "stock") == "3", 300));
+
+				// une grille de frais de port supprimée l'est aussi sur le site, même si son transporteur reste
+				ctx.SendToReplicateur(new RepJob(new InstructionQuarantaine("si_grille_fports", grille.ToString(), RepCommon.TypeQuarantaine.Enable)));
+				Assert.True(Base.Attend(() => !site.Shop.Records("grilleports").ContainsKey(grille.ToString()), 120));
 			}
 		}
 

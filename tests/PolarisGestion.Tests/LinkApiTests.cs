@@ -93,6 +93,17 @@ namespace PolarisGestion.Tests
 				int documents = boutique.Shop.ModuleDocuments.Count;
 				boutique.Connecte(ctx).Sync(ctx);
 				Assert.Equal(documents, boutique.Shop.ModuleDocuments.Count);
+
+				// une taille ajoutée, puis une collection renommée : le produit est renvoyé
+				long taille = BoutiqueGarvaren.Insert(ctx, "INSERT INTO libtaille (ordre, libelle) VALUES (2, 'L') RETURNING no_libtaille");
+				BoutiqueGarvaren.Insert(ctx, $"INSERT INTO article (no_critmod, no_libtaille, no_magasin, stock, qrev, pa, pva) VALUES ({boutique.NoCritmod}, {taille}, {boutique.NoMagasin}, 2, 0, 10, 60) RETURNING no_article");
+				boutique.Connecte(ctx).Sync(ctx);
+				Assert.Contains(XDocument.Parse(boutique.Shop.ModuleDocuments.Last()).Root.Elements("product"), p => (string)p.Attribute("group") == boutique.NoModele.ToString());
+				ctx.SqlQueryScalar<int>($"UPDATE collection SET libelle = 'Été 2026' WHERE no_collection = (SELECT no_collection FROM critmod WHERE no_critmod = {boutique.NoCritmod}) RETURNING 0", 0);
+				documents = boutique.Shop.ModuleDocuments.Count;
+				boutique.Connecte(ctx).Sync(ctx);
+				Assert.Equal(documents + 1, boutique.Shop.ModuleDocuments.Count);
+				Assert.Contains(XDocument.Parse(boutique.Shop.ModuleDocuments.Last()).Root.Elements("product"), p => (string)p.Attribute("group") == boutique.NoModele.ToString());
 			}
 		}
 		[Fact]
@@ -148,7 +159,6 @@ namespace PolarisGestion.Tests
 			using (Boutique boutique = new Boutique(ctx))
 			{
 				long reglement = BoutiqueGarvaren.Insert(ctx, "INSERT INTO reglement (type_reg) VALUES (1) RETURNING no_reglement");
-				ctx.SqlQueryScalar<int>($"UPDATE si_site SET params = replace(params, '</PrestaShopXmlConfig>', '<Reglements><Reglement><Nom>Carte bancaire</Nom><NoReglement>{reglement}</NoReglement></Reglement></Reglements></PrestaShopXmlConfig>') WHERE no_si_site = {boutique.NoSite} RETURNING 0", 0);
 				string mail = "web-" + boutique.Code.ToLower() + "@exemple.fr";
 				string quand = DateTime.UtcNow.AddMinutes(-5).ToString("yyyy-MM-dd HH:mm:ss");
 				boutique.Shop.CreateModuleCustomer(XElement.Parse($"<customer><title>MME</title><firstname>jeanne</firstname><lastname>Durand</lastname><optin>0</optin><mails><mail>{mail}</mail></mails></customer>"));
@@ -157,6 +167,9 @@ namespace PolarisGestion.Tests
 					<payments><payment type=""Carte bancaire"" date=""{quand}"" tid=""T41"" devise=""60"">60</payment></payments>
 					<details><product sku=""{boutique.Code}-M"" ean13=""""><qty>1</qty><tax_rate>20</tax_rate><product_price_tax_incl>60</product_price_tax_incl><total_price_tax_incl>60</total_price_tax_incl></product></details></order>"));
 
+				// sans mode de règlement pour la carte bancaire, la commande échoue : elle est redemandée une fois le mode paramétré
+				boutique.Connecte(ctx).Sync(ctx, syncCatalog: false, syncStock: false, syncClient: false);
+				ctx.SqlQueryScalar<int>($"UPDATE si_site SET params = replace(params, '</PrestaShopXmlConfig>', '<Reglements><Reglement><Nom>Carte bancaire</Nom><NoReglement>{reglement}</NoReglement></Reglement></Reglements></PrestaShopXmlConfig>') WHERE no_si_site = {boutique.NoSite} RETURNING 0", 0);
 				boutique.Connecte(ctx).Sync(ctx, syncCatalog: false, syncStock: false, syncClient: false);
 				boutique.Connecte(ctx).Sync(ctx, syncCatalog: false, syncStock: false, syncClient: false);
 

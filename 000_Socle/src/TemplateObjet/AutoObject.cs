@@ -42,6 +42,8 @@ namespace TemplateObjet
 			if (nomType == null)
 				throw new InvalidDataException(string.Format("{0} : le type de l'objet n'est pas indiqué", fichier));
 			Type type = Type.GetType(nomType, true);
+			if (!typeof(AutoObject).IsAssignableFrom(type))
+				throw new InvalidDataException(string.Format("{0} : {1} n'est pas un AutoObject", fichier, nomType));
 			using (var reader = document.Root.CreateReader())
 				return (AutoObject)new XmlSerializer(type).Deserialize(reader);
 		}

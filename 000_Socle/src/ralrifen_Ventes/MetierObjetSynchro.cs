@@ -26,6 +26,8 @@ namespace ralrifen_Ventes
 		{
 			TClassTable ligne = new TClassTable(parent, new TRefTable(table), null);
 			ligne.Load(ctx.SqlConnection, condition);
+			if (ligne.Creation)
+				ligne["quarantaine"] = 0;
 			return ligne;
 		}
 

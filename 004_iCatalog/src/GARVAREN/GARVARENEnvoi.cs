@@ -931,6 +931,10 @@ namespace sydaZo.IPSIO
 				{
 					throw;
 				}
+				catch (CancelException)
+				{
+					throw;
+				}
 				catch (Exception e)
 				{
 					log.Error(e);

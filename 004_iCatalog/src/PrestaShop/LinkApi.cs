@@ -116,6 +116,7 @@ namespace sydaZo.PrestaShop.LinkApi
 
         long _StatsReceive;
         long _StatsSent;
+        bool _ErreurImport;
 
         public long StatsReceive 
 		{
@@ -191,11 +192,11 @@ namespace sydaZo.PrestaShop.LinkApi
                         {
                             if (contentStream != null)
                             {
-                                if (contentStream.StatusCode == HttpStatusCode.MovedPermanently || contentStream.StatusCode == HttpStatusCode.Found || contentStream.StatusCode == HttpStatusCode.TemporaryRedirect || contentStream.StatusCode == HttpStatusCode.MovedPermanently)
+                                if (contentStream.StatusCode == HttpStatusCode.MovedPermanently || contentStream.StatusCode == HttpStatusCode.Found || contentStream.StatusCode == HttpStatusCode.TemporaryRedirect || contentStream.StatusCode == HttpStatusCode.SeeOther || contentStream.StatusCode == (HttpStatusCode)308)
                                 {
                                     foreach (var newLocation in contentStream.Headers.GetValues("Location"))
                                     {
-                                        _ModuleURL = newLocation;
+                                        _ModuleURL = new Uri(new Uri(_ModuleURL), newLocation).ToString();
                                     }
                                 }
                                 else
@@ -404,7 +405,10 @@ namespace sydaZo.PrestaShop.LinkApi
                         {
                             _StatsSent += processStream.Length;
                             processStream.Seek(0, SeekOrigin.Begin);
-                            responseTask = webClient.PutAsync(_ModuleURL + webServiceName, new StreamContent(new NonClosingStream(processStream)), ctx.ProgressTraitment.CreateCancelToken());
+                            var content = new StreamContent(new NonClosingStream(processStream));
+                            if (contentType != null)
+                                content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(contentType);
+                            responseTask = webClient.PutAsync(_ModuleURL + webServiceName, content, ctx.ProgressTraitment.CreateCancelToken());
                         }
                         else
                         {
@@ -447,7 +451,7 @@ namespace sydaZo.PrestaShop.LinkApi
                     {
                         ctx.ProgressTraitment.CancelCheck();
 
-                        if (currentTry > 0)
+                        if (_try < nbTries)
                         {
                             ctx.Logs.Warning(e, "erreur lors de l'envoi des informations au serveur, réessai");
                             ctx.ProgressTraitment.CancelableSleep(QueueIterationCount);
@@ -762,6 +766,7 @@ namespace sydaZo.PrestaShop.LinkApi
 						catch (Exception e)
 						{
 							ctx.Logs.Error(e, "Erreur lors de l'importation du client {0}", mail);
+							lnkApi._ErreurImport = true;
 						}
 					}
 				}
@@ -1084,6 +1089,7 @@ namespace sydaZo.PrestaShop.LinkApi
                     catch (Exception e)
                     {
                         ctx.Logs.Error(e, "Erreur lors de l'importation de la commande #{0}", reference);
+                        lnkApi._ErreurImport = true;
 					}
 				}
             }
@@ -1123,6 +1129,9 @@ namespace sydaZo.PrestaShop.LinkApi
             SyncInfo syncInfo = GetSyncInfo("changes");
             using (ctx.Logs.Do("Téléchargement des modifications des clients et commandes depuis le {0}", syncInfo.LM))
             {
+                // une modification qui n'a pu être importée est redemandée à la synchronisation suivante
+                string lmPrecedent = syncInfo.LM;
+                _ErreurImport = false;
                 string infos = this.SendToAPI(ctx, string.Format("api_pullchanges&since={0}", syncInfo.LM));
 
                 var readerSettings = new XmlReaderSettings();
@@ -1191,6 +1200,11 @@ namespace sydaZo.PrestaShop.LinkApi
 
 						break;
 					}
+                }
+
+                if (_ErreurImport)
+                {
+                    syncInfo.LM = lmPrecedent;
                 }
 
                 if (done > 0)
@@ -1480,9 +1494,9 @@ namespace sydaZo.PrestaShop.LinkApi
                     PrepareCatalogAddProductIf(args.ctx, productsList, sync.SyncInfo, @"SELECT c.no_modele FROM critmod AS c WHERE c.no_niveau4 IN ({0})", "niveau4");
 
                     PrepareCatalogAddProductIf(args.ctx, productsList, sync.SyncInfo, @"SELECT c.no_modele FROM critmod AS c WHERE c.no_critmod IN ({0})", "critmod", true, "t_lastmaj", "t_lastmodif");
-                    PrepareCatalogAddProductIf(args.ctx, productsList, sync.SyncInfo, @"SELECT c.no_modele FROM critmod AS c WHERE c.no_critmod IN ({0})", "article", false, "t_dateinsert", "t_lastmodif");                                        
+                    PrepareCatalogAddProductIf(args.ctx, productsList, sync.SyncInfo, @"SELECT c.no_modele FROM article AS a LEFT JOIN critmod AS c ON (c.no_critmod = a.no_critmod) WHERE a.no_article IN ({0})", "article", false, "t_dateinsert", "t_lastmodif");                                        
 
-					PrepareCatalogAddProductIf(args.ctx, productsList, sync.SyncInfo, @"SELECT c.no_modele FROM critmod AS c WHERE c.no_critmod IN ({0})", "collection", false);
+					PrepareCatalogAddProductIf(args.ctx, productsList, sync.SyncInfo, @"SELECT c.no_modele FROM critmod AS c WHERE c.no_collection IN ({0})", "collection", false);
 					PrepareCatalogAddProductIf(args.ctx, productsList, sync.SyncInfo, @"{0}", "modele");
 
 					string sqlQuery = string.Format(@"SELECT c.no_modele FROM critmod AS c WHERE c.no_sequencephoto IN (

@@ -130,6 +130,10 @@ namespace RepGestionBase.Replication
 				using (IDbCommand command = Commande(connection, "UPDATE " + Table + " SET " + Affectations(valeurs, ", ") + " WHERE "
 					+ string.Join(" AND ", cles.Select((c, i) => c.Name + " = @p" + (valeurs.Count + i))), valeurs.Concat(cles)))
 					modifiees = command.ExecuteNonQuery();
+			else
+				using (IDbCommand command = Commande(connection, "SELECT COUNT(*) FROM " + Table + " WHERE "
+					+ string.Join(" AND ", cles.Select((c, i) => c.Name + " = @p" + i)), cles))
+					modifiees = Convert.ToInt32(command.ExecuteScalar());
 			if (modifiees == 0)
 				using (IDbCommand command = Commande(connection, "INSERT INTO " + Table + " (" + string.Join(", ", _Champs.Select(c => c.Name)) + ") VALUES ("
 					+ string.Join(", ", _Champs.Select((c, i) => "@p" + i)) + ") RETURNING no_" + Table, _Champs))

@@ -502,12 +502,12 @@ namespace RepCommon
                     return NormalisationValeur(valeur, UnitePoid);
 
                 case SystemeMetrique.MettreCube:
-                    UniteMettre UniteMettre = UniteMettre.mm;
+                    UniteMettre UniteMettre = UniteMettre.m;
                     if (Symbole != "") UniteMettre = (UniteMettre)Enum.Parse(typeof(UniteMettre), Symbole, true);
                     return NormalisationValeur(valeur, UniteMettre, 3);
 
                 case SystemeMetrique.MettreCarre:
-                    UniteMettre UniteMettre2 = UniteMettre.mm;
+                    UniteMettre UniteMettre2 = UniteMettre.m;
                     if (Symbole != "") UniteMettre2 = (UniteMettre)Enum.Parse(typeof(UniteMettre), Symbole, true);
                     return NormalisationValeur(valeur, UniteMettre2, 2);
 
@@ -550,11 +550,11 @@ namespace RepCommon
                     break;
 
                 case SystemeMetrique.MettreCube:
-                    Valstr = string.Format("{0} ({1} m³)", Valeur, ((Valeur * Taille) / 1000));
+                    Valstr = string.Format("{0} ({1} m³)", Valeur, (Valeur * Taille));
                     break;
 
                 case SystemeMetrique.MettreCarre:
-                    Valstr = string.Format("{0} ({1} m²)", Valeur, ((Valeur * Taille) / 1000));
+                    Valstr = string.Format("{0} ({1} m²)", Valeur, (Valeur * Taille));
                     break;
 
                 case SystemeMetrique.Mettre:
@@ -586,12 +586,12 @@ namespace RepCommon
                     }
                 case SystemeMetrique.MettreCube:
                     {
-                        Valdec = ((Valeur * Taille) / 1000);
+                        Valdec = (Valeur * Taille);
                         break;
                     }
                 case SystemeMetrique.MettreCarre:
                     {
-                        Valdec = ((Valeur * Taille) / 1000);
+                        Valdec = (Valeur * Taille);
                         break;
                     }
                 case SystemeMetrique.Mettre:
@@ -623,11 +623,11 @@ namespace RepCommon
                     break;
 
                 case SystemeMetrique.MettreCube:
-                    Valstr = string.Format(NumberFormatInfo, "{0} m³ x {1:c}/m³", ((Valeur * Taille) / 1000), ((decimal)BasePv(SystemeMetrique, Taille) * PV));
+                    Valstr = string.Format(NumberFormatInfo, "{0} m³ x {1:c}/m³", (Valeur * Taille), ((decimal)BasePv(SystemeMetrique, Taille) * PV));
                     break;
 
                 case SystemeMetrique.MettreCarre:
-                    Valstr = string.Format(NumberFormatInfo, "({0} m² x {1:c}/m²", ((Valeur * Taille) / 1000), ((decimal)BasePv(SystemeMetrique, Taille) * PV));
+                    Valstr = string.Format(NumberFormatInfo, "{0} m² x {1:c}/m²", (Valeur * Taille), ((decimal)BasePv(SystemeMetrique, Taille) * PV));
                     break;
 
                 case SystemeMetrique.Mettre:

@@ -112,7 +112,7 @@ namespace norroZo.Core
         {
             if (_App["guid"] == null)
             {
-                string newGuid = Guid.NewGuid().ToString().Substring(1);
+                string newGuid = Guid.NewGuid().ToString("B").Substring(1);
                 newGuid = newGuid.Substring(0, newGuid.Length - 1);
                 _App["guid"] = newGuid;
             }

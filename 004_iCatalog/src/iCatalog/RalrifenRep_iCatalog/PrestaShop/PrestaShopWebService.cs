@@ -221,11 +221,11 @@ namespace sydaZo.PrestaShop
 					if (httpResponse != null)
 					{
 						Stream dataStream = httpResponse.GetResponseStream();
-						StreamReader reader = new StreamReader(dataStream);
-						res = reader.ReadToEnd();
+						using (StreamReader reader = new StreamReader(dataStream))
+							res = reader.ReadToEnd();
 					}
 				}
-				if (res.ToLower().Contains("to see this error please display the php errors"))
+				if (res != null && res.ToLower().Contains("to see this error please display the php errors"))
 					throw new LException("Le pont PrestaShop nécessite que vous activiez l'affichage des erreurs PHP sur l'API de PrestaShop");
 				
 			}
@@ -537,6 +537,7 @@ namespace sydaZo.PrestaShop
 				catch
 				{
 					intermediate.Close();
+					sourceStream.Close();
 					throw;
 				}
 
@@ -968,8 +969,9 @@ namespace sydaZo.PrestaShop
 						// Vérifie qu'il faudra désactiver/réactiver le produit parent
 						if ((this.Configuration._SpecificConfig.Options & PSSOptions.DoNotDisableCombinationlessProducts) > 0
 							&& (Configuration._SpecificConfig.Options & PrestaShopSyncOptions.NoStockSync) == 0
+							&& psProductActivated.ContainsKey(info.PS_ProductID)
 							&& (info.P_Stock != info.PS_Stock || (info.P_Stock > 0 && !psProductActivated[info.PS_ProductID]) || (info.P_Stock <= 0 && psProductActivated[info.PS_ProductID]))
-							&& psProductActivated.ContainsKey(info.PS_ProductID) && !productStockActivationCheckList.ContainsKey(info.PS_ProductID))
+							&& !productStockActivationCheckList.ContainsKey(info.PS_ProductID))
 						{
 							productStockActivationCheckList.Add(info.PS_ProductID, 0);
 						}
@@ -1248,8 +1250,9 @@ namespace sydaZo.PrestaShop
 						// Vérifie qu'il faudra désactiver/réactiver le produit parent
 						if ((this.Configuration._SpecificConfig.Options & PSSOptions.DoNotDisableCombinationlessProducts) > 0
 							&& (Configuration._SpecificConfig.Options & PrestaShopSyncOptions.NoStockSync) == 0
+							&& psProductActivated.ContainsKey(info.PS_ProductID)
 							&& (info.P_Stock != info.PS_Stock || (info.P_Stock > 0 && !psProductActivated[info.PS_ProductID]) || (info.P_Stock <= 0 && psProductActivated[info.PS_ProductID]))
-							&& psProductActivated.ContainsKey(info.PS_ProductID) && !productStockActivationCheckList.ContainsKey(info.PS_ProductID))
+							&& !productStockActivationCheckList.ContainsKey(info.PS_ProductID))
 						{
 							productStockActivationCheckList.Add(info.PS_ProductID, 0);
 						}

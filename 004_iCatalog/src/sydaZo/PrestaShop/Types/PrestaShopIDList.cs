@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using sydaZo.PrestaShop.Objects;
 using RepCommon;
@@ -92,7 +93,7 @@ namespace sydaZo.PrestaShop.Types
                         break;
                     }
                 }
-                if (nbValue2Complexe != Values.Count)
+                if (nbValue2Complexe != Values.Count || Values.Any(v => !values.Contains(v)))
                 {
                     replace = true;
                 }

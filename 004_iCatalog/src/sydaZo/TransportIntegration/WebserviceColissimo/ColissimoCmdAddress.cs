@@ -47,7 +47,7 @@ namespace sydaZo.TransportIntegration.WebserviceColissimo
             this.doorCode2 = doorCode2;
             this.email = email;
             this.intercom = intercom;
-            this.language = "FR";
+            this.language = language;
         }
     }
 }

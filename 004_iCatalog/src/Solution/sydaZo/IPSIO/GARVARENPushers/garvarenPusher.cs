@@ -468,9 +468,10 @@ namespace sydaZo.IPSIO.garvarenPushers
 					} 
 				}
 				
-				throw new Exception(LoadPack.StringFormat("Les éléments de {0} suivants ont été demandés par le site mais restent introuvables ou inéligibles à l'envoi : {1}",
-					HumanName.ToLower(),
-					StringSQL.GenerationIN(unk)));
+				if (unk.Count > 0)
+					throw new Exception(LoadPack.StringFormat("Les éléments de {0} suivants ont été demandés par le site mais restent introuvables ou inéligibles à l'envoi : {1}",
+						HumanName.ToLower(),
+						StringSQL.GenerationIN(unk)));
 			}
 		}
 
@@ -538,7 +539,7 @@ namespace sydaZo.IPSIO.garvarenPushers
 
 							if(map.isPhoto) 
 							{
-								result = SqlDataResult.DataReader.GetString(i);
+								result = SqlDataResult.DataReader.GetString(i++);
 								try
 								{
 									using (var pStream = MetierSequencePhoto.GetPhotoStream(ctx, Convert.ToInt64(result), PhotoSize.DbValue))

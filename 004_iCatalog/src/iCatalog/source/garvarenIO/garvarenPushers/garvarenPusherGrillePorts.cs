@@ -40,7 +40,7 @@ namespace sydaZo.IPSIO.garvarenPushers
 
         protected override void DeleteDetector(StringBuilder StringToComplete, garvarenSite Config)
         {
-            StringToComplete.Append("(tr.quarantaine = 0)");
+            StringToComplete.Append("(tr.quarantaine = 0 AND t.quarantaine = 0)");
         }
     }
 }

@@ -122,7 +122,7 @@ namespace sydaZo.IPSIO.garvarenPushers
               if (fin_var is DBNull || fin_var == null)
               {
                 fin = result.DataReader.GetDateTime(13);
-                for (int j = i; j < 7; j++)
+                for (int j = i + 1; j < 7; j++)
                 {
                   done.Add(no + j);
                   Trash(Message, no, j);

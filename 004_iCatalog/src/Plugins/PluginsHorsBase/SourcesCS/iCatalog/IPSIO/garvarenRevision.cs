@@ -59,7 +59,7 @@ namespace sydaZo.IPSIO
 			garvarenRevision V = (garvarenRevision)obj;
 			if (V.Ticks > Ticks) return -1;
 			if (V.Ticks < Ticks) return 1;
-			return Id.CompareTo(V.Id);
+			return string.Compare(Id, V.Id);
 		}
 
 		public override string ToString() 

@@ -621,7 +621,8 @@ namespace sydaZo.IPSIO
 		public void Stop()
 		{
 			_Ended = true;
-			if (_Thread == null)
+			Thread thread = _Thread;
+			if (thread == null)
 				return;
 
 			WebClient WC = this._WebClient;
@@ -630,7 +631,7 @@ namespace sydaZo.IPSIO
 			if (WC != null)
 				WC.CancelAsync();
 
-			_Thread.Join();
+			thread.Join();
 		}
 
 		private void _Listen(string ConfirmTag)

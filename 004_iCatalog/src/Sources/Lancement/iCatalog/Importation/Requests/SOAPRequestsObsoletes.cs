@@ -163,7 +163,7 @@ namespace sydaZo.Importation.Requests
 						{
 							Reader.CancelCheck();
 							NoMembre = SqlDataResult.DataReader.GetString(0);
-							Adresses_no_adresse_famille = SqlDataResult.DataReader.GetString(1);
+							Adresses_no_adresse_famille = SqlDataResult.DataReader.GetString(1) ?? "0";
 						}
 					}
 					);
@@ -177,7 +177,7 @@ namespace sydaZo.Importation.Requests
 			bool CreateAddress = true;
 			if (NoAdresse == "")
 			{
-				SQLDirectReader AddressReader = new SQLDirectReader(Context.Pool, string.Format("SELECT a.no_adresses FROM adresses AS a WHERE (a.no_membre = '{0}' OR a.no_adresses = '{1}') AND a.libelle = '{2}'", StringSQL.AddSlash(NoMembre ?? ""), Adresses_no_adresse_famille, StringSQL.AddSlash(OldLibelle.ToLower())));
+				SQLDirectReader AddressReader = new SQLDirectReader(Context.Pool, string.Format("SELECT a.no_adresses FROM adresses AS a WHERE (a.no_membre = '{0}' OR a.no_adresses = '{1}') AND LOWER(a.libelle) = '{2}'", StringSQL.AddSlash(NoMembre ?? ""), Adresses_no_adresse_famille, StringSQL.AddSlash(OldLibelle.ToLower())));
 
 				AddressReader.DatasTraitment += new SQLDirectReader.DataTraitmentEventHandler(
 					delegate(SQLDirectReader Reader, SQLReaderResult SqlDataResult)
