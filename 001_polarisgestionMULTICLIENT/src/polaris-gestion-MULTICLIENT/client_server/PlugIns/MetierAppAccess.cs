@@ -209,7 +209,7 @@ namespace norroZo.Core
             _App["suspended"] = 0;
             _App["shared_key"] = null;
             _App["app_secret"] = null;
-            _App["no_rep_replicateur"] = Convert.ToInt64(ctx.NoReplicateur);
+            _App["no_rep_replicateur"] = ctx.NoReplicateur;
             _App["pin_validity"] = DateTime.Now.Add(associationValidityTime ?? new TimeSpan(48, 0, 0));
 
             // Generation du pincode
@@ -224,7 +224,7 @@ namespace norroZo.Core
             while (ctx.SqlQueryScalar<int>($"SELECT COUNT(no_app_access) FROM app_access WHERE pin_code = {newPinCode}", 0) > 0);
             _App["pin_code"] = newPinCode;
             Sauvegarde(ctx);
-            return ((int)newPinCode).ToString("D6");
+            return newPinCode.ToString("D6");
         }
 
         public (string guid, string sharedkey, string secret) ValidateAssociation(ContexteMetier ctx)

@@ -35,21 +35,21 @@ namespace norroZo.IMail
 
         public override void Process(ContexteReplicateur ctx, UMessage msg, IEnumerable<string> recipients, List<UMessage.Bouncing> bouncingList)
         {
-            StringBuilder sb1 = new StringBuilder();
+            StringBuilder destinataires = new StringBuilder();
             foreach (string item in recipients)
             {
-                if (sb1.Length > 0)
-                    sb1.Append("; ");
-                sb1.Append(item);
+                if (destinataires.Length > 0)
+                    destinataires.Append("; ");
+                destinataires.Append(item);
             }
-            using (ctx.Logs.DoAndLog("Envoi message interne de {0} à {1}", msg.SenderName, sb1.ToString()))
+            using (ctx.Logs.DoAndLog("Envoi message interne de {0} à {1}", msg.SenderName, destinataires.ToString()))
             {
                 try
                 {
                     var senderName = msg.SystemName;
 
                     if (senderName == "" || senderName == null)
-                        new SQLDirectReader(ctx.SqlConnection, $"SELECT utilisateur FROM profil WHERE no_profil = '{FormatString.SqlEscape(Convert.ToString((object)msg.Sender))}'").OnData((reader, result) =>
+                        new SQLDirectReader(ctx.SqlConnection, $"SELECT utilisateur FROM profil WHERE no_profil = '{FormatString.SqlEscape(Convert.ToString(msg.Sender))}'").OnData((reader, result) =>
                         {
                             while (result.DataReader.Read())
                                 senderName = result.DataReader.GetString(0);
@@ -79,7 +79,7 @@ namespace norroZo.IMail
                     }
                     imsg.Priority = msg.Priority;
                     if (validRecipients > 0)
-                        imsg.Send((RepGestionBase.ContexteMetier)ctx);
+                        imsg.Send(ctx);
                 }
                 catch (Exception er)
                 {
