@@ -619,23 +619,23 @@ namespace RepCommon
                     break;
 
                 case SystemeMetrique.Poid:
-                    Valstr = string.Format(NumberFormatInfo, "{0} Kg x {1:c}/Kg", ((Valeur * Taille) / 1000), ((decimal)BasePv(SystemeMetrique, Taille) * PV));
+                    Valstr = string.Format(NumberFormatInfo, "{0} Kg x {1:c}/Kg", ((Valeur * Taille) / 1000), (BasePv(SystemeMetrique, Taille) * PV));
                     break;
 
                 case SystemeMetrique.MettreCube:
-                    Valstr = string.Format(NumberFormatInfo, "{0} m³ x {1:c}/m³", (Valeur * Taille), ((decimal)BasePv(SystemeMetrique, Taille) * PV));
+                    Valstr = string.Format(NumberFormatInfo, "{0} m³ x {1:c}/m³", (Valeur * Taille), (BasePv(SystemeMetrique, Taille) * PV));
                     break;
 
                 case SystemeMetrique.MettreCarre:
-                    Valstr = string.Format(NumberFormatInfo, "{0} m² x {1:c}/m²", (Valeur * Taille), ((decimal)BasePv(SystemeMetrique, Taille) * PV));
+                    Valstr = string.Format(NumberFormatInfo, "{0} m² x {1:c}/m²", (Valeur * Taille), (BasePv(SystemeMetrique, Taille) * PV));
                     break;
 
                 case SystemeMetrique.Mettre:
-                    Valstr = string.Format(NumberFormatInfo, "{0} m x {1:c}/m", ((Valeur * Taille) / 1000), ((decimal)BasePv(SystemeMetrique, Taille) * PV));
+                    Valstr = string.Format(NumberFormatInfo, "{0} m x {1:c}/m", ((Valeur * Taille) / 1000), (BasePv(SystemeMetrique, Taille) * PV));
                     break;
 
                 case SystemeMetrique.Litre:
-                    Valstr = string.Format(NumberFormatInfo, "{0} l x {1:c}/l", ((Valeur * Taille) / 1000), ((decimal)BasePv(SystemeMetrique, Taille) * PV));
+                    Valstr = string.Format(NumberFormatInfo, "{0} l x {1:c}/l", ((Valeur * Taille) / 1000), (BasePv(SystemeMetrique, Taille) * PV));
                     break;
             }
             return Valstr;
@@ -718,17 +718,17 @@ namespace RepCommon
             {
                 string wean = System.Convert.ToDecimal(Ean).ToString("000000000000");
 
-                int Cle2 = 0;
+                int Somme = 0;
                 for (int i = 0; i < wean.Length; i += 2)
-                    Cle2 += (int)wean[i] - 48;
+                    Somme += wean[i] - 48;
                 
                 for (int i = 1; i < wean.Length; i += 2)
-                    Cle2 += ((int)wean[i] - 48) * 3;
+                    Somme += (wean[i] - 48) * 3;
                 
-                int Cle3 = 10 - Cle2 % 10;
-                if (Cle3 == 10) Cle3 = 0;
+                int Chiffre = 10 - Somme % 10;
+                if (Chiffre == 10) Chiffre = 0;
 
-                Cle = (char)(Cle3 + 48);
+                Cle = (char)(Chiffre + 48);
             }
             catch
             {
