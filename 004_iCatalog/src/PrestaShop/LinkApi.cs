@@ -185,16 +185,16 @@ namespace sydaZo.PrestaShop.LinkApi
                             throw new Exception("Trop de redirections dans l'appel PrestaShop par le serveur");
                         }
 
-                        var response = CreateWebClient(false, false).GetAsync(_ModuleURL, HttpCompletionOption.ResponseHeadersRead, cancelToken);
-                        response.Wait();
+                        var responseTask = CreateWebClient(false, false).GetAsync(_ModuleURL, HttpCompletionOption.ResponseHeadersRead, cancelToken);
+                        responseTask.Wait();
 
-                        using (HttpResponseMessage contentStream = response.Result)
+                        using (HttpResponseMessage response = responseTask.Result)
                         {
-                            if (contentStream != null)
+                            if (response != null)
                             {
-                                if (contentStream.StatusCode == HttpStatusCode.MovedPermanently || contentStream.StatusCode == HttpStatusCode.Found || contentStream.StatusCode == HttpStatusCode.TemporaryRedirect || contentStream.StatusCode == HttpStatusCode.SeeOther || contentStream.StatusCode == (HttpStatusCode)308)
+                                if (response.StatusCode == HttpStatusCode.MovedPermanently || response.StatusCode == HttpStatusCode.Found || response.StatusCode == HttpStatusCode.TemporaryRedirect || response.StatusCode == HttpStatusCode.SeeOther || response.StatusCode == (HttpStatusCode)308)
                                 {
-                                    foreach (var newLocation in contentStream.Headers.GetValues("Location"))
+                                    foreach (var newLocation in response.Headers.GetValues("Location"))
                                     {
                                         _ModuleURL = new Uri(new Uri(_ModuleURL), newLocation).ToString();
                                     }
@@ -203,34 +203,34 @@ namespace sydaZo.PrestaShop.LinkApi
                                 {
                                     finished = true;
 
-                                    if (contentStream.StatusCode == System.Net.HttpStatusCode.OK)
+                                    if (response.StatusCode == System.Net.HttpStatusCode.OK)
                                     {
-                                        var task = contentStream.Content.ReadAsStringAsync();
+                                        var task = response.Content.ReadAsStringAsync();
                                         task.Wait(cancelToken);
 
-                                        LinkApiVersion stukk = null;
+                                        LinkApiVersion linkVersion = null;
                                         try
                                         {
-                                            stukk = SerializableJSON<LinkApiVersion>.LoadFromJSON(task.Result);
+                                            linkVersion = SerializableJSON<LinkApiVersion>.LoadFromJSON(task.Result);
                                         }
                                         catch (Exception e)
                                         {
                                             ctx.Logs.Warning(e, "impossible d'obtenir des informations cohérentes de la passerelle, passage en mode legacy...");
-                                            stukk = null;
+                                            linkVersion = null;
                                         }
 
-                                        if (stukk != null && stukk.api_enabled && stukk.api_version != null)
+                                        if (linkVersion != null && linkVersion.api_enabled && linkVersion.api_version != null)
                                         {
-                                            _PolarisLinkVersion = stukk;
+                                            _PolarisLinkVersion = linkVersion;
                                             if (_LinkApiMaxUploadSize > _PolarisLinkVersion.max_upload)
                                             {
                                                 _LinkApiMaxUploadSize = _PolarisLinkVersion.max_upload;
                                             }
                                         }
                                     }
-                                    else if (contentStream.StatusCode != System.Net.HttpStatusCode.NotFound)
+                                    else if (response.StatusCode != System.Net.HttpStatusCode.NotFound)
                                     {
-                                        throw new LException("le serveur a renvoyé un code d'erreur {0} inattendu", contentStream.StatusCode);
+                                        throw new LException("le serveur a renvoyé un code d'erreur {0} inattendu", response.StatusCode);
                                     }
                                 }
                             }
@@ -349,7 +349,7 @@ namespace sydaZo.PrestaShop.LinkApi
                 using (ctx.Logs.Do("Envoi vers le serveur ({0:F0}ko)", processStream != null ? processStream.Length / 1024 : 0))
                 {
                     var nbPart = Convert.ToInt32(Math.Ceiling(((decimal)processStream.Length) / ((decimal)_LinkApiMaxUploadSize)));
-                    var b = new byte[_LinkApiMaxUploadSize];
+                    var buffer = new byte[_LinkApiMaxUploadSize];
                     long startAt = 0;
                     string id = "";
                     int currPart = 0;
@@ -357,7 +357,7 @@ namespace sydaZo.PrestaShop.LinkApi
                     while (processStream.Position < processStream.Length)
                     {
                         ctx.Logs.DoStep("Partie {0}/{1}", ++currPart, nbPart);
-                        int nbL = processStream.Read(b, 0, b.Length);
+                        int nbL = processStream.Read(buffer, 0, buffer.Length);
 
                         if (nbL == 0)
                         {
@@ -366,7 +366,7 @@ namespace sydaZo.PrestaShop.LinkApi
 
                         using (MemoryStream str = new MemoryStream())
 						{
-							str.Write(b, 0, nbL);
+							str.Write(buffer, 0, nbL);
 
 							var r = SendToAPI(ctx, webServiceName + string.Format("&partial=1&id={0}&startAt={1}", id, startAt), str, contentType, nbTries);
 
@@ -454,7 +454,7 @@ namespace sydaZo.PrestaShop.LinkApi
                         if (_try < nbTries)
                         {
                             ctx.Logs.Warning(e, "erreur lors de l'envoi des informations au serveur, réessai");
-                            ctx.ProgressTraitment.CancelableSleep(QueueIterationCount);
+                            ctx.ProgressTraitment.CancelableSleep(1000);
                         }
                         else
                         {
@@ -919,7 +919,7 @@ namespace sydaZo.PrestaShop.LinkApi
 									carte.SetCarteClientDateEmit(dateVteTime);
                                     carte.SetCarteClientNoTypeCarte(ctx, conf.NoTypeCarte);
 									carte.SetCarteClientNoMembre(cli.GetMembreNoMembre());
-									((MetierObjetSynchro)carte).Sauvegarde(ctx, false);
+									carte.Sauvegarde(ctx, false);
 
 									debit.AddCarte(ctx, null, cli.GetMembreNoMembre(), null, null, null);
                                 }
@@ -927,7 +927,7 @@ namespace sydaZo.PrestaShop.LinkApi
                         }
 
 						//on crée les éléments de la commande
-						decimal K = 0;
+						decimal totalLignes = 0;
                         foreach (var detail in details)
                         {
                             var qty = detail.qty;
@@ -974,7 +974,7 @@ namespace sydaZo.PrestaShop.LinkApi
                             }
 
                             dtvte.Taxe1 = 1 + detail.tax_rate / 100;
-                            K += dtvte.PVT = Math.Round(detail.total_price_tax_incl, 2);
+                            totalLignes += dtvte.PVT = Math.Round(detail.total_price_tax_incl, 2);
                         }
 
                         if (total_shipping_tax_incl != 0)
@@ -982,7 +982,7 @@ namespace sydaZo.PrestaShop.LinkApi
                             //on crée la ligne de port
                             var dt = debit.AddDetail(ctx, conf.RFS_FraisDePort.No, 1, total_shipping_tax_incl);
                             dt.Taxe1 = 1 + total_shipping_tax_rate / 100;
-                            K += dt.PVT;
+                            totalLignes += dt.PVT;
                         }
 
                         if (total_wrapping_tax_incl != 0)
@@ -990,7 +990,7 @@ namespace sydaZo.PrestaShop.LinkApi
                             //on crée la ligne de paquet cadeau
                             var dt = debit.AddDetail(ctx, conf.RFS_Emballage.No, 1, total_wrapping_tax_incl);
                             dt.Taxe1 = 1 + total_wrapping_tax_rate / 100;
-                            K += dt.PVT;
+                            totalLignes += dt.PVT;
                         }
 
                         decimal modReg = 0;
@@ -1066,25 +1066,25 @@ namespace sydaZo.PrestaShop.LinkApi
                             modReg += total_discounts_tax_incl;
                         }
 
-                        K = Math.Round(K, 2);
+                        totalLignes = Math.Round(totalLignes, 2);
                         modReg = Math.Round(modReg, 2);
 
                         //on ajuste les règlements si c'est possible
-                        if (K != modReg)
+                        if (totalLignes != modReg)
                         {
-                            if (modReg < K)
+                            if (modReg < totalLignes)
                             {
                                 //on met un mode de règlement de correction à la baisse
-                                debit.AddModReg(conf.GetNoReglementFor(ctx, "remise_caisse", true, true), K - modReg);
+                                debit.AddModReg(conf.GetNoReglementFor(ctx, "remise_caisse", true, true), totalLignes - modReg);
                             }
                             else
                             {
                                 //on met une ligne de correction à la hausse pour correspondre au règlement
-                                debit.AddDetail(ctx, conf.RFS_Divers.No, 1, modReg - K);
+                                debit.AddDetail(ctx, conf.RFS_Divers.No, 1, modReg - totalLignes);
                             }
                         }
 
-                        ((MetierObjetSynchro)debit).Sauvegarde(ctx, false);
+                        debit.Sauvegarde(ctx, false);
                     }
                     catch (Exception e)
                     {
@@ -1983,7 +1983,7 @@ namespace sydaZo.PrestaShop.LinkApi
 				}
 				else
 				{
-					fStream = TmpStream.CreateWith((long)_LinkApiMaxUploadSize);
+					fStream = TmpStream.CreateWith(_LinkApiMaxUploadSize);
 				}
 
 				using (fStream)
@@ -2073,17 +2073,17 @@ namespace sydaZo.PrestaShop.LinkApi
 	                                    {
 	                                        bool gzip = gzipSupported && noPhotos.Count > 100;
 
-	                                        Stream sb;
+	                                        Stream photoIdsStream;
 	                                        if (!gzip)
 	                                        {
-	                                            sb = new NonClosingStream(str);
+	                                            photoIdsStream = new NonClosingStream(str);
 	                                        }
 	                                        else
 	                                        {
-	                                            sb = new System.IO.Compression.GZipStream(new NonClosingStream(str), System.IO.Compression.CompressionMode.Compress);
+	                                            photoIdsStream = new System.IO.Compression.GZipStream(new NonClosingStream(str), System.IO.Compression.CompressionMode.Compress);
 	                                        }
 
-	                                        using (var w = new StreamWriter(sb))
+	                                        using (var w = new StreamWriter(photoIdsStream))
 	                                        {
 	                                            w.Write(string.Join(",", noPhotos));
 	                                        }
@@ -2091,12 +2091,12 @@ namespace sydaZo.PrestaShop.LinkApi
 	                                        //on les envoi vers l'api qui fournit les eTags actuels : Array([id_polaris] => Array([etag] => String, etag_final => string);
 	                                        var apiResult = SendToAPI(ctx, "api_photoInfo", str, gzip ? "application/gzip" : "text/plain");
 
-	                                        foreach (var e2 in SerializableJSON<LinkApiPhotosResponse[]>.LoadFromJSON(apiResult))
+	                                        foreach (var photoInfo in SerializableJSON<LinkApiPhotosResponse[]>.LoadFromJSON(apiResult))
 	                                        {
-	                                            if (eTags.ContainsKey(e2.id_polaris) && eTags[e2.id_polaris] == e2.etag)
+	                                            if (eTags.ContainsKey(photoInfo.id_polaris) && eTags[photoInfo.id_polaris] == photoInfo.etag)
 	                                            {
 	                                                done++;
-	                                                eTags.Remove(e2.id_polaris);
+	                                                eTags.Remove(photoInfo.id_polaris);
 	                                            }
 	                                        }
 	                                    }
@@ -2136,7 +2136,7 @@ namespace sydaZo.PrestaShop.LinkApi
 
 							try
 							{
-								var res = SerializableJSON<LinkAPIEnqueueResult>.LoadFromJSON(r);
+								SerializableJSON<LinkAPIEnqueueResult>.LoadFromJSON(r);
 							}
 							catch
 							{
@@ -2337,9 +2337,9 @@ namespace sydaZo.PrestaShop.LinkApi
 			{
 				var xmlOutput = args.xmlOutput;
 
-				var sync = (Syncer)null;
+				Syncer sync = null;
 
-				var articlesList = new HashSet<long>();
+				var critmodsList = new HashSet<long>();
 
 				if (critmods == null)
 				{
@@ -2355,18 +2355,18 @@ namespace sydaZo.PrestaShop.LinkApi
 					//on va chercher tout les articles à traiter
 					foreach (var noCritmod in args.ctx.SqlQueryListInt64(string.Format(@"SELECT no_critmod FROM article WHERE {0}", sync.GetSQLWhere())))
 					{
-						articlesList.Add(noCritmod);
+						critmodsList.Add(noCritmod);
 					}
 				}
 				else
 				{
 					foreach (var noCritmod in critmods)
 					{
-						articlesList.Add(noCritmod);
+						critmodsList.Add(noCritmod);
 					}
 				}
 
-				var stockQueue = new Queue<long>(articlesList);
+				var stockQueue = new Queue<long>(critmodsList);
 
 				LoadTauxTVA(args.ctx);
 
@@ -2442,7 +2442,7 @@ namespace sydaZo.PrestaShop.LinkApi
 				}
 
 				//on indique quels critmods ont été activés
-				foreach (var k in articlesList)
+				foreach (var k in critmodsList)
 				{
 					args.StockDone.Add(k);
 				}
@@ -2465,8 +2465,8 @@ namespace sydaZo.PrestaShop.LinkApi
             {
                 var xmlOutput = args.xmlOutput;
 
-                var modelesQueue = (Queue<string>)null;
-                var sync = (Syncer)null;
+                Queue<string> modelesQueue = null;
+                Syncer sync = null;
 
                 if (modeles == null)
                 {
@@ -3202,7 +3202,7 @@ namespace sydaZo.PrestaShop.LinkApi
 
                 if (pva != 0)
                 {
-                    if (Math.Round((Convert.ToDecimal(1) - Pourcentage) * pva, 2) != Math.Round(data.GetDecimal("pvs" + demarque.ToString()), 2))
+                    if (Math.Round((1m - Pourcentage) * pva, 2) != Math.Round(data.GetDecimal("pvs" + demarque.ToString()), 2))
                     {
                         Pourcentage = (pva - data.GetDecimal("pvs" + demarque.ToString())) / pva;
                     }
@@ -3371,9 +3371,9 @@ namespace sydaZo.PrestaShop.LinkApi
                     xmlOutput.WriteAttributeString("eans", string.Join(",", Ean));
                 }
 
-                foreach (var kv in Promotions.Values)
+                foreach (var promotion in Promotions.Values)
                 {
-                    kv.Render(xmlOutput);
+                    promotion.Render(xmlOutput);
                 }
 
                 xmlOutput.WriteEndElement();
@@ -3424,15 +3424,15 @@ namespace sydaZo.PrestaShop.LinkApi
 
             public void Add(LinkApi lnkApi, IDataReader data)
             {
-                var addr = new InfoStockWarehouse(data);
+                var warehouseStock = new InfoStockWarehouse(data);
 
-                if (addr.Code == lnkApi.Configuration.CodeMagasinRef)
+                if (warehouseStock.Code == lnkApi.Configuration.CodeMagasinRef)
                 {
                     PA = data.GetDecimal("pa");
                     PVA = data.GetDecimal("pva") / (1 + lnkApi.GetTauxTVA(data.GetString("mo_taxes")));
                 }
 
-                Stocks.Add(addr);
+                Stocks.Add(warehouseStock);
             }
 
             public void Render(LinkApi lnkApi, XmlWriter xmlOutput)

@@ -92,7 +92,6 @@ namespace sydaZo.TransportIntegration.WebserviceColissimo
         private Address CalculAdresseMagasin(ContexteMetier ctx, string no_magasin)
         {
             MetierMagasin mag = MetierMagasin.LoadFromMagasin(ctx, no_magasin);
-            int no_pays = mag.GetMagasinNoPays();
             var pays = MetierPays.LoadFromPays(ctx, mag.GetMagasinNoPays().ToString());
             string line0, line1, line2;
             string tel = FormatString.PremiereChaineNonVide(mag.GetMagasinTel1(),
@@ -197,7 +196,7 @@ namespace sydaZo.TransportIntegration.WebserviceColissimo
         /// </summary>
         public bool Test(ContexteMetier ctx, ParametresColissimoTransporteur cfg)
         {
-            bool revert_test_andalso_reinit_users_company_to_default = TestMode;
+            bool ancienTestMode = TestMode;
             try
             {
                 TestMode = true;
@@ -214,7 +213,7 @@ namespace sydaZo.TransportIntegration.WebserviceColissimo
             }
             finally
             {
-                TestMode = revert_test_andalso_reinit_users_company_to_default;
+                TestMode = ancienTestMode;
             }
         }
 
@@ -229,10 +228,10 @@ namespace sydaZo.TransportIntegration.WebserviceColissimo
                     throw new ArgumentException("le colis n'est pas compatible avec l'envoi colissimo");
 
                 ParametresColissimoTransporteur colissimo = pcfg.ParamsColissimo;
-                decimal poids = (decimal)colis.Poids;
+                decimal poids = colis.Poids;
                 // Si pas de poids d'enregistré sur colis, faire le poids automatiquement
                 if (poids <= 0 && pcfg.ParamsColissimo.PoidsAutomatique)
-                    poids = (decimal)(pcfg.ParamsColissimo.PoidsEmballage + colis.CalculPoidsColisAutomatique(ctx));
+                    poids = pcfg.ParamsColissimo.PoidsEmballage + colis.CalculPoidsColisAutomatique(ctx);
 
                 if (poids <= 0)
                     throw new TransportIntegrationMissingException(TransportIntegrationMissingException.MissingInfo.poids_colis, colis, null, String.Format("Poids du colis #{0} de la commande #{1}", colis.NoColis, colis.Commande.CodeCdeFormated));
@@ -311,7 +310,7 @@ namespace sydaZo.TransportIntegration.WebserviceColissimo
 
                     cmd.letter.customsDeclarations.contents.category.value = "3";
                     cmd.letter.service.returnTypeChoice = "2";
-                    decimal total_cost = Math.Round(colis.Commande.TotalFraisDePortTTC * qte / (decimal)colis.Commande.QteCde, 2);
+                    decimal total_cost = Math.Round(colis.Commande.TotalFraisDePortTTC * qte / colis.Commande.QteCde, 2);
                     // colissimo n'accepte pas une valeur declarée a 0
                     if (total_cost <=0)
                         total_cost = (decimal)0.01;
