@@ -90,55 +90,55 @@ namespace sydaZo.IPSIO
 			_GARVAREN_General_Log = ParentDaemon.Logs.CreateLogOperation("garvaren");
 			_PushTraitment = PushTraitment;
 			_GARVAREN_General_Log.Debug("Redémarrage réplication site à partir de {0}", DateTime.UtcNow.Ticks);
-			List<garvarenPushers.garvarenPusher> list = new List<garvarenPushers.garvarenPusher>();
-			list.Add(new garvarenPushers.garvarenPusherConfig());
-			list.Add(new garvarenPushers.garvarenPusherPays());
-			list.Add(new garvarenPushers.garvarenPusherPhoto());
-			list.Add(new garvarenPushers.garvarenPusherSequencePhoto());
-			list.Add(new garvarenPushers.garvarenPusherSiAliasRedirection());
-			list.Add(new garvarenPushers.garvarenPusherMagasin());
-			list.Add(new garvarenPushers.garvarenPusherCollection());
-			list.Add(new garvarenPushers.garvarenPusherCategorie1());
-			list.Add(new garvarenPushers.garvarenPusherCategorie2());
-			list.Add(new garvarenPushers.garvarenPusherCategorie3());
-			list.Add(new garvarenPushers.garvarenPusherCategorie4());
-			list.Add(new garvarenPushers.garvarenPusherGammePrix());
-			list.Add(new garvarenPushers.garvarenPusherRayon());
-			list.Add(new garvarenPushers.garvarenPusherFamille());
-			list.Add(new garvarenPushers.garvarenPusherRFS());
-			list.Add(new garvarenPushers.garvarenPusherMarque());
-			list.Add(new garvarenPushers.garvarenPusherGroupeTag());
-			list.Add(new garvarenPushers.garvarenPusherTag());
-			list.Add(new garvarenPushers.garvarenPusherModele());
-			list.Add(new garvarenPushers.garvarenPusherNiveau1());
-			list.Add(new garvarenPushers.garvarenPusherNiveau2());
-			list.Add(new garvarenPushers.garvarenPusherNiveau3());
-			list.Add(new garvarenPushers.garvarenPusherNiveau4());
-			list.Add(new garvarenPushers.garvarenPusherCritmod());
-			list.Add(new garvarenPushers.garvarenPusherGrTailles());
-			list.Add(new garvarenPushers.garvarenPusherTaille());
-			list.Add(new garvarenPushers.garvarenPusherArticle());
-			list.Add(new garvarenPushers.garvarenPusherArtMag());
-			list.Add(new garvarenPushers.garvarenPusherPromos());
-			list.Add(new garvarenPushers.garvarenPusherPrixSolde());
-			list.Add(new garvarenPushers.garvarenPusherClient());
-			list.Add(new garvarenPushers.garvarenPusherTypeCarteClient());
-			list.Add(new garvarenPushers.garvarenPusherCarteClient());
-			list.Add(new garvarenPushers.garvarenPusherAdresse());
-			list.Add(new garvarenPushers.garvarenPusherBon());
-			list.Add(new garvarenPushers.garvarenPusherTransporteur());
-			list.Add(new garvarenPushers.garvarenPusherOrder());
-			list.Add(new garvarenPushers.garvarenPusherOrderDetail());
-			list.Add(new garvarenPushers.garvarenPusherReglement());
-			list.Add(new garvarenPushers.garvarenPusherColis());
-			list.Add(new garvarenPushers.garvarenPusherColisDetail());
-			list.Add(new garvarenPushers.garvarenPusherGrillePorts());
-			list.Add(new garvarenPushers.garvarenPusherDetailsGrillePorts());
-			list.Add(new garvarenPushers.garvarenPusherUserRating());
-			_Pushers.AddRange(list);
-			foreach (garvarenPushers.garvarenPusher item in list)
+			List<garvarenPushers.garvarenPusher> pushers = new List<garvarenPushers.garvarenPusher>();
+			pushers.Add(new garvarenPushers.garvarenPusherConfig());
+			pushers.Add(new garvarenPushers.garvarenPusherPays());
+			pushers.Add(new garvarenPushers.garvarenPusherPhoto());
+			pushers.Add(new garvarenPushers.garvarenPusherSequencePhoto());
+			pushers.Add(new garvarenPushers.garvarenPusherSiAliasRedirection());
+			pushers.Add(new garvarenPushers.garvarenPusherMagasin());
+			pushers.Add(new garvarenPushers.garvarenPusherCollection());
+			pushers.Add(new garvarenPushers.garvarenPusherCategorie1());
+			pushers.Add(new garvarenPushers.garvarenPusherCategorie2());
+			pushers.Add(new garvarenPushers.garvarenPusherCategorie3());
+			pushers.Add(new garvarenPushers.garvarenPusherCategorie4());
+			pushers.Add(new garvarenPushers.garvarenPusherGammePrix());
+			pushers.Add(new garvarenPushers.garvarenPusherRayon());
+			pushers.Add(new garvarenPushers.garvarenPusherFamille());
+			pushers.Add(new garvarenPushers.garvarenPusherRFS());
+			pushers.Add(new garvarenPushers.garvarenPusherMarque());
+			pushers.Add(new garvarenPushers.garvarenPusherGroupeTag());
+			pushers.Add(new garvarenPushers.garvarenPusherTag());
+			pushers.Add(new garvarenPushers.garvarenPusherModele());
+			pushers.Add(new garvarenPushers.garvarenPusherNiveau1());
+			pushers.Add(new garvarenPushers.garvarenPusherNiveau2());
+			pushers.Add(new garvarenPushers.garvarenPusherNiveau3());
+			pushers.Add(new garvarenPushers.garvarenPusherNiveau4());
+			pushers.Add(new garvarenPushers.garvarenPusherCritmod());
+			pushers.Add(new garvarenPushers.garvarenPusherGrTailles());
+			pushers.Add(new garvarenPushers.garvarenPusherTaille());
+			pushers.Add(new garvarenPushers.garvarenPusherArticle());
+			pushers.Add(new garvarenPushers.garvarenPusherArtMag());
+			pushers.Add(new garvarenPushers.garvarenPusherPromos());
+			pushers.Add(new garvarenPushers.garvarenPusherPrixSolde());
+			pushers.Add(new garvarenPushers.garvarenPusherClient());
+			pushers.Add(new garvarenPushers.garvarenPusherTypeCarteClient());
+			pushers.Add(new garvarenPushers.garvarenPusherCarteClient());
+			pushers.Add(new garvarenPushers.garvarenPusherAdresse());
+			pushers.Add(new garvarenPushers.garvarenPusherBon());
+			pushers.Add(new garvarenPushers.garvarenPusherTransporteur());
+			pushers.Add(new garvarenPushers.garvarenPusherOrder());
+			pushers.Add(new garvarenPushers.garvarenPusherOrderDetail());
+			pushers.Add(new garvarenPushers.garvarenPusherReglement());
+			pushers.Add(new garvarenPushers.garvarenPusherColis());
+			pushers.Add(new garvarenPushers.garvarenPusherColisDetail());
+			pushers.Add(new garvarenPushers.garvarenPusherGrillePorts());
+			pushers.Add(new garvarenPushers.garvarenPusherDetailsGrillePorts());
+			pushers.Add(new garvarenPushers.garvarenPusherUserRating());
+			_Pushers.AddRange(pushers);
+			foreach (garvarenPushers.garvarenPusher pusher in pushers)
 			{
-				_PushersByGARVARENName.Add(item.garvarenName, item);
+				_PushersByGARVARENName.Add(pusher.garvarenName, pusher);
 			}
 		}
 
@@ -303,8 +303,7 @@ namespace sydaZo.IPSIO
 					}
 					if (_Config != null)
 					{
-						garvarenSite[] config = _Config;
-						foreach (garvarenSite oldSite in config)
+						foreach (garvarenSite oldSite in _Config)
 						{
 							if (oldSite.POP != null)
 							{
@@ -314,8 +313,7 @@ namespace sydaZo.IPSIO
 					}
 					_Config = newSites.ToArray();
 					_ConfigFlushed = ConfigFlushConnectionBegin;
-					garvarenSite[] loadedConfig = _Config;
-					foreach (garvarenSite loadedSite in loadedConfig)
+					foreach (garvarenSite loadedSite in _Config)
 					{
 						if (loadedSite.POP != null)
 						{
@@ -479,8 +477,7 @@ namespace sydaZo.IPSIO
 				_ThreadSignaling.Set();
 				if (_Config != null)
 				{
-					garvarenSite[] config = _Config;
-					foreach (garvarenSite site in config)
+					foreach (garvarenSite site in _Config)
 					{
 						if (site.POP != null)
 						{
@@ -634,7 +631,7 @@ namespace sydaZo.IPSIO
 							foreach (string rawId in rawIds)
 							{
 								string id = rawId.Trim();
-								if (!(id == ""))
+								if (id != "")
 								{
 									Dictionary<string, bool> ids = idsByTable[key];
 									if (!ids.ContainsKey(id))
@@ -701,7 +698,7 @@ namespace sydaZo.IPSIO
 								pushMessage.Encode();
 								if (pushMessage.ContentLength != 0)
 								{
-									compression = 1.0 - (double)pushMessage.TransportLength / (double)pushMessage.ContentLength;
+									compression = 1.0 - (double)pushMessage.TransportLength / pushMessage.ContentLength;
 								}
 								using (log.DoAndLog("Envoi complémentaire de {0} {1} : [{2}] ({3}, {4:p0})", batchIds.Length, batchPusher.HumanName.ToLower(), shownIds, LoadResources.LoadPack.FormatSize(true, pushMessage.TransportLength), compression))
 								{
@@ -724,7 +721,7 @@ namespace sydaZo.IPSIO
 			ULog log = Site.P2S_Log;
 			using (log.DoAndLog("Démarrage de la synchronisation du site {0}", Site.SiteName))
 			{
-				ParentDaemon.Notify(_PushTraitment, "IPSNOTICE", $"({Site.SiteName}) START_PUSH {"Synchronisation totale"} ({0})", SessionType.SessionSQLNotification);
+				ParentDaemon.Notify(_PushTraitment, "IPSNOTICE", $"({Site.SiteName}) START_PUSH Synchronisation totale (0)", SessionType.SessionSQLNotification);
 				log.DoStep("Commande au site");
 				PrepareSyncing(_PushTraitment, Site, TypeSync);
 				Site.SyncStep = 20 + TypeSync;
@@ -748,20 +745,20 @@ namespace sydaZo.IPSIO
 			ULog log = Site.P2S_Log;
 			using (log.DoAndLog("Préparation de la synchronisation du site {0}", Site.SiteName))
 			{
-				string text = "";
+				string syncLabel = "";
 				switch (TypeSync)
 				{
 				case 0:
-					text = "Prépa sync. totale";
+					syncLabel = "Prépa sync. totale";
 					break;
 				case 1:
-					text = "Prépa sync. données";
+					syncLabel = "Prépa sync. données";
 					break;
 				default:
-					text = "Synchronisation";
+					syncLabel = "Synchronisation";
 					break;
 				}
-				ParentDaemon.Notify(_PushTraitment, "IPSNOTICE", $"({Site.SiteName}) START_PUSH {LoadResources.LoadPack.Translate(text)} ({0})", SessionType.SessionSQLNotification);
+				ParentDaemon.Notify(_PushTraitment, "IPSNOTICE", $"({Site.SiteName}) START_PUSH {LoadResources.LoadPack.Translate(syncLabel)} (0)", SessionType.SessionSQLNotification);
 				log.DoStep("Attente connexion");
 				IDbConnection connection = ParentDaemon.SqlPool.GetConnection(_PushTraitment);
 				try
@@ -774,8 +771,7 @@ namespace sydaZo.IPSIO
 				{
 					ParentDaemon.SqlPool.Delock(connection);
 				}
-				garvarenSite[] config = _Config;
-				foreach (garvarenSite site in config)
+				foreach (garvarenSite site in _Config)
 				{
 					site.ReloadRevisions = true;
 				}
@@ -801,7 +797,7 @@ namespace sydaZo.IPSIO
 				double compression = 0.0;
 				if (message.ContentLength != 0)
 				{
-					compression = 1.0 - (double)message.TransportLength / (double)message.ContentLength;
+					compression = 1.0 - (double)message.TransportLength / message.ContentLength;
 					LogProcess logProcess = log.DoAndLog("Envoi des {0} [modifs -> {1}] ({2}, {3:p0})", pusher.HumanName.ToLower(), message.CurrentRevision.ToString(), LoadResources.LoadPack.FormatSize(true, message.TransportLength), compression);
 					try
 					{
@@ -876,7 +872,7 @@ namespace sydaZo.IPSIO
 								}
 								if (site.SyncStep >= 30 && site.SyncStep < 40)
 								{
-									using (LogProcess logProcess2 = log.DoAndLog("Fin de la synchronisation et nettoyage du site {0}", site.SiteName))
+									using (LogProcess logProcess = log.DoAndLog("Fin de la synchronisation et nettoyage du site {0}", site.SiteName))
 									{
 										log.DoStep("Nettoyage site");
 										FinishSyncing(_PushTraitment, site);
@@ -1021,9 +1017,9 @@ namespace sydaZo.IPSIO
 				catch (CancelException)
 				{
 				}
-				catch (Exception e2)
+				catch (Exception e)
 				{
-					log.Error(e2);
+					log.Error(e);
 				}
 			}
 		}

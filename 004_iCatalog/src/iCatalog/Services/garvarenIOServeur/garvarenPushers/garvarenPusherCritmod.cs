@@ -28,7 +28,7 @@ namespace sydaZo.IPSIO.garvarenPushers
                 garvarenPusher.garvarenPusherMap.Create("si.description"),
                 garvarenPusher.garvarenPusherMap.Create("si.date_first_publish"),
                 garvarenPusher.garvarenPusherMap.Create("si.new_until"),
-                garvarenPusher.garvarenPusherMap.Create("flags" , string.Format("si.flags | CASE WHEN (m.flag & {0} = {1}) THEN 1 ELSE 0 END", 15, 2))
+                garvarenPusher.garvarenPusherMap.Create("flags" , string.Format("si.flags | CASE WHEN (m.flag & {0} = {1}) THEN 1 ELSE 0 END", (int)TypeModeles.Mask, (int)TypeModeles.Service))
             };
         }
 

@@ -250,11 +250,11 @@ namespace sydaZo.IPSIO
                         }
                     );
 
-                    for (int num = 1; num <= 4; num++)
+                    for (int niveauCategorie = 1; niveauCategorie <= 4; niveauCategorie++)
                     {
                         ctx.SQLReader(string.Format(@"SELECT DISTINCT si_categorie{1}.no_categorie{1}, si_categorie{1}.smart_url FROM si_critmod LEFT JOIN critmod ON (critmod.no_critmod = si_critmod.no_critmod)
                                                 LEFT JOIN modele ON (modele.no_modele = critmod.no_modele) LEFT JOIN si_categorie{1} ON (si_categorie{1}.no_categorie{1} = modele.no_categorie{1} AND si_categorie{1}.no_si_site = {0})
-                                                WHERE si_critmod.no_si_site = {0} AND si_critmod.published > 0 AND critmod.quarantaine = 0", garvarenId, num),
+                                                WHERE si_critmod.no_si_site = {0} AND si_critmod.published > 0 AND critmod.quarantaine = 0", garvarenId, niveauCategorie),
                             delegate (SQLReaderResult result)
                             {
                                 var no_categorie = result.DataReader.GetInt64(0);

@@ -354,7 +354,7 @@ namespace sydaZo.Importation.Requests
 					throw new SOAPException(LoadPack.StringFormat("Le bon {0} n'est plus valable depuis le {1:d} !", NoBon, Validite));
 			}
 
-			decimal Montant = this.Montantx100 >= 0 ? (Decimal)this.Montantx100 / 100.0m : MontantBon;
+			decimal Montant = this.Montantx100 >= 0 ? this.Montantx100 / 100.0m : MontantBon;
 			if (Montant <= 0)
 				throw new SOAPException(LoadPack.StringFormat("Le montant réglé par le bon {0} doit être renseigné !", NoBon));
 			if (MontantBon > 0 && Montant > MontantBon)

@@ -337,7 +337,7 @@ namespace sydaZo.Importation.Requests
 			decimal ResteAPayer = CurrentCde.ResteAPayer;
 
 			if (ResteAPayer < 0)
-				CurrentCde.AddReglement(Context, "32768", (Decimal)ResteAPayer, "rmb");
+				CurrentCde.AddReglement(Context, "32768", ResteAPayer, "rmb");
 		}
 	}
 
@@ -388,7 +388,7 @@ namespace sydaZo.Importation.Requests
 			if (taxe1 == -1 || taxe2 == -1)
 				throw new SOAPException(LoadPack.Translate("Informations de taxes introuvables pour au moins un des articles ?!")); 
 
-			CurrentCde.FixeQte(art, taille, this.Qty, new DetailLigneCommandeClient.DetailCommandeClientArgs((Decimal)this.PVUTTCx100 / 100.0m, (Decimal)this.PVUTTCNormalx100 / 100.0m, taxe1, taxe2, DateTime.MinValue, StatutVte.Vente));
+			CurrentCde.FixeQte(art, taille, this.Qty, new DetailLigneCommandeClient.DetailCommandeClientArgs(this.PVUTTCx100 / 100.0m, this.PVUTTCNormalx100 / 100.0m, taxe1, taxe2, DateTime.MinValue, StatutVte.Vente));
 		}
 	}
 	
@@ -603,7 +603,7 @@ namespace sydaZo.Importation.Requests
 
 			if (this.FraisDePortx100 >= 0)
 			{
-				decimal TmpFraisDePorts = (Decimal)this.FraisDePortx100 / 100.0m;
+				decimal TmpFraisDePorts = this.FraisDePortx100 / 100.0m;
 
 				if (TmpFraisDePorts != SOAPCde.TotalFraisDePortTTC)
 					SOAPCde.TotalFraisDePortTTC = TmpFraisDePorts;
@@ -611,7 +611,7 @@ namespace sydaZo.Importation.Requests
 
 			if (this.RemiseClientx100 >= 0)
 			{
-				decimal TmpRemiseClient = (Decimal)this.RemiseClientx100 / 100.0m;
+				decimal TmpRemiseClient = this.RemiseClientx100 / 100.0m;
 
 				if (TmpRemiseClient != SOAPCde.TotalRemise)
 					SOAPCde.TotalRemise = TmpRemiseClient;
