@@ -297,7 +297,7 @@ namespace sydaZo.PrestaShop
 			mustexists.Add("product_options", PrestaRights.READWRITE);
 			mustexists.Add("products", PrestaRights.READWRITE);
 			mustexists.Add("tags", PrestaRights.READWRITE);
-			if (Version < new Version("1.5"))
+			if (Version < Version15)
 				mustexists.Add("stock_movements", PrestaRights.CREATE);
 			else
 			{
@@ -408,11 +408,11 @@ namespace sydaZo.PrestaShop
 				if (httpResponse != null)
 				{
 					StringBuilder sb = new StringBuilder();
-					using (StreamReader sw = new StreamReader(httpResponse.GetResponseStream()))
+					using (StreamReader reader = new StreamReader(httpResponse.GetResponseStream()))
 					{
-						while (!sw.EndOfStream && sb.Length < 1000000)
+						while (!reader.EndOfStream && sb.Length < 1000000)
 						{
-							string s = sw.ReadLine();
+							string s = reader.ReadLine();
 							if (s.Contains("<body"))
 							{
 								sb.Clear();
@@ -720,13 +720,13 @@ namespace sydaZo.PrestaShop
 
 		internal static IFilter[] GetFiltersDeleted(IFilter[] filters = null, string filterName = "deleted")
 		{
-			List<IFilter> fas = new List<IFilter>();
+			List<IFilter> allFilters = new List<IFilter>();
 			if (filters != null)
-				fas.AddRange(filters);
+				allFilters.AddRange(filters);
 
-			fas.Add(new FilterRange(filterName, "0"));
+			allFilters.Add(new FilterRange(filterName, "0"));
 
-			return fas.ToArray();
+			return allFilters.ToArray();
 		}
 
 		internal static IFilter[] GetFiltersDateUpdate(string lastImport, string filterName = "date_upd", int maxDaysLength = 360)
@@ -1337,7 +1337,7 @@ namespace sydaZo.PrestaShop
 				using (_Ctx.Logs.Do("Synchronisation des stocks"))
 				{
 					int v5 = 0;
-					if (Version >= new Version("1.5"))
+					if (Version >= Version15)
 						v5 = 1;
 
 					PrestaShopReservedStock reservedStock = this.GetReservedStock();
@@ -1351,12 +1351,12 @@ namespace sydaZo.PrestaShop
 					{
 						somethingHasBeenDone = false;
 
-						string v1 = mapCat.Interne2Externe(_Ctx, 1);
-						string v2 = mapCat.Interne2Externe(_Ctx, 2);
-						if (v1 == null || v1 == "")
-							v1 = "2000-01-01";
-						if (v2 == null || v2 == "")
-							v2 = "0";
+						string lastmodif = mapCat.Interne2Externe(_Ctx, 1);
+						string lastcode = mapCat.Interne2Externe(_Ctx, 2);
+						if (lastmodif == null || lastmodif == "")
+							lastmodif = "2000-01-01";
+						if (lastcode == null || lastcode == "")
+							lastcode = "0";
 
 						StockSyncWorkDataSet currentDS = null;
 						List<StockSyncWorkDataSet> todoList = new List<StockSyncWorkDataSet>();
@@ -1378,7 +1378,7 @@ namespace sydaZo.PrestaShop
 											lt.libelle <> '.' AND lt.libelle <> '' AND
 											(SELECT pva FROM article WHERE no_magasin = {3} AND no_critmod = a.no_critmod AND no_libtaille = a.no_libtaille) IS NOT NULL AND 
 											(a.t_lastmodif > '{0}' OR (a.t_lastmodif = '{0}' AND TRIM(cco.code::VARCHAR) > '{1}'))
-										", FormatString.SqlEscape(v1), FormatString.SqlEscape(v2), StringSQL.GenerationIN(Configuration.NosMagasinStock), Configuration.NoMagasinRef);
+										", FormatString.SqlEscape(lastmodif), FormatString.SqlEscape(lastcode), StringSQL.GenerationIN(Configuration.NosMagasinStock), Configuration.NoMagasinRef);
 						if ((this.Configuration._SpecificConfig.Options & PSSOptions.DoNotSyncGenCodeWithReferenceColumnUsedAsSwitch) > 0)
 							sbwhere.Append(" AND cco.type = 0");
 
@@ -1554,30 +1554,30 @@ namespace sydaZo.PrestaShop
 							else
 								_Ctx.Logs.Info(String.Format("Importation du client Prestashop #{0} - {1}", client.ID, email));
 							
-							sydaZo.Importation.Requests.SOAPRequestMembre r = new sydaZo.Importation.Requests.SOAPRequestMembre();
-							r.IsFromPush = true;
-							r.IdSite = Configuration.NoSite.ToString();
+							sydaZo.Importation.Requests.SOAPRequestMembre request = new sydaZo.Importation.Requests.SOAPRequestMembre();
+							request.IsFromPush = true;
+							request.IdSite = Configuration.NoSite.ToString();
 							if (existingNo != 0)
-								r.NoMembre = existingNo.ToString();
-							r.Nom = client.LastName.Value;
-							r.Prenom = client.FirstName.Value;
-							r.Mail = email;
-							r.OldMail = email;
+								request.NoMembre = existingNo.ToString();
+							request.Nom = client.LastName.Value;
+							request.Prenom = client.FirstName.Value;
+							request.Mail = email;
+							request.OldMail = email;
 							if (client.GenderID.Value == "2")
 							{
-								r.Ident = "Mme";
-								r.Sexe = Sexe.Femme;
+								request.Ident = "Mme";
+								request.Sexe = Sexe.Femme;
 							}
 							else
 							{
-								r.Ident = "M";
-								r.Sexe = Sexe.Homme;
+								request.Ident = "M";
+								request.Sexe = Sexe.Homme;
 							}
-							r.Newsletter = client.Newsletter.Value;
-							string e = r.Process(_Ctx, new StringBuilder());
+							request.Newsletter = client.Newsletter.Value;
+							string reponse = request.Process(_Ctx, new StringBuilder());
 
-							if (e != null && e != "" && existingNo == 0)
-								mappageClient.Set(_Ctx, Convert.ToInt64(e), client.ID);
+							if (reponse != null && reponse != "" && existingNo == 0)
+								mappageClient.Set(_Ctx, Convert.ToInt64(reponse), client.ID);
 
 							if (lastSavedImportDate == null)
 								lastSavedImportDate = lastImport;
@@ -1876,7 +1876,7 @@ namespace sydaZo.PrestaShop
 						if (ids.Count > 0)
 						{
 							filters = new List<IFilter>();
-							if (Version > new Version("1.5"))
+							if (Version > Version15)
 								filters.Add(new FilterRange("id_shop", Configuration._SpecificConfig.ShopID));
 							filters.Add(new FilterValues("id", ids));
 							_Ctx.Logs.DoStep("Tirage commandes");
@@ -2619,30 +2619,30 @@ namespace sydaZo.PrestaShop
 
 		public string findNoProductForNoModele(long no_modele, params long[] no_articles)
 		{
-			string df = null;
+			string productID = null;
 			switch (Configuration._SpecificConfig.CatalogMethod)
 			{
 				case PrestaShopCatalogMethod.Natural:
-					df = Modele_MultipleExporter.FindPrestaShopIDFor(no_modele);
-					if (df == null || df == "0" || df == "")
-						df = Modele_OneExporter.FindPrestaShopIDFor(no_modele);
+					productID = Modele_MultipleExporter.FindPrestaShopIDFor(no_modele);
+					if (productID == null || productID == "0" || productID == "")
+						productID = Modele_OneExporter.FindPrestaShopIDFor(no_modele);
 					break;
 				case PrestaShopCatalogMethod.Strict:
-					df = Modele_SimpleExporter.FindPrestaShopIDFor(no_modele);
+					productID = Modele_SimpleExporter.FindPrestaShopIDFor(no_modele);
 					break;
 				case PrestaShopCatalogMethod.Unstrict:
 					if (no_articles != null)
 						foreach (var no_article in no_articles)
 						{
-							df = Modele_ArticleExporter.FindPrestaShopIDFor(no_article);
-							if (df != null)
+							productID = Modele_ArticleExporter.FindPrestaShopIDFor(no_article);
+							if (productID != null)
 								break;
 						}
 					break;
 			}
-			if (df == "0" || df == "")
-				df = null;
-			return df;
+			if (productID == "0" || productID == "")
+				productID = null;
+			return productID;
 		}
 
 		MegaMappageCategory __GetGlobalVar()
