@@ -1,5 +1,5 @@
 // Remplaçant (stand-in) du web service d'étiquettes Colissimo (generateLabel, checkGenerateLabel), auquel
-// ColissimoService.GenerationEtiquette (004_iCatalog/src/sydaZo/TransportIntegration/WebserviceColissimo/ColissimoService.cs)
+// ColissimoService.GenerationEtiquette (PolarisGestion/sydaZo/TransportIntegration/WebserviceColissimo/ColissimoService.cs)
 // envoie sa commande JSON (CmdGenerateLabel et ses classes, même dossier). Il valide la commande (identifiants,
 // code produit, poids, adresses, format, douane hors Union européenne) et répond en multipart/mixed : jsonInfos
 // (messages et numéro de colis), label (l'étiquette, un document texte UTF-8 fait de la commande) et cn23 (la

@@ -1,6 +1,6 @@
 // Remplaçant (stand-in) d'une boutique web GARVAREN : le serveur « <domaine>/core/io/ » vers lequel la
 // réplication GARVAREN de Polaris (sydaZo.IPSIO) pousse ses données et duquel elle tire les demandes du site.
-// Écrit d'après le code client du dépôt (004_iCatalog/src) :
+// Écrit d'après le code client du dépôt (PolarisGestion/sydaZo) :
 //  - garvarenSite.SendToSite, ComputeSignature, ExtractBytes, ChangeExportKey (…/IPSIO/garvarenSite.cs) ;
 //  - garvarenPopFromServer._Listen et Traitment (même fichier) ;
 //  - PushMessage (GARVAREN/IcsIOs.cs) : data = base64([AES-CBC]([gzip](texte UTF-8))) ;

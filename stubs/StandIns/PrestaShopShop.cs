@@ -1,6 +1,6 @@
 // Remplaçant (stand-in) d'une boutique PrestaShop : son service web XML (« <boutique>/api/… », le « Webservice » de
 // PrestaShop) que le pont historique de Polaris (sydaZo.PrestaShop.PrestaShopWebService) interroge et alimente.
-// Écrit d'après le code client du dépôt (004_iCatalog/src) :
+// Écrit d'après le code client du dépôt (PolarisGestion/sydaZo) :
 //  - le constructeur de PrestaShopWebService (iCatalog/RalrifenRep_iCatalog/PrestaShop/PrestaShopWebService.cs) :
 //    GET {URL} qui doit porter l'en-tête PSWS-Version, GET {URL}/ERRORTEST dont le corps d'erreur est lu, puis GET {URL}
 //    lu comme la liste des droits (<prestashop><api><RESSOURCE get= put= post= head= delete=/>…) et comparé aux droits exigés ;
@@ -1686,7 +1686,7 @@ namespace StandIns
 
 		#region Module polarislink : index.php?fc=module&module=polarislink&controller=…
 
-		// Le module PolarisLink (pont sydaZo.PrestaShop.LinkApi.LinkApi, 004_iCatalog/src/PrestaShop/LinkApi.cs) :
+		// Le module PolarisLink (pont sydaZo.PrestaShop.LinkApi.LinkApi, PolarisGestion/sydaZo/PrestaShop/LinkApi/LinkApi.cs) :
 		//  - api_version (sans authentification) : {api_enabled, support_zip, version, max_upload} en JSON ;
 		//  - les autres contrôleurs exigent HTTP Basic « linkapi » / clef d'API ; une erreur est {"error":N,"msg":"…"} ;
 		//  - api_info : {resync, accept_photos, Taxes} ; &resync_ok=1 acquitte la demande de resynchronisation ;
