@@ -58,22 +58,21 @@ namespace Port
 
         public override void Param(Form Parent)
         {
-            SaisieParamDriver driver1 = new SaisieParamDriver(LoadPack.Translate("Choisissez une imprimante à utiliser"));
-            List<Tuple<string, object>> list1 = new List<Tuple<string, object>>();
-            foreach (string text1 in PrinterSettings.InstalledPrinters)
+            SaisieParamDriver browse = new SaisieParamDriver(LoadPack.Translate("Choisissez une imprimante à utiliser"));
+            List<Tuple<string, object>> imprimantes = new List<Tuple<string, object>>();
+            foreach (string imprimante in PrinterSettings.InstalledPrinters)
             {
-                Tuple<string, object> tuple1 = new Tuple<string, object>(text1, text1);
-                list1.Add(tuple1);
+                imprimantes.Add(new Tuple<string, object>(imprimante, imprimante));
             }
-            driver1.Liste = list1;
+            browse.Liste = imprimantes;
             if (this.PrinterName != "Aucune")
             {
-                driver1.Selected = new Tuple<string, object>(this.PrinterName, this.PrinterName);
+                browse.Selected = new Tuple<string, object>(this.PrinterName, this.PrinterName);
             }
-            driver1.Email = this.Email;
-            driver1.SelectionChanged += new EventHandler(this.browse_SelectionChanged);
-            driver1.ApresParentReactive += new EventHandler(this.browse_ApresParentReactive);
-            driver1.ShowOwned(Parent);
+            browse.Email = this.Email;
+            browse.SelectionChanged += new EventHandler(this.browse_SelectionChanged);
+            browse.ApresParentReactive += new EventHandler(this.browse_ApresParentReactive);
+            browse.ShowOwned(Parent);
         }
 
         private void browse_ApresParentReactive(object sender, EventArgs e)
@@ -86,89 +85,71 @@ namespace Port
 
         private void browse_SelectionChanged(object sender, EventArgs e)
         {
-            SaisieParamDriver driver1 = (SaisieParamDriver) sender;
-            this.PrinterName = (string) driver1.Selected.Item2;
-            this.Email = driver1.Email;
+            SaisieParamDriver browse = (SaisieParamDriver) sender;
+            this.PrinterName = (string) browse.Selected.Item2;
+            this.Email = browse.Email;
         }
 
         protected override void PrintTicketCode(ContexteMetier ContexteMetier, long? no_ligvte, bool SansPrix, bool ForcePhysique = false)
         {
-            string text1;
             if (no_ligvte == null)
             {
                 return;
             }
-            CustomReport report1 = null;
-            MetierDebit debit1 = MetierDebit.LoadLigVte(ContexteMetier, no_ligvte.Value, true, true);
+            CustomReport report = null;
+            MetierDebit debit = MetierDebit.LoadLigVte(ContexteMetier, no_ligvte.Value, true, true);
             if (!SansPrix)
             {
-                ContexteMetier metier1 = ContexteMetier;
-                string text2 = "TICKET_CAISSE_DEFAUT";
-                long? nullable1 = debit1.MetierJourneeVente.GetPaysMagasin();
-                report1 = new CustomReport(metier1, text2 + MetierFacture.GetPaysNomFacture(nullable1.Value));
+                report = new CustomReport(ContexteMetier, "TICKET_CAISSE_DEFAUT" + MetierFacture.GetPaysNomFacture(debit.MetierJourneeVente.GetPaysMagasin().Value));
             }
             else
             {
-                long? nullable1 = debit1.MetierJourneeVente.GetPaysMagasin();
-                text1 = MetierFacture.GetPaysNomFacture(nullable1.Value);
-                report1 = new CustomReport(ContexteMetier, "TICKET_CAISSE_SANSPRIX_DEFAUT" + text1);
+                report = new CustomReport(ContexteMetier, "TICKET_CAISSE_SANSPRIX_DEFAUT" + MetierFacture.GetPaysNomFacture(debit.MetierJourneeVente.GetPaysMagasin().Value));
             }
-            bool flag1 = false;
-            CustomReportOptions options1 = new CustomReportOptions();
-            if (debit1.IsCarte())
+            bool envoye = false;
+            CustomReportOptions options = new CustomReportOptions();
+            if (debit.IsCarte())
             {
-                int num1 = debit1.MetierCarteClient.GetMetaCartePointFlottantRestant(debit1.MetierJourneeVente.GetEntVteDateVte());
-                options1.Set("point", num1);
-                MetierDebit debit2 = debit1;
-                MetierJourneeVente vente1 = debit1.MetierJourneeVente;
-                long? nullable2 = null;
-                string text3 = debit2.GetTextTicketFidelite(vente1.GetNumberFormatInfo(nullable2)).Replace('\n', '§');
-                options1.Set("messagefid", text3);
+                options.Set("point", debit.MetierCarteClient.GetMetaCartePointFlottantRestant(debit.MetierJourneeVente.GetEntVteDateVte()));
+                options.Set("messagefid", debit.GetTextTicketFidelite(debit.MetierJourneeVente.GetNumberFormatInfo(null)).Replace('\n', '§'));
             }
             else
             {
-                options1.Set("point", 0);
-                options1.Set("messagefid", "");
+                options.Set("point", 0);
+                options.Set("messagefid", "");
             }
-            if ((this.Email && !ForcePhysique) && debit1.IsPostEMail)
+            if ((this.Email && !ForcePhysique) && debit.IsPostEMail)
             {
                 try
                 {
-                    XRect rect1 = new XRect {
+                    XRect taillePage = new XRect {
                         Height = 113.0,
                         Width = 80.0
                     };
-                    UMessage message1 = new UMessage {
+                    UMessage message = new UMessage {
                         BigBody = ContexteMetier.UserParams.LocalComportement.OptionVente.ParamsMessageTicketPDF
                     };
                     if (SansPrix)
                     {
-                        message1.Subject = LoadPack.StringFormat("Votre ticket à donner avec votre cadeau de {1} du {0:d}", debit1.MetierJourneeVente.GetEntVteDateVte(), debit1.MetierJourneeVente.GetNomMagasin());
+                        message.Subject = LoadPack.StringFormat("Votre ticket à donner avec votre cadeau de {1} du {0:d}", debit.MetierJourneeVente.GetEntVteDateVte(), debit.MetierJourneeVente.GetNomMagasin());
                     }
                     else
                     {
-                        message1.Subject = LoadPack.StringFormat("Votre ticket de {1} du {0:d}", debit1.MetierJourneeVente.GetEntVteDateVte(), debit1.MetierJourneeVente.GetNomMagasin());
+                        message.Subject = LoadPack.StringFormat("Votre ticket de {1} du {0:d}", debit.MetierJourneeVente.GetEntVteDateVte(), debit.MetierJourneeVente.GetNomMagasin());
                     }
-                    message1.AddRecipient(debit1.MetierCarteClient.GetMembreMail1());
-                    UMessage message2 = message1;
-                    CustomReport report2 = report1;
-                    ContexteMetier metier3 = ContexteMetier;
-                    text1 = no_ligvte.HasValue ? no_ligvte.GetValueOrDefault().ToString() : null;
-                    message2.AddAttachment(UMessageAttachment.CreateFromFile(report2.BuildAndRenderToPDF(metier3, null, options1, new XRect?(rect1), true, debit1.GetModeEcole().Value, new string[] { text1 }), message1.Subject, null, true), ".pdf", UMessageAttachmentZipMethod.None, null);
-                    message1.Send(ContexteMetier, "{{mag}}");
-                    flag1 = true;
+                    message.AddRecipient(debit.MetierCarteClient.GetMembreMail1());
+                    message.AddAttachment(UMessageAttachment.CreateFromFile(report.BuildAndRenderToPDF(ContexteMetier, null, options, taillePage, true, debit.GetModeEcole().Value, new string[] { no_ligvte?.ToString() }), message.Subject, null, true), ".pdf", UMessageAttachmentZipMethod.None, null);
+                    message.Send(ContexteMetier, "{{mag}}");
+                    envoye = true;
                 }
-                catch (Exception exception1)
+                catch (Exception exception)
                 {
-                    ContexteMetier.Logs.Warning("Erreur d'envoie d'e-mail ticket", new object[] { exception1 });
+                    ContexteMetier.Logs.Warning("Erreur d'envoie d'e-mail ticket", new object[] { exception });
                 }
             }
-            if (!flag1)
+            if (!envoye)
             {
-                CustomReport report3 = report1;
-                ContexteMetier metier4 = ContexteMetier;
-                text1 = no_ligvte.HasValue ? no_ligvte.GetValueOrDefault().ToString() : null;
-                report3.BuildAndRender(metier4, null, options1, null, debit1.GetModeEcole().Value, new string[] { text1 }).Print(this.PrinterName);
+                report.BuildAndRender(ContexteMetier, null, options, null, debit.GetModeEcole().Value, new string[] { no_ligvte?.ToString() }).Print(this.PrinterName);
             }
         }
 
@@ -184,96 +165,79 @@ namespace Port
 
         public override void TicketCartePrePayer(ContexteMetier ContexteMetier, MetierCPCarte MetierCPCarte, MetierDebit MetierDebit)
         {
-            CustomReport report1 = new CustomReport(ContexteMetier, "TICKET_CARTE_PREPAYEE_DEFAUT");
-            CustomReportOptions options1 = new CustomReportOptions();
-            options1.Set("valeur", MetierCPCarte.GetCPCarteValeur());
-            options1.Set("date_validite", $"{MetierCPCarte.GetCPCarteDateValidite():d}");
-            options1.Set("date_depart", $"{MetierCPCarte.GetCPCarteDateDepart():d}");
-            options1.Set("code_barre", MetierCPCarte.GetCodeCode());
-            bool flag1 = false;
+            CustomReport report = new CustomReport(ContexteMetier, "TICKET_CARTE_PREPAYEE_DEFAUT");
+            CustomReportOptions options = new CustomReportOptions();
+            options.Set("valeur", MetierCPCarte.GetCPCarteValeur());
+            options.Set("date_validite", $"{MetierCPCarte.GetCPCarteDateValidite():d}");
+            options.Set("date_depart", $"{MetierCPCarte.GetCPCarteDateDepart():d}");
+            options.Set("code_barre", MetierCPCarte.GetCodeCode());
+            bool envoye = false;
             if ((this.Email && (MetierDebit != null)) && MetierDebit.IsPostEMail)
             {
                 try
                 {
-                    XRect rect1 = new XRect {
+                    XRect taillePage = new XRect {
                         Height = 113.0,
                         Width = 80.0
                     };
-                    UMessage message1 = new UMessage {
+                    UMessage message = new UMessage {
                         BigBody = ContexteMetier.UserParams.LocalComportement.OptionVente.ParamsMessageTicketPDF,
                         Subject = LoadPack.StringFormat("Votre ticket de carte pré-payée de {1} du {0:d}", MetierDebit.MetierJourneeVente.GetEntVteDateVte(), MetierDebit.MetierJourneeVente.GetNomMagasin())
                     };
-                    message1.AddRecipient(MetierDebit.MetierCarteClient.GetMembreMail1());
-                    UMessage message2 = message1;
-                    CustomReport report2 = report1;
-                    ContexteMetier metier2 = ContexteMetier;
-                    long? nullable1 = MetierCPCarte.GetCPCarteNoCPCarte();
-                    string text1 = nullable1.HasValue ? nullable1.GetValueOrDefault().ToString() : null;
-                    message2.AddAttachment(UMessageAttachment.CreateFromFile(report2.BuildAndRenderToPDF(metier2, null, options1, new XRect?(rect1), true, false, new string[] { text1 }), message1.Subject, null, true), ".pdf", UMessageAttachmentZipMethod.None, null);
-                    message1.Send(ContexteMetier, "{{mag}}");
-                    flag1 = true;
+                    message.AddRecipient(MetierDebit.MetierCarteClient.GetMembreMail1());
+                    message.AddAttachment(UMessageAttachment.CreateFromFile(report.BuildAndRenderToPDF(ContexteMetier, null, options, taillePage, true, false, new string[] { MetierCPCarte.GetCPCarteNoCPCarte()?.ToString() }), message.Subject, null, true), ".pdf", UMessageAttachmentZipMethod.None, null);
+                    message.Send(ContexteMetier, "{{mag}}");
+                    envoye = true;
                 }
-                catch (Exception exception1)
+                catch (Exception exception)
                 {
-                    ContexteMetier.Logs.Warning("Erreur d'envoie d'e-mail carte pre-payée", new object[] { exception1 });
+                    ContexteMetier.Logs.Warning("Erreur d'envoie d'e-mail carte pre-payée", new object[] { exception });
                 }
             }
-            if (!flag1)
+            if (!envoye)
             {
-                CustomReport report3 = report1;
-                ContexteMetier metier3 = ContexteMetier;
-                long? nullable = MetierCPCarte.GetCPCarteNoCPCarte();
-                string text2 = nullable.HasValue ? nullable.GetValueOrDefault().ToString() : null;
-                report3.BuildAndRender(metier3, null, options1, null, false, new string[] { text2 }).Print(this.PrinterName);
+                report.BuildAndRender(ContexteMetier, null, options, null, false, new string[] { MetierCPCarte.GetCPCarteNoCPCarte()?.ToString() }).Print(this.PrinterName);
             }
         }
 
-        public override void TicketService(ContexteMetier ContexteMetier, MetierTicketService MetierTicketService, MetierDebit MetierDebit, string[] Message, DateTime? DatePrevisionnel, int CptPrint, long? code = new long?())
+        public override void TicketService(ContexteMetier ContexteMetier, MetierTicketService MetierTicketService, MetierDebit MetierDebit, string[] Message, DateTime? DatePrevisionnel, int CptPrint, long? code = null)
         {
-            string text1;
             if (MetierDebit.GetLigVteNoLigVte() != null)
             {
-                CustomReport report1 = new CustomReport(ContexteMetier, "TICKET_SERVICE_DEFAUT");
-                CustomReportOptions options1 = new CustomReportOptions();
-                options1.Set("message", Message);
-                options1.Set("titre", MetierTicketService.InfoService.Titre);
-                options1.Set("texte", MetierTicketService.InfoService.TextTicket);
-                options1.Set("datepre", (DatePrevisionnel == null) ? "" : $"{DatePrevisionnel.Value:d}");
-                options1.Set("code", (code == null) ? 0L : code.Value);
-                this._InfoMembreToCustomReportOptions(MetierDebit, ref options1);
-                bool flag1 = false;
+                CustomReport report = new CustomReport(ContexteMetier, "TICKET_SERVICE_DEFAUT");
+                CustomReportOptions options = new CustomReportOptions();
+                options.Set("message", Message);
+                options.Set("titre", MetierTicketService.InfoService.Titre);
+                options.Set("texte", MetierTicketService.InfoService.TextTicket);
+                options.Set("datepre", (DatePrevisionnel == null) ? "" : $"{DatePrevisionnel.Value:d}");
+                options.Set("code", (code == null) ? 0L : code.Value);
+                this._InfoMembreToCustomReportOptions(MetierDebit, ref options);
+                bool envoye = false;
                 if ((((this.Email && (MetierDebit != null)) && (CptPrint == 1)) && MetierDebit.IsPostEMail))
                 {
                     try
                     {
-                        XRect rect1 = new XRect {
+                        XRect taillePage = new XRect {
                             Height = 113.0,
                             Width = 80.0
                         };
-                        UMessage message1 = new UMessage {
+                        UMessage message = new UMessage {
                             BigBody = ContexteMetier.UserParams.LocalComportement.OptionVente.ParamsMessageTicketPDF,
                             Subject = LoadPack.StringFormat("Votre ticket de [{2}] de {1} du {0:d}", MetierDebit.MetierJourneeVente.GetEntVteDateVte(), MetierDebit.MetierJourneeVente.GetNomMagasin(), MetierTicketService.InfoService.Titre.ToUpper())
                         };
-                        message1.AddRecipient(MetierDebit.MetierCarteClient.GetMembreMail1());
-                        UMessage message2 = message1;
-                        CustomReport report2 = report1;
-                        ContexteMetier metier3 = ContexteMetier;
-                        text1 = MetierDebit.GetLigVteNoLigVte().Value.ToString();
-                        message2.AddAttachment(UMessageAttachment.CreateFromFile(report2.BuildAndRenderToPDF(metier3, null, options1, new XRect?(rect1), true, false, new string[] { text1 }), message1.Subject, null, true), ".pdf", UMessageAttachmentZipMethod.None, null);
-                        message1.Send(ContexteMetier, "{{mag}}");
-                        flag1 = true;
+                        message.AddRecipient(MetierDebit.MetierCarteClient.GetMembreMail1());
+                        message.AddAttachment(UMessageAttachment.CreateFromFile(report.BuildAndRenderToPDF(ContexteMetier, null, options, taillePage, true, false, new string[] { MetierDebit.GetLigVteNoLigVte().Value.ToString() }), message.Subject, null, true), ".pdf", UMessageAttachmentZipMethod.None, null);
+                        message.Send(ContexteMetier, "{{mag}}");
+                        envoye = true;
                     }
-                    catch (Exception exception1)
+                    catch (Exception exception)
                     {
-                        ContexteMetier.Logs.Warning("Erreur d'envoie d'e-mail ticket de service", new object[] { exception1 });
+                        ContexteMetier.Logs.Warning("Erreur d'envoie d'e-mail ticket de service", new object[] { exception });
                     }
                 }
-                if (!flag1)
+                if (!envoye)
                 {
-                    CustomReport report3 = report1;
-                    ContexteMetier metier2 = ContexteMetier;
-                    text1 = MetierDebit.GetLigVteNoLigVte().Value.ToString();
-                    report3.BuildAndRender(metier2, null, options1, null, false, new string[] { text1 }).Print(this.PrinterName);
+                    report.BuildAndRender(ContexteMetier, null, options, null, false, new string[] { MetierDebit.GetLigVteNoLigVte().Value.ToString() }).Print(this.PrinterName);
                 }
             }
         }
@@ -282,72 +246,70 @@ namespace Port
         {
             if (MetierDebit.GetLigVteNoLigVte() != null)
             {
-                CustomReport report1 = new CustomReport(Source, "BANDE_CAISSE_DEFAUT");
-                CustomReportOptions options1 = new CustomReportOptions();
-                ContexteMetier metier1 = Source;
-                string text1 = MetierDebit.GetLigVteNoLigVte().Value.ToString();
-                report1.BuildAndRender(metier1, null, options1, null, false, new string[] { text1 }).Print(this.PrinterName);
+                CustomReport report = new CustomReport(Source, "BANDE_CAISSE_DEFAUT");
+                CustomReportOptions options = new CustomReportOptions();
+                report.BuildAndRender(Source, null, options, null, false, new string[] { MetierDebit.GetLigVteNoLigVte().Value.ToString() }).Print(this.PrinterName);
             }
         }
 
         public override void PrintCheque(ContexteMetier Source, OptionCheque OptionCheque)
         {
-            CustomReport report1 = new CustomReport(Source, "CHEQUE_CAISSE_DEFAUT");
-            CustomReportOptions options1 = new CustomReportOptions();
-            options1.Set("date", $"{OptionCheque.Date:d}");
-            options1.Set("montant", OptionCheque.Montant);
-            options1.Set("ordre", OptionCheque.OrdreCheque);
-            options1.Set("ville", OptionCheque.Ville);
-            report1.BuildAndRender(Source, null, options1, null, false, new string[] { "0" }).Print(this.PrinterName);
+            CustomReport report = new CustomReport(Source, "CHEQUE_CAISSE_DEFAUT");
+            CustomReportOptions options = new CustomReportOptions();
+            options.Set("date", $"{OptionCheque.Date:d}");
+            options.Set("montant", OptionCheque.Montant);
+            options.Set("ordre", OptionCheque.OrdreCheque);
+            options.Set("ville", OptionCheque.Ville);
+            report.BuildAndRender(Source, null, options, null, false, new string[] { "0" }).Print(this.PrinterName);
         }
 
         public override void PrintZ(ContexteMetier Source, DateTime DateDeb, DateTime DateFin, List<string> ListMags, bool TouteCaisse, int CaisseDeb, int CaisseFin, bool RemiseBanque, bool Bons, bool RemiseEs, bool CumuleZ = false)
         {
-            BrouillardCaisse caisse1 = new BrouillardCaisse(Source) {
+            BrouillardCaisse brouillard = new BrouillardCaisse(Source) {
                 BrouillardOptions = CronArgsBrouillard.BrouillardOptions.Caisse
             };
             if (Bons)
             {
-                caisse1.BrouillardOptions |= CronArgsBrouillard.BrouillardOptions.Bon_du_Jour;
+                brouillard.BrouillardOptions |= CronArgsBrouillard.BrouillardOptions.Bon_du_Jour;
             }
             if (RemiseBanque)
             {
-                caisse1.BrouillardOptions |= CronArgsBrouillard.BrouillardOptions.Remise_Banque;
+                brouillard.BrouillardOptions |= CronArgsBrouillard.BrouillardOptions.Remise_Banque;
             }
             if (RemiseEs)
             {
-                caisse1.BrouillardOptions |= CronArgsBrouillard.BrouillardOptions.Annulation;
+                brouillard.BrouillardOptions |= CronArgsBrouillard.BrouillardOptions.Annulation;
             }
             if (CumuleZ)
             {
-                caisse1.BrouillardOptions |= CronArgsBrouillard.BrouillardOptions.Impression_Cumulee;
+                brouillard.BrouillardOptions |= CronArgsBrouillard.BrouillardOptions.Impression_Cumulee;
             }
-            caisse1.BrouillardOptions |= CronArgsBrouillard.BrouillardOptions.Evolution_Fond;
-            caisse1.Filters = FilterComponent.CreateForEntvte(SGBDM.ListeConnexions, Parametre.CurrentUser.Params, DateDeb, DateFin, TouteCaisse, CaisseDeb, CaisseFin, ListMags);
-            VReporter.BuildAndPrintTicket(Source.ProgressTraitment, caisse1, LoadPack.CurrentCulture, this.PrinterName);
+            brouillard.BrouillardOptions |= CronArgsBrouillard.BrouillardOptions.Evolution_Fond;
+            brouillard.Filters = FilterComponent.CreateForEntvte(SGBDM.ListeConnexions, Parametre.CurrentUser.Params, DateDeb, DateFin, TouteCaisse, CaisseDeb, CaisseFin, ListMags);
+            VReporter.BuildAndPrintTicket(Source.ProgressTraitment, brouillard, LoadPack.CurrentCulture, this.PrinterName);
         }
 
         protected override void OpenTiroirCode(ContexteMetier Source)
         {
-            PrintDocument document1 = new PrintDocument();
-            document1.PrinterSettings.PrinterName = this.PrinterName;
-            document1.PrintPage += delegate (object sender, PrintPageEventArgs e)
+            PrintDocument document = new PrintDocument();
+            document.PrinterSettings.PrinterName = this.PrinterName;
+            document.PrintPage += delegate (object sender, PrintPageEventArgs e)
             {
             };
-            if (document1.PrinterSettings.IsValid)
+            if (document.PrinterSettings.IsValid)
             {
-                document1.Print();
+                document.Print();
             }
         }
 
         private string stringCode(params char[] codes)
         {
-            string text1 = "";
-            foreach (char ch1 in codes)
+            string texte = "";
+            foreach (char code in codes)
             {
-                text1 = text1 + ch1.ToString();
+                texte = texte + code.ToString();
             }
-            return text1;
+            return texte;
         }
 
         private void _InfoMembreToCustomReportOptions(MetierDebit Vte, ref CustomReportOptions Opts)
@@ -374,10 +336,10 @@ namespace Port
 
         public override void PrintLogBand(ContexteMetier Source, List<string> ListLog)
         {
-            CustomReport report1 = new CustomReport(Source, "LOGBAND_DEFAUT");
-            CustomReportOptions options1 = new CustomReportOptions();
-            options1.Set("listlog", ListLog.ToArray());
-            report1.BuildAndRender(Source, null, options1, null, false, new string[] { "0" }).Print(this.PrinterName);
+            CustomReport report = new CustomReport(Source, "LOGBAND_DEFAUT");
+            CustomReportOptions options = new CustomReportOptions();
+            options.Set("listlog", ListLog.ToArray());
+            report.BuildAndRender(Source, null, options, null, false, new string[] { "0" }).Print(this.PrinterName);
         }
 
         public override void PrintBon(ContexteMetier ContexteMetier, MetierBon Bon, string no_magasin, MetierDebit MetierDebit = null)
@@ -386,65 +348,57 @@ namespace Port
             {
                 lock (LockObject)
                 {
-                    string text5;
-                    OptionsBon bon1 = ContexteMetier.UserParams.LocalComportement.OptionVente.SelectParamBon(Bon.GetBonTypeBon());
-                    CustomReportOptions options1 = new CustomReportOptions();
-                    CustomReport report1 = new CustomReport(ContexteMetier, "BON_CAISSE_DEFAUT");
-                    string text3 = "";
-                    if (bon1.Titre.Trim() == "")
+                    OptionsBon optionsBon = ContexteMetier.UserParams.LocalComportement.OptionVente.SelectParamBon(Bon.GetBonTypeBon());
+                    CustomReportOptions options = new CustomReportOptions();
+                    CustomReport report = new CustomReport(ContexteMetier, "BON_CAISSE_DEFAUT");
+                    string titre = "";
+                    if (optionsBon.Titre.Trim() == "")
                     {
-                        text3 = EnumDescription.ReturnDescription(Bon.GetBonTypeBon());
+                        titre = EnumDescription.ReturnDescription(Bon.GetBonTypeBon());
                     }
                     else
                     {
-                        text3 = bon1.Titre.Trim();
+                        titre = optionsBon.Titre.Trim();
                     }
-                    string text4 = bon1.TextDebutTicket;
-                    string text2 = bon1.TextFinTicket;
+                    string texteDebut = optionsBon.TextDebutTicket;
+                    string texteFin = optionsBon.TextFinTicket;
                     if ((Bon.GetBonFlag() & 2) != 0)
                     {
-                        text3 = ContexteMetier.UserParams.GetString("ParamsBonscadeauxTitrefin").Trim();
-                        text4 = ContexteMetier.UserParams.GetString("ParamsBonscadeauxTextdebutfin").Trim();
-                        text2 = ContexteMetier.UserParams.GetString("ParamsBonscadeauxTextFinfin").Trim();
+                        titre = ContexteMetier.UserParams.GetString("ParamsBonscadeauxTitrefin").Trim();
+                        texteDebut = ContexteMetier.UserParams.GetString("ParamsBonscadeauxTextdebutfin").Trim();
+                        texteFin = ContexteMetier.UserParams.GetString("ParamsBonscadeauxTextFinfin").Trim();
                     }
-                    options1.Set("titre", text3);
-                    options1.Set("textedebut", text4);
-                    options1.Set("textefin", text2);
-                    bool flag1 = false;
+                    options.Set("titre", titre);
+                    options.Set("textedebut", texteDebut);
+                    options.Set("textefin", texteFin);
+                    bool envoye = false;
                     if ((this.Email && (MetierDebit != null)) && MetierDebit.IsPostEMail)
                     {
                         try
                         {
-                            XRect rect1 = new XRect {
+                            XRect taillePage = new XRect {
                                 Height = 113.0,
                                 Width = 80.0
                             };
-                            UMessage message1 = new UMessage {
+                            UMessage message = new UMessage {
                                 BigBody = ContexteMetier.UserParams.LocalComportement.OptionVente.ParamsMessageTicketPDF,
-                                Subject = LoadPack.StringFormat("Votre [{2}] de {1} du {0:d}", MetierDebit.MetierJourneeVente.GetEntVteDateVte(), MetierDebit.MetierJourneeVente.GetNomMagasin(), text3)
+                                Subject = LoadPack.StringFormat("Votre [{2}] de {1} du {0:d}", MetierDebit.MetierJourneeVente.GetEntVteDateVte(), MetierDebit.MetierJourneeVente.GetNomMagasin(), titre)
                             };
-                            message1.AddRecipient(MetierDebit.MetierCarteClient.GetMembreMail1());
-                            UMessage message2 = message1;
-                            CustomReport report2 = report1;
-                            ContexteMetier metier2 = ContexteMetier;
-                            text5 = Bon.GetBonNoBon().ToString();
-                            message2.AddAttachment(UMessageAttachment.CreateFromFile(report2.BuildAndRenderToPDF(metier2, null, options1, new XRect?(rect1), true, false, new string[] { text5 }), message1.Subject, null, true), ".pdf", UMessageAttachmentZipMethod.None, null);
-                            message1.Send(ContexteMetier, "{{mag}}");
-                            flag1 = true;
+                            message.AddRecipient(MetierDebit.MetierCarteClient.GetMembreMail1());
+                            message.AddAttachment(UMessageAttachment.CreateFromFile(report.BuildAndRenderToPDF(ContexteMetier, null, options, taillePage, true, false, new string[] { Bon.GetBonNoBon().ToString() }), message.Subject, null, true), ".pdf", UMessageAttachmentZipMethod.None, null);
+                            message.Send(ContexteMetier, "{{mag}}");
+                            envoye = true;
                         }
-                        catch (Exception exception1)
+                        catch (Exception exception)
                         {
-                            ContexteMetier.Logs.Warning("Erreur d'envoie d'e-mail ticket de bon", new object[] { exception1 });
+                            ContexteMetier.Logs.Warning("Erreur d'envoie d'e-mail ticket de bon", new object[] { exception });
                         }
                     }
-                    if (!flag1)
+                    if (!envoye)
                     {
-                        CustomReport report3 = report1;
-                        ContexteMetier metier3 = ContexteMetier;
-                        text5 = Bon.GetBonNoBon().ToString();
-                        report3.BuildAndRender(metier3, null, options1, null, false, new string[] { text5 }).Print(this.PrinterName);
+                        report.BuildAndRender(ContexteMetier, null, options, null, false, new string[] { Bon.GetBonNoBon().ToString() }).Print(this.PrinterName);
                     }
-                    if (bon1.Support == OptionsBon.TSupport.Ticket)
+                    if (optionsBon.Support == OptionsBon.TSupport.Ticket)
                     {
                         Bon.CompteImpression(ContexteMetier);
                     }
@@ -454,59 +408,54 @@ namespace Port
 
         public override void PrintBonCD(ContexteMetier Source, MetierDebit.ModReg ModReg)
         {
-            CustomReport report1 = new CustomReport(Source, "BON_CHEQUEDIFF_CAISSE_DEFAUT");
-            CustomReportOptions options1 = new CustomReportOptions();
+            CustomReport report = new CustomReport(Source, "BON_CHEQUEDIFF_CAISSE_DEFAUT");
+            CustomReportOptions options = new CustomReportOptions();
             if (ModReg.MetierDebit.IsMembre())
             {
-                this._InfoMembre2ToCustomReportOptions(ModReg.MetierDebit.MetierCarteClient, ref options1);
+                this._InfoMembre2ToCustomReportOptions(ModReg.MetierDebit.MetierCarteClient, ref options);
             }
-            options1.Set("montant", string.Format((IFormatProvider) ModReg.MetierDebit.MetierJourneeVente.GetNumberFormatInfo(null), "{0:n}", ModReg.Rg));
-            options1.Set("date_diff", $"{ModReg.Date_Dif:d}");
-            ContexteMetier metier1 = Source;
-            long? nullable = ModReg.No_ModReg;
-            string text1 = nullable.Value.ToString();
-            report1.BuildAndRender(metier1, null, options1, null, false, new string[] { text1 }).Print(this.PrinterName);
+            options.Set("montant", string.Format(ModReg.MetierDebit.MetierJourneeVente.GetNumberFormatInfo(null), "{0:n}", ModReg.Rg));
+            options.Set("date_diff", $"{ModReg.Date_Dif:d}");
+            report.BuildAndRender(Source, null, options, null, false, new string[] { ModReg.No_ModReg.Value.ToString() }).Print(this.PrinterName);
         }
 
         public override void PrintSaisieBarre(ContexteMetier Source, OptionSaisieBarre Params)
         {
             if ((Params.No_Entetes != null) && (Params.No_Entetes.Count > 0))
             {
-                string text1;
+                string reportName;
                 switch (Params.TypeSaisie)
                 {
                     case TypeSaisie.BonTransfert:
                         throw new NotImplementedException();
 
                     case TypeSaisie.ChangementPrix:
-                        text1 = "SAISIE_BARRE_PRIX_CAISSE_DEFAUT";
+                        reportName = "SAISIE_BARRE_PRIX_CAISSE_DEFAUT";
                         break;
 
                     case TypeSaisie.Inventaire:
-                        text1 = "SAISIE_BARRE_INV_CAISSE_DEFAUT";
+                        reportName = "SAISIE_BARRE_INV_CAISSE_DEFAUT";
                         break;
 
                     case TypeSaisie.Livraison:
-                        text1 = "SAISIE_BARRE_REC_CAISSE_DEFAUT";
+                        reportName = "SAISIE_BARRE_REC_CAISSE_DEFAUT";
                         break;
 
                     case TypeSaisie.RetourFournisseur:
-                        text1 = "SAISIE_BARRE_MVT_CAISSE_DEFAUT";
+                        reportName = "SAISIE_BARRE_MVT_CAISSE_DEFAUT";
                         break;
 
                     case TypeSaisie.Transfert:
-                        text1 = "SAISIE_BARRE_TRA_CAISSE_DEFAUT";
+                        reportName = "SAISIE_BARRE_TRA_CAISSE_DEFAUT";
                         break;
 
                     default:
                         throw new NotImplementedException();
                 }
-                CustomReport report2 = new CustomReport(Source, text1);
-                CustomReportOptions options1 = new CustomReportOptions();
-                this._SetParamsBar(Params.OptionsEdition, ref options1);
-                ContexteMetier metier1 = Source;
-                string[] textArray1 = Params.No_Entetes.ToArray();
-                report2.BuildAndRender(metier1, null, options1, null, false, textArray1).Print(this.PrinterName);
+                CustomReport report = new CustomReport(Source, reportName);
+                CustomReportOptions options = new CustomReportOptions();
+                this._SetParamsBar(Params.OptionsEdition, ref options);
+                report.BuildAndRender(Source, null, options, null, false, Params.No_Entetes.ToArray()).Print(this.PrinterName);
             }
         }
 
@@ -532,35 +481,35 @@ namespace Port
 
         public override void EditionDesVente(ContexteMetier Source, DateTime DateDeb, DateTime DateFin, List<string> ListMags, bool TouteCaisse, int CaisseDeb, int CaisseFin, bool EditLibelle, bool FiltreH, DateTime HeureDeb, DateTime HeureFin, bool FiltreD, long CodeDeb, long CodeFin)
         {
-            CustomReport report1 = new CustomReport(Source, "VENTES_CAISSE_DEFAUT");
-            CustomReportOptions options1 = new CustomReportOptions();
-            options1.Set("date_deb", $"{DateDeb:d}");
-            options1.Set("date_fin", $"{DateFin:d}");
-            options1.Set("mags", ListMags.ToArray());
-            options1.Set("toute_caisse", TouteCaisse);
-            options1.Set("caisse_deb", CaisseDeb);
-            options1.Set("caisse_fin", CaisseFin);
-            options1.Set("edit_lib", EditLibelle);
-            options1.Set("filtre_h", FiltreH);
-            options1.Set("heure_deb", $"{HeureDeb:HH:mm}");
-            options1.Set("heure_fin", $"{HeureFin:HH:mm}");
-            options1.Set("filtre_d", FiltreD);
-            options1.Set("code_deb", CodeDeb);
-            options1.Set("code_fin", CodeFin);
-            report1.BuildAndRender(Source, null, options1, null, false, new string[] { "0" }).Print(this.PrinterName);
+            CustomReport report = new CustomReport(Source, "VENTES_CAISSE_DEFAUT");
+            CustomReportOptions options = new CustomReportOptions();
+            options.Set("date_deb", $"{DateDeb:d}");
+            options.Set("date_fin", $"{DateFin:d}");
+            options.Set("mags", ListMags.ToArray());
+            options.Set("toute_caisse", TouteCaisse);
+            options.Set("caisse_deb", CaisseDeb);
+            options.Set("caisse_fin", CaisseFin);
+            options.Set("edit_lib", EditLibelle);
+            options.Set("filtre_h", FiltreH);
+            options.Set("heure_deb", $"{HeureDeb:HH:mm}");
+            options.Set("heure_fin", $"{HeureFin:HH:mm}");
+            options.Set("filtre_d", FiltreD);
+            options.Set("code_deb", CodeDeb);
+            options.Set("code_fin", CodeFin);
+            report.BuildAndRender(Source, null, options, null, false, new string[] { "0" }).Print(this.PrinterName);
         }
 
         public override void MessageDefectueur(ContexteMetier Source, string Message, string Code)
         {
-            CustomReport report1 = new CustomReport(Source, "MSG_DEFECTUEUX_CAISSE_DEFAUT");
-            CustomReportOptions options1 = new CustomReportOptions();
-            options1.Set("message", Message);
+            CustomReport report = new CustomReport(Source, "MSG_DEFECTUEUX_CAISSE_DEFAUT");
+            CustomReportOptions options = new CustomReportOptions();
+            options.Set("message", Message);
             if (Code == "")
             {
                 Code = "0";
             }
-            options1.Set("code", Code);
-            report1.BuildAndRender(Source, null, options1, null, false, new string[] { "0" }).Print(this.PrinterName);
+            options.Set("code", Code);
+            report.BuildAndRender(Source, null, options, null, false, new string[] { "0" }).Print(this.PrinterName);
         }
 
         public override void TestImpressionTicket(ContexteMetier Source)
@@ -574,73 +523,71 @@ namespace Port
 
         public override void ImpressionTransfert(ContexteMetier Source, OptionSaisieBarre OptionSaisieBarre)
         {
-            CustomReport report1 = new CustomReport(Source, "TRANSFERT_TICKET_DEFAUT");
-            CustomReportOptions options1 = new CustomReportOptions();
-            this._SetParamsBar(OptionSaisieBarre.OptionsEdition, ref options1);
-            ContexteMetier metier1 = Source;
-            string[] textArray1 = OptionSaisieBarre.No_Entetes.ToArray();
-            report1.BuildAndRender(metier1, null, options1, null, false, textArray1).Print(this.PrinterName);
+            CustomReport report = new CustomReport(Source, "TRANSFERT_TICKET_DEFAUT");
+            CustomReportOptions options = new CustomReportOptions();
+            this._SetParamsBar(OptionSaisieBarre.OptionsEdition, ref options);
+            report.BuildAndRender(Source, null, options, null, false, OptionSaisieBarre.No_Entetes.ToArray()).Print(this.PrinterName);
         }
 
         public override CustomReportFormater ImpressionReservation(ContexteMetier ContexteMetier, Dictionary<TypeCdeClient, List<string>> nosByType)
         {
-            CustomReportFormater formater1 = new CustomReportFormater(ContexteMetier.IsolatedMode || ContexteMetier.ModeEcoleCaisse, "BROUILLON");
-            foreach (KeyValuePair<TypeCdeClient, List<string>> pair1 in nosByType)
+            CustomReportFormater formater = new CustomReportFormater(ContexteMetier.IsolatedMode || ContexteMetier.ModeEcoleCaisse, "BROUILLON");
+            foreach (KeyValuePair<TypeCdeClient, List<string>> pair in nosByType)
             {
-                string text1 = null;
+                string reportName = null;
                 if (ContexteMetier.UserParams.GetBool("ImpreReservationTicket"))
                 {
-                    switch (pair1.Key)
+                    switch (pair.Key)
                     {
                         case TypeCdeClient.Devis:
-                            text1 = "BON_DEVIS_CLIENT_TICKET";
+                            reportName = "BON_DEVIS_CLIENT_TICKET";
                             break;
 
                         case TypeCdeClient.Internet:
-                            text1 = "INTERNET_CDE_BONCDE_TICKET";
+                            reportName = "INTERNET_CDE_BONCDE_TICKET";
                             break;
 
                         case TypeCdeClient.Negoce:
-                            text1 = "BON_COMMANDE_CLIENT_TICKET";
+                            reportName = "BON_COMMANDE_CLIENT_TICKET";
                             break;
 
                         case TypeCdeClient.Reservation:
-                            text1 = "BON_RESERVATION_CLIENT_TICKET";
+                            reportName = "BON_RESERVATION_CLIENT_TICKET";
                             break;
                     }
                 }
                 else
                 {
-                    switch (pair1.Key)
+                    switch (pair.Key)
                     {
                         case TypeCdeClient.Devis:
-                            text1 = "BON_DEVIS_CLIENT";
+                            reportName = "BON_DEVIS_CLIENT";
                             break;
 
                         case TypeCdeClient.Internet:
-                            text1 = "INTERNET_CDE_BONCDE";
+                            reportName = "INTERNET_CDE_BONCDE";
                             break;
 
                         case TypeCdeClient.Negoce:
-                            text1 = "BON_COMMANDE_CLIENT";
+                            reportName = "BON_COMMANDE_CLIENT";
                             break;
 
                         case TypeCdeClient.Reservation:
-                            text1 = "BON_RESERVATION_CLIENT";
+                            reportName = "BON_RESERVATION_CLIENT";
                             break;
                     }
                 }
-                if (text1 != null)
+                if (reportName != null)
                 {
-                    CustomReport report1 = new CustomReport(ContexteMetier, text1);
+                    CustomReport report = new CustomReport(ContexteMetier, reportName);
                     if (ContexteMetier.UserParams.GetBool("ImpreReservationTicket"))
                     {
-                        report1.BuildAndRender(ContexteMetier, null, null, null, false, pair1.Value.ToArray()).Print(this.PrinterName);
+                        report.BuildAndRender(ContexteMetier, null, null, null, false, pair.Value.ToArray()).Print(this.PrinterName);
                     }
                     else
                     {
-                        report1.Build(ContexteMetier, null, null, pair1.Value.ToArray());
-                        report1.RenderInto(ContexteMetier, formater1, null);
+                        report.Build(ContexteMetier, null, null, pair.Value.ToArray());
+                        report.RenderInto(ContexteMetier, formater, null);
                     }
                 }
             }
@@ -648,7 +595,7 @@ namespace Port
             {
                 return null;
             }
-            return formater1;
+            return formater;
         }
     }
 }
