@@ -2,7 +2,7 @@ namespace TemplateObjet
 {
 	/// <summary>
 	/// Éléments de saisie, repérés par les attributs TagFiltre et TagNInterne.
-	/// Aucun membre n'est nommé par le code livré.
+	/// Le programme n'en nomme aucun.
 	/// </summary>
 	public enum ElementDeSaisie
 	{

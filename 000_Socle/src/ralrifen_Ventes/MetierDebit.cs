@@ -355,9 +355,9 @@ namespace ralrifen_Ventes
 				detail.Table["no_libtaille"] = r.DataReader.GetInt64(2);
 			});
 			if (!trouve)
-				ctx.Logs.Warning(string.Format(LoadResources.LoadPack.Translate("Code « {0} » inconnu : vendu sans article, le stock n'est pas mouvementé"), codeVendu));
+				ctx.Logs.Warning(string.Format(LoadPack.Translate("Code « {0} » inconnu : vendu sans article, le stock n'est pas mouvementé"), codeVendu));
 			else if (detail.Table["no_article"] == null)
-				ctx.Logs.Warning(string.Format(LoadResources.LoadPack.Translate("Code « {0} » sans article dans le magasin {1} : le stock n'est pas mouvementé"), codeVendu, _Journee.NoMagasin));
+				ctx.Logs.Warning(string.Format(LoadPack.Translate("Code « {0} » sans article dans le magasin {1} : le stock n'est pas mouvementé"), codeVendu, _Journee.NoMagasin));
 			return detail;
 		}
 
