@@ -1,5 +1,5 @@
 // Remplaçant (stand-in) du serveur de licences de l'éditeur, auquel le service demande sa licence au démarrage
-// (IOLicence.Licence.Demande, 000_Socle/src/IOLicence/Licence.cs). Il refuse toute demande (403) : la licence
+// (IOLicence.Licence.Demande, PolarisGestion/IOLicence/Licence.cs). Il refuse toute demande (403) : la licence
 // n'accorde alors ni option, ni spécifique, ni droit. Il écoute sur 127.0.0.1 seulement.
 
 using System;
