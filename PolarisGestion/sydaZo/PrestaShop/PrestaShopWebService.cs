@@ -1336,9 +1336,9 @@ namespace sydaZo.PrestaShop
 			{
 				using (_Ctx.Logs.Do("Synchronisation des stocks"))
 				{
-					int v5 = 0;
+					int versionProgramme = 0;
 					if (Version >= Version15)
-						v5 = 1;
+						versionProgramme = 1;
 
 					PrestaShopReservedStock reservedStock = this.GetReservedStock();
 
@@ -1446,7 +1446,7 @@ namespace sydaZo.PrestaShop
 							{
 								_Ctx.Logs.DoStep("{0}/{1} ({2}%)", countDone, totalToDo, countDone * 100 / (totalToDo == 0 ? 1 : totalToDo));
 
-								switch (v5)
+								switch (versionProgramme)
 								{
 									case 0:
 										_SyncStocksV4(ds, reservedStock, stocksByEAN, stocksByGENCODE);
